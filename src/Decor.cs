@@ -1,0 +1,68 @@
+using UnityEngine;
+using System.Collections;
+using PathologicalGames;
+
+public class Decor : MonoBehaviour
+{
+    /// <summary>
+    /// Stays false until the owning spawner is despawned, so decor is never returned early.
+    /// </summary>
+    private bool mCanDespawn = false;
+    private float mDespawnCheckInterval = 0.5f;
+
+	private void OnSpawned()
+	{
+        mCanDespawn = false;
+        if (GetComponent<Rigidbody>() != null)
+        {
+            GetComponent<Rigidbody>().velocity = Vector3.zero;
+            GetComponent<Rigidbody>().angularVelocity = Vector3.zero;
+            GetComponent<Rigidbody>().Sleep();
+        }
+    }
+
+    private void CheckDespawn()
+    {
+        if (mCanDespawn)
+        {
+            // Despawns once the body rests or the renderer is off screen; && binds before ||.
+            if (GetComponent<Rigidbody>() == null ||
+                GetComponent<Rigidbody>().IsSleeping() ||
+                GetComponent<Renderer>() != null && !GetComponent<Renderer>().isVisible)
+            {
+                SpawnPool pool;
+
+                if (Autobahn.Instance != null)
+                    pool = Autobahn.Instance.DecorPool;
+                else
+                    pool = PoolManager.Pools["Decor"];
+
+                pool.Despawn(transform);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Polls every half second for the object's whole life, including while pooled.
+    /// </summary>
+    private IEnumerator Start()
+    {
+        while (true)
+        {
+            CheckDespawn();
+            yield return new WaitForSeconds(mDespawnCheckInterval);
+        }
+
+    }
+
+    public bool CanDespawn
+    {
+        get { return mCanDespawn; }
+        set 
+        { 
+            // Checks at once, so decor already at rest goes back to the pool right away.
+            mCanDespawn = value;
+            CheckDespawn();
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using UnityEngine;
+
+/// <summary>
+/// Every TV and key input check comes from BundleVersionBindings.IsDeviceTV; isAppleTV is always
+/// false.
+/// </summary>
+public class GamePlatform
+{
+	public static bool IsTV
+	{
+		get
+		{
+			bool isTv = false;
+			isTv = BundleVersionBindings.IsDeviceTV;
+			return isTv;
+		}
+	}
+
+	public static bool IsButtonRemoteTV
+	{
+		get { return BundleVersionBindings.IsDeviceTV; }
+	}
+
+	public static bool isAppleTV
+	{
+		get
+		{
+			return false;
+		}
+	}
+
+	public static bool HasKeyInput
+	{
+		get
+		{
+			bool result = false;
+			result = BundleVersionBindings.IsDeviceTV;
+			return result;
+		}
+	}
+}
