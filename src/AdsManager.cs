@@ -171,7 +171,7 @@ public partial class AdsManager : MonoBehaviour
 
     bool _MayShowInterstitial()
     {
-        return false;
+        return msMayShowInterstital && Time.realtimeSinceStartup >= mShowNextAdAfter;
     }
 
     public void RegisterAdProvider(IAdProvider provider)
@@ -326,7 +326,7 @@ public partial class AdsManager : MonoBehaviour
     {
         get
         {
-            return false;
+            return msMayShowInterstital && Time.realtimeSinceStartup >= mShowNextAdAfter;
         }
 
         set

@@ -56,7 +56,7 @@ public class CopCar : MonoBehaviour
 	
 	public bool IsNPC { get { return mPlayerCar == null; } }
 	
-	void Awake()
+	public void Awake()
 	{
 		mCar = GetComponent<Car>();
 		mPlayerCar = GetComponent<PlayerCar>();

@@ -5,14 +5,14 @@ using System.Collections.Generic;
 ///
 ///  Provides tools to easily locate registered data objects and attached data views.
 ///
-public class DataManager
+public static class DataManager
 {
 
     /// <summary>
     /// Never returns null: throws ArgumentNullException for a null object and KeyNotFoundException
     /// when no matching view exists.
     /// </summary>
-    public static T GetDataView<T>(GameObject dataObject, string tag=null) where T : Component
+    public static T GetDataView<T>(this GameObject dataObject, string tag=null) where T : Component
     {
         if (dataObject == null)
             throw new System.ArgumentNullException();

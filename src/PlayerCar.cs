@@ -182,7 +182,8 @@ public class PlayerCar : MonoBehaviour
 	{
 		get
 		{
-			return 999999999;
+			// Doubled once the store's coin doubler (its only Entitlement) is bought.
+			return PlayerVault.GetSet(Entitlement.ksVaultSet).Length > 0 ? 2 : 1;
 		}
 	}
 
@@ -211,7 +212,7 @@ public class PlayerCar : MonoBehaviour
 
 	public bool IsUnlocked
 	{
-		get { return true; }
+		get { return unlockPrice == 0 || PlayerVault.IsInSet("UnlockedCars", modelName); }
 	}
 
 	private void SetColor(GameObject mesh, Color c)

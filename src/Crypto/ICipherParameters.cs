@@ -1,0 +1,9 @@
+namespace Crypto
+{
+	/// <summary>
+	/// all parameter classes implement this.
+	/// </summary>
+	public interface ICipherParameters
+	{
+	}
+}

@@ -1,0 +1,171 @@
+// Stand-in for Unity's uGUI (UnityEngine.UI): Graphic, MaskableGraphic, Text, Image, Selectable,
+// Button, Toggle, Scrollbar, ScrollRect, LayoutElement, Navigation, BaseMeshEffect, Shadow, Outline.
+// Nothing is drawn; each holds its state. A click runs Button.onClick when the button is active
+// and interactable (its own flag and every CanvasGroup above it).
+using System;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public abstract class Graphic : UIBehaviour
+    {
+        [SerializeField] Color m_Color = Color.white;
+        public virtual Color color { get { return m_Color; } set { m_Color = value; } }
+        public RectTransform rectTransform { get { return transform as RectTransform; } }
+    }
+
+    public abstract class MaskableGraphic : Graphic { }
+
+    public class Text : MaskableGraphic
+    {
+        [SerializeField] string m_Text = "";
+        [SerializeField] int m_FontSize = 14;
+        public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
+        public int fontSize { get { return m_FontSize; } set { m_FontSize = value; } }
+    }
+
+    public class Image : MaskableGraphic
+    {
+        [SerializeField] Sprite m_Sprite;
+        [SerializeField] float m_FillAmount = 1f;
+        public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
+        public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
+    }
+
+    [Serializable]
+    public struct Navigation
+    {
+        public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+        [SerializeField] Mode m_Mode;
+        [SerializeField] Selectable m_SelectOnUp, m_SelectOnDown, m_SelectOnLeft, m_SelectOnRight;
+        public Mode mode { get { return m_Mode; } set { m_Mode = value; } }
+        public Selectable selectOnUp { get { return m_SelectOnUp; } set { m_SelectOnUp = value; } }
+        public Selectable selectOnDown { get { return m_SelectOnDown; } set { m_SelectOnDown = value; } }
+        public Selectable selectOnLeft { get { return m_SelectOnLeft; } set { m_SelectOnLeft = value; } }
+        public Selectable selectOnRight { get { return m_SelectOnRight; } set { m_SelectOnRight = value; } }
+        public static Navigation defaultNavigation { get { return new Navigation { m_Mode = Mode.Automatic }; } }
+    }
+
+    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, ISelectHandler, IDeselectHandler
+    {
+        public enum Transition { None = 0, ColorTint = 1, SpriteSwap = 2, Animation = 3 }
+
+        [SerializeField] Navigation m_Navigation = Navigation.defaultNavigation;
+        [SerializeField] Transition m_Transition = Transition.ColorTint;
+        [SerializeField] bool m_Interactable = true;
+        [SerializeField] Graphic m_TargetGraphic;
+
+        public Navigation navigation { get { return m_Navigation; } set { m_Navigation = value; } }
+        public Transition transition { get { return m_Transition; } set { m_Transition = value; } }
+        public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
+        public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
+        public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
+
+        // Its own flag and the CanvasGroups above it (up to one that ignores its parents).
+        public virtual bool IsInteractable()
+        {
+            if (!m_Interactable) return false;
+            for (Transform t = transform; t != null; t = t.parent)
+                foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
+                {
+                    if (!g.interactable) return false;
+                    if (g.ignoreParentGroups) return true;
+                }
+            return true;
+        }
+
+        public virtual void Select()
+        {
+            EventSystem es = EventSystem.current;
+            if (es == null || es.alreadySelecting) return;
+            es.SetSelectedGameObject(gameObject);
+        }
+
+        // A press selects it (when it can be navigated to), as Unity does.
+        public virtual void OnPointerDown(PointerEventData eventData)
+        {
+            if (IsInteractable() && m_Navigation.mode != Navigation.Mode.None && EventSystem.current != null)
+                EventSystem.current.SetSelectedGameObject(gameObject, eventData);
+        }
+        public virtual void OnPointerUp(PointerEventData eventData) { }
+        public virtual void OnSelect(BaseEventData eventData) { }
+        public virtual void OnDeselect(BaseEventData eventData) { }
+    }
+
+    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    {
+        [Serializable]
+        public class ButtonClickedEvent : UnityEvent { }
+
+        [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
+
+        void Press()
+        {
+            if (!IsActive() || !IsInteractable()) return;
+            m_OnClick.Invoke();
+        }
+        public virtual void OnPointerClick(PointerEventData eventData) { Press(); }
+        public virtual void OnSubmit(BaseEventData eventData) { Press(); }
+    }
+
+    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    {
+        [Serializable]
+        public class ToggleEvent : UnityEvent<bool> { }
+
+        [SerializeField] bool m_IsOn;
+        [SerializeField] ToggleEvent m_OnValueChanged = new ToggleEvent();
+        public ToggleEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+        public bool isOn
+        {
+            get { return m_IsOn; }
+            set { if (m_IsOn == value) return; m_IsOn = value; m_OnValueChanged.Invoke(value); }
+        }
+        void Press() { if (IsActive() && IsInteractable()) isOn = !isOn; }
+        public virtual void OnPointerClick(PointerEventData eventData) { Press(); }
+        public virtual void OnSubmit(BaseEventData eventData) { Press(); }
+    }
+
+    public class Scrollbar : Selectable
+    {
+        [SerializeField] float m_Value;
+        [SerializeField] float m_Size = 0.2f;
+        public float value { get { return m_Value; } set { m_Value = Mathf.Clamp01(value); } }
+        public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
+    }
+
+    public class ScrollRect : UIBehaviour
+    {
+        [SerializeField] RectTransform m_Content;
+        [SerializeField] Scrollbar m_VerticalScrollbar;
+        public RectTransform content { get { return m_Content; } set { m_Content = value; } }
+        public Scrollbar verticalScrollbar { get { return m_VerticalScrollbar; } set { m_VerticalScrollbar = value; } }
+        public float verticalNormalizedPosition
+        {
+            get { return m_VerticalScrollbar != null ? m_VerticalScrollbar.value : 0f; }
+            set { if (m_VerticalScrollbar != null) m_VerticalScrollbar.value = value; }
+        }
+    }
+
+    public class LayoutElement : UIBehaviour
+    {
+        [SerializeField] float m_MinHeight = -1f;
+        [SerializeField] float m_PreferredHeight = -1f;
+        public virtual float minHeight { get { return m_MinHeight; } set { m_MinHeight = value; } }
+        public virtual float preferredHeight { get { return m_PreferredHeight; } set { m_PreferredHeight = value; } }
+    }
+
+    public abstract class BaseMeshEffect : UIBehaviour { }
+
+    public class Shadow : BaseMeshEffect
+    {
+        [SerializeField] Color m_EffectColor = new Color(0f, 0f, 0f, 0.5f);
+        [SerializeField] Vector2 m_EffectDistance = new Vector2(1f, -1f);
+        public Color effectColor { get { return m_EffectColor; } set { m_EffectColor = value; } }
+        public Vector2 effectDistance { get { return m_EffectDistance; } set { m_EffectDistance = value; } }
+    }
+
+    public class Outline : Shadow { }
+}
