@@ -87,7 +87,16 @@ public static class Host
                     Frames(1);
                     break;
                 case "tap":
-                    Tap(Num(a[1]), Num(a[2]));
+                    if (a.Length == 2)
+                    {
+                        // tap NAME: at the screen point of that object.
+                        Vector3 p = ScreenPoint(a[1]);
+                        Tap(p.x, p.y);
+                    }
+                    else
+                    {
+                        Tap(Num(a[1]), Num(a[2]));
+                    }
                     break;
                 case "swipe":
                     Swipe(Num(a[1]), Num(a[2]), Num(a[3]), Num(a[4]));
@@ -101,8 +110,34 @@ public static class Host
                     break;
                 case "screen":
                     break;
+                case "dbgcar":
+                    PlayerVault.AddToSet("UnlockedCars", a[1]);
+                    PlayerVault.SetString("CarModel", a[1]);
+                    PlayerVault.SetLong("Dynamite", 3);
+                    PlayerVault.SetLong("GameTime", 100);
+                    Engine.LoadScene(0);
+                    Frames(1);
+                    break;
+                case "dbgcrash":
+                    for (int i = 0; i < 600 && !PlayerCar.active.car.HasCrashed; i++)
+                    {
+                        Frames(1);
+                    }
+                    {
+                        Bounds pb = PlayerCar.active.GetComponent<Collider>().bounds;
+                        pb = new Bounds(pb.center, pb.size + new Vector3(3f, 3f, 3f));
+                        StringBuilder sb2 = new StringBuilder("crashed at frame " + msFrame + " pos " + PlayerCar.active.transform.position + "\n");
+                        foreach (Collider col in UnityEngine.Object.FindObjectsOfType<Collider>())
+                        {
+                            if (col.bounds.Intersects(pb))
+                            {
+                                sb2.Append(col.gameObject.name + " " + col.GetType().Name + " " + col.bounds.center + " " + col.bounds.size + " trig=" + col.isTrigger + "\n");
+                            }
+                        }
+                        return sb2.ToString();
+                    }
                 case "dbg":
-                    return Dbg(arg);
+                    return Dbg(arg) + " interest=" + CrashCamController.Instance.mostInterstingVal + " active=" + PlayerCar.active.crashesActive + " paused=" + TimeManager.IsPaused + " ts=" + Time.timeScale;
                 case "quit":
                     Quit();
                     return "bye";
@@ -122,9 +157,10 @@ public static class Host
         StringBuilder sb = new StringBuilder();
         foreach (GameObject go in Engine.Objects)
         {
-            if (go.activeInHierarchy && go.name.Contains(pattern) && go.transform.parent != null && go.transform.parent.parent == null)
+            if (go.activeInHierarchy && go.name.Contains(pattern) && (go.transform.parent == null || go.transform.parent.parent == null))
             {
-                sb.Append(go.name).Append(' ').Append(go.transform.position.ToString()).Append('\n');
+                Rigidbody rb = go.GetComponent<Rigidbody>();
+                sb.Append(go.name).Append(' ').Append(go.transform.position.ToString()).Append(rb != null ? " v=" + rb.velocity + (rb.isKinematic ? " kin" : "") + (rb.IsSleeping() ? " sleep" : "") : "").Append('\n');
             }
         }
         return sb.ToString();
@@ -137,6 +173,21 @@ public static class Host
             Engine.ApplicationQuit();
             QuitRequested = true;
         }
+    }
+
+    /// <summary>
+    /// Where the game camera shows the active object of that name, in screen pixels.
+    /// </summary>
+    public static Vector3 ScreenPoint(string objectName)
+    {
+        foreach (GameObject go in Engine.Objects)
+        {
+            if (go.activeInHierarchy && go.name == objectName)
+            {
+                return GameCamera.mainCamera.WorldToScreenPoint(go.transform.position);
+            }
+        }
+        throw new ArgumentException("no object " + objectName);
     }
 
     static float Num(string s)

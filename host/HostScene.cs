@@ -170,10 +170,13 @@ public static class HostScene
     static MainMenu BuildMenuWorld(Autobahn autobahn)
     {
         Vector3 lane3 = new Vector3(3f * AutobahnPart.LaneWidth, 0f, 0f);
-        SplinePath startPath = Path("StartPath", kSpawnPos, new Vector3(0f, 180f, 0f),
-            new Vector3(14f, 0f, -12f), new Vector3(0f, 200f, 0f), lane3, new Vector3(0f, 180f, 0f));
+        // The car keeps clear of lane 3 until it merges at the very end (lane 3's traffic is held
+        // back behind the start by Autobahn.BlockLaneForPlayer).
+        SplinePath startPath = Path("StartPath", kSpawnPos, new Vector3(0f, 180f, 0f), new Vector3(15f, 0f, -14f), new Vector3(0f, 190f, 0f),
+            new Vector3(14f, 0f, -4f), new Vector3(0f, 200f, 0f), lane3, new Vector3(0f, 180f, 0f));
         SplinePath startPathCrate = Path("StartPathCrate", kSpawnPos + new Vector3(0f, 0.22f, 0f), new Vector3(0f, 180f, 0f),
-            new Vector3(14f, 0f, -12f), new Vector3(0f, 200f, 0f), lane3, new Vector3(0f, 180f, 0f));
+            new Vector3(15f, 0f, -14f), new Vector3(0f, 190f, 0f), new Vector3(14f, 0f, -4f), new Vector3(0f, 200f, 0f),
+            lane3, new Vector3(0f, 180f, 0f));
         GameObject spawn = Root("SpawnPos", kSpawnPos);
         SpawnPos spawnPos = Add<SpawnPos>(spawn, "startPath", startPath, "startPathCrate", startPathCrate, "startPathDuration", 2.6f);
 

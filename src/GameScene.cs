@@ -110,14 +110,17 @@ public static class GameScene
         }
     }
 
-    // No ad network here offers rewarded videos, so none is cached and none is available.
     public static void CacheRewardedVideo()
     {
+        if (AdsManager.Instance != null)
+        {
+            AdsManager.Instance.CacheRewardedVideo();
+        }
     }
 
     public static bool IsRewardedVideoAvailable(string location)
     {
-        return false;
+        return AdsManager.Instance != null && AdsManager.Instance.IsRewardedVideoAvailable(location);
     }
     #endregion
 

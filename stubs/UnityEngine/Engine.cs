@@ -141,6 +141,7 @@ namespace UnityEngine
             Input.Reset();
             Random.InitState(0);
             PlayerPrefs.Reload();
+            AudioListener.volume = 1f; AudioListener.pause = false; Physics.gravity = new Vector3(0f, -9.81f, 0f);
         }
 
         public static void SetScreenSize(int width, int height) { Screen.s_Width = width; Screen.s_Height = height; }

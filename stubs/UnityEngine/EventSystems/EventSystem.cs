@@ -53,7 +53,7 @@ namespace UnityEngine.EventSystems
         // The first enabled event system (set when one is enabled, as Unity does).
         public static EventSystem current
         {
-            get { return s_Systems.Count > 0 ? s_Systems[0] : null; }
+            get { s_Systems.RemoveAll(x => x == null); return s_Systems.Count > 0 ? s_Systems[0] : null; }
             set { s_Systems.Remove(value); if (value != null) s_Systems.Insert(0, value); }
         }
         public GameObject firstSelectedGameObject { get { return m_FirstSelected; } set { m_FirstSelected = value; } }

@@ -37,7 +37,7 @@ namespace UnityEngine.Events
             else if (argument != null)
             {
                 call.argument = Convert.ToString(argument, System.Globalization.CultureInfo.InvariantCulture);
-                call.argumentType = argument.GetType().FullName;
+                call.argumentType = argument.GetType().AssemblyQualifiedName;
             }
             m_PersistentCalls.Add(call);
         }
@@ -51,7 +51,10 @@ namespace UnityEngine.Events
                 object[] pass = args;
                 if (call.objectArgument != null) pass = new object[] { call.objectArgument };
                 else if (call.argumentType != null)
-                    pass = new object[] { Convert.ChangeType(call.argument, Type.GetType(call.argumentType), System.Globalization.CultureInfo.InvariantCulture) };
+                {
+                    Type t = Type.GetType(call.argumentType);
+                    pass = new object[] { t.IsEnum ? Enum.Parse(t, call.argument) : Convert.ChangeType(call.argument, t, System.Globalization.CultureInfo.InvariantCulture) };
+                }
                 MethodInfo m = Find(call.target.GetType(), call.methodName, pass.Length) ?? Find(call.target.GetType(), call.methodName, 0);
                 if (m == null) { Debug.LogError("UnityEvent: no method " + call.methodName + " on " + call.target.GetType().Name); continue; }
                 try { m.Invoke(call.target, m.GetParameters().Length == 0 ? null : pass); }

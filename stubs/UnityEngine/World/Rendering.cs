@@ -91,7 +91,7 @@ namespace UnityEngine
         public Material material
         {
             get { return Own(0); }
-            set { sharedMaterial = value; Own(0); m_Own[0] = value; }
+            set { sharedMaterial = value; Array.Resize(ref m_Own, m_Materials.Length); m_Own[0] = value; }
         }
         public Material[] materials
         {
