@@ -136,8 +136,16 @@ public static class Host
                         }
                         return sb2.ToString();
                     }
+                case "dbgtd":
+                    PlayerVault.SetString("TestDrive", a[1]);
+                    PlayerVault.SetBool("TestDriveAlert", true);
+                    Engine.LoadScene(0);
+                    Frames(1);
+                    break;
+                case "dbgrestart":
+                    return Start();
                 case "dbg":
-                    return Dbg(arg) + " interest=" + CrashCamController.Instance.mostInterstingVal + " active=" + PlayerCar.active.crashesActive + " paused=" + TimeManager.IsPaused + " ts=" + Time.timeScale;
+                    return Dbg(arg) + " interest=" + CrashCamController.Instance.mostInterstingVal + " active=" + PlayerCar.active.crashesActive + " paused=" + TimeManager.IsPaused + " ts=" + Time.timeScale + " water=" + PlayerCar.active.carsInWater;
                 case "quit":
                     Quit();
                     return "bye";

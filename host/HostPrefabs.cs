@@ -142,8 +142,16 @@ public class HostPrefabs
     {
         GameObject go = Prefab(name);
         Visual(go, "Asphalt");
-        // The ground: 60 wide, its top at the road's height (0).
-        Box(go, new Vector3(0f, -0.5f, start + length * 0.5f), new Vector3(60f, 1f, length));
+        // The ground: 40 wide, its top at the road's height (0); water beyond it on both sides,
+        // its surface at the water level, with a bed under it.
+        Box(go, new Vector3(0f, -0.5f, start + length * 0.5f), new Vector3(40f, 1f, length));
+        for (int side = -1; side <= 1; side += 2)
+        {
+            GameObject water = Obj("Water", go.transform, new Vector3(side * 50f, WaterController.waterLevel, start + length * 0.5f));
+            Box(water, new Vector3(0f, -5f, 0f), new Vector3(60f, 10f, length), true);
+            Box(water, new Vector3(0f, -10.5f, 0f), new Vector3(60f, 1f, length));
+            go.AddComponent<WaterPart>().surface = water.AddComponent<WaterSurface>();
+        }
         Add<AutobahnPartInfo>(go, "length", length);
         return go.transform;
     }
@@ -236,9 +244,16 @@ public class HostPrefabs
         EasyFontTextMesh damage = Add<EasyFontTextMesh>(text);
         GameObject engine = Obj("Engine", go.transform);
         AudioSource engineSound = Add<AudioSource>(engine, "loop", true, "playOnAwake", false, "clip", Clip("Engine"));
+        GameObject wheels = Obj("Wheels", go.transform);
+        WheelCollider[] wheel = new WheelCollider[4];
+        for (int i = 0; i < 4; i++)
+        {
+            Vector3 pos = new Vector3(i % 2 == 0 ? -0.9f : 0.9f, 0.4f, (i < 2 ? -0.35f : 0.35f) * info.length);
+            wheel[i] = Add<WheelCollider>(Obj("Wheel" + i, wheels.transform, pos), "radius", 0.4f);
+        }
         return Add<Car>(go, "carInfo", info, "meshTransform", mesh.transform, "shadow", shadow.transform,
-            "body", Obj("Body", go.transform), "wheels", Obj("Wheels", go.transform), "text", damage,
-            "engineAudioSource", engineSound);
+            "body", Obj("Body", go.transform), "wheels", wheels, "text", damage, "engineAudioSource", engineSound,
+            "wheelFrontLeft", wheel[0], "wheelFrontRight", wheel[1], "wheelBackLeft", wheel[2], "wheelBackRight", wheel[3]);
     }
 
     Car Traffic(string name, string actualType, float length, float mass, float spawn)

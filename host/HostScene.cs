@@ -310,12 +310,14 @@ public static class HostScene
         Add<PlayerValueLabel>(dynamiteLabel, "key", "Dynamite");
         GameObject shopHint = Ui("ShopHint", c);
 
-        GameObject garage = Ui("GarageMenuGroup", c);
+        // Each platform's groups (touch or TV keys) are in the scene; the other platform's stay hidden.
+        bool tv = GamePlatform.HasKeyInput;
+        GameObject garage = Ui("GarageMenuGroup", c, !tv);
         Button garageBack = MenuButton("GarageBack", garage.transform, menu, "moveToDefault", "Back");
         Button garageShop = MenuButton("GarageShop", garage.transform, menu, "moveToShop", "Shop");
         Button buyStart = BuyOrGo("BuyOrGo", garage.transform, menu);
 
-        GameObject atvGarage = Ui("ATVGarageMenuGroup", c, false);
+        GameObject atvGarage = Ui("ATVGarageMenuGroup", c, tv);
         Button atvShop = MenuButton("GarageShopATV", atvGarage.transform, menu, "moveToShop", "Shop");
         Button buyStartAtv = BuyOrGo("BuyOrGoATV", atvGarage.transform, menu);
         Button buyDynamiteAtv = MenuButton("BuyDynamiteATV", atvGarage.transform, menu, "BuyDynamite", "Dynamite");
@@ -330,14 +332,14 @@ public static class HostScene
             "ShopButtonATV", atvShop, "BuyGoButton", buyStart, "BuyGoButtonATV", buyStartAtv, "BuyDynamiteATV", buyDynamiteAtv,
             "Checked", Sprite("Checked"), "Unchecked", Sprite("Unchecked"));
 
-        GameObject shop = Ui("ShopMenuGroup", c);
+        GameObject shop = Ui("ShopMenuGroup", c, !tv);
         Button shopBack = MenuButton("ShopBack", shop.transform, menu, "moveToGarage", "Back");
         Button shopOffers = MenuButton("ShopOffers", shop.transform, menu, "offerPressed", "Offers");
         Button restore = Button("Restore", shop.transform, null, null, "Restore");
         RestoreButton restoreButton = Add<RestoreButton>(restore.gameObject, "BackButton", shopBack.transform, "OffersButton", shopOffers.transform,
             "MyRectT", restore.transform);
         Listen(restore, restoreButton, "Pressed");
-        GameObject atvShopGroup = Ui("ATVShopMenuGroup", c, false);
+        GameObject atvShopGroup = Ui("ATVShopMenuGroup", c, tv);
         MenuButton("ShopBackATV", atvShopGroup.transform, menu, "moveToGarage", "Back");
 
         // The shop's item buttons are made from this template by ShopElementsManager.
@@ -453,6 +455,7 @@ public static class HostScene
         GameObject go = Root("GameOverMenu");
         GameObject canvas = Canvas("GameOverCanvas", go.transform);
         HostClips.Setup(canvas, "PanelShow:0.5:OnShownAnimationCompleted", "PanelHide:0.5:Disable");
+        canvas.AddComponent<CanvasGroup>();
         GameOverCanvas over = Add<GameOverCanvas>(canvas);
         Transform c = canvas.transform;
         Label("Title", c, "Game Over", "GameOver");

@@ -3,8 +3,16 @@ using Xunit;
 public class StartTests
 {
     [Fact]
-    public void HostStarts()
+    public void StartShowsTheMainMenuAndRuns()
     {
-        Assert.Equal(0, Program.Main(new string[0]));
+        TestGame.Fresh();
+        Assert.Contains("Tap to race", Host.Texts());
+        Assert.Contains("Coins", Host.Texts());
+        foreach (string button in new[] { "Go", "Garage", "Shop" })
+        {
+            Assert.Contains(Host.Buttons(), b => b.gameObject.name == button);
+        }
+        Assert.StartsWith("== frame 121 (Game) ==", TestGame.Run("frames 120"));
+        TestGame.NoExceptions();
     }
 }
