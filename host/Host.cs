@@ -110,42 +110,6 @@ public static class Host
                     break;
                 case "screen":
                     break;
-                case "dbgcar":
-                    PlayerVault.AddToSet("UnlockedCars", a[1]);
-                    PlayerVault.SetString("CarModel", a[1]);
-                    PlayerVault.SetLong("Dynamite", 3);
-                    PlayerVault.SetLong("GameTime", 100);
-                    Engine.LoadScene(0);
-                    Frames(1);
-                    break;
-                case "dbgcrash":
-                    for (int i = 0; i < 600 && !PlayerCar.active.car.HasCrashed; i++)
-                    {
-                        Frames(1);
-                    }
-                    {
-                        Bounds pb = PlayerCar.active.GetComponent<Collider>().bounds;
-                        pb = new Bounds(pb.center, pb.size + new Vector3(3f, 3f, 3f));
-                        StringBuilder sb2 = new StringBuilder("crashed at frame " + msFrame + " pos " + PlayerCar.active.transform.position + "\n");
-                        foreach (Collider col in UnityEngine.Object.FindObjectsOfType<Collider>())
-                        {
-                            if (col.bounds.Intersects(pb))
-                            {
-                                sb2.Append(col.gameObject.name + " " + col.GetType().Name + " " + col.bounds.center + " " + col.bounds.size + " trig=" + col.isTrigger + "\n");
-                            }
-                        }
-                        return sb2.ToString();
-                    }
-                case "dbgtd":
-                    PlayerVault.SetString("TestDrive", a[1]);
-                    PlayerVault.SetBool("TestDriveAlert", true);
-                    Engine.LoadScene(0);
-                    Frames(1);
-                    break;
-                case "dbgrestart":
-                    return Start();
-                case "dbg":
-                    return Dbg(arg) + " interest=" + CrashCamController.Instance.mostInterstingVal + " active=" + PlayerCar.active.crashesActive + " paused=" + TimeManager.IsPaused + " ts=" + Time.timeScale + " water=" + PlayerCar.active.carsInWater;
                 case "quit":
                     Quit();
                     return "bye";
@@ -158,20 +122,6 @@ public static class Host
             return "bad command: " + commandLine;
         }
         return Screen();
-    }
-
-    static string Dbg(string pattern)
-    {
-        StringBuilder sb = new StringBuilder();
-        foreach (GameObject go in Engine.Objects)
-        {
-            if (go.activeInHierarchy && go.name.Contains(pattern) && (go.transform.parent == null || go.transform.parent.parent == null))
-            {
-                Rigidbody rb = go.GetComponent<Rigidbody>();
-                sb.Append(go.name).Append(' ').Append(go.transform.position.ToString()).Append(rb != null ? " v=" + rb.velocity + (rb.isKinematic ? " kin" : "") + (rb.IsSleeping() ? " sleep" : "") : "").Append('\n');
-            }
-        }
-        return sb.ToString();
     }
 
     public static void Quit()

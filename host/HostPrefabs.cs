@@ -402,6 +402,8 @@ public class HostPrefabs
         go = hover.gameObject;
         GameObject sensor = Obj("Sensor", go.transform);
         sensor.tag = Tags.Sensor;
+        // Its own kinematic body keeps the sensor's trigger contacts from reaching the hovercraft's.
+        Body(sensor, 1f, true);
         SphereCollider sphere = Add<SphereCollider>(sensor, "isTrigger", true);
         Add<HovercraftSensor>(sensor);
         Add<Hovercraft>(go, "engine", Obj("Engine", hover.GetComponent<Car>().meshTransform, new Vector3(0f, 1f, 2f)).transform, "sensor", sphere,

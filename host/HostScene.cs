@@ -159,12 +159,11 @@ public static class HostScene
 
     // ---- the menu's world: start point, paths, car park, store, dynamite crate ----
 
-    static Transform WorldText(string name, Transform parent, Vector3 pos, string text, out EasyFontTextMesh mesh)
+    static EasyFontTextMesh WorldText(string name, Transform parent, Vector3 pos, string text)
     {
-        GameObject go = Obj(name, parent, pos);
-        mesh = Add<EasyFontTextMesh>(go);
+        EasyFontTextMesh mesh = Add<EasyFontTextMesh>(Obj(name, parent, pos));
         mesh.Text = text;
-        return go.transform;
+        return mesh;
     }
 
     static MainMenu BuildMenuWorld(Autobahn autobahn)
@@ -189,10 +188,9 @@ public static class HostScene
 
         // The menu's 3D texts and buttons around the car.
         GameObject menuWorld = Root("MenuWorld");
-        EasyFontTextMesh best;
-        WorldText("BestScore", menuWorld.transform, kSpawnPos + new Vector3(-4f, 3f, 0f), "", out best);
-        EasyFontTextMesh tap;
-        Transform tapToRace = WorldText("TapToRace", menuWorld.transform, new Vector3(10f, 0.2f, -18f), "TapToRace".l(), out tap);
+        EasyFontTextMesh best = WorldText("BestScore", menuWorld.transform, kSpawnPos + new Vector3(-4f, 3f, 0f), "");
+        Transform tapToRace = WorldText("TapToRace", menuWorld.transform, new Vector3(10f, 0.2f, -18f),
+            (GamePlatform.IsTV ? "TapToRace_TV" : "TapToRace").l()).transform;
         Add<SimpleAnimation>(tapToRace.gameObject, "Active", false);
         GameObject carUp = Obj("CarUp", menuWorld.transform, kSpawnPos + new Vector3(0f, 0f, 6f));
         Visual(carUp, "Arrow");
@@ -201,8 +199,7 @@ public static class HostScene
         GameObject tnt = Obj("TNTCrate", menuWorld.transform, new Vector3(-4f, 0f, -24f));
         Visual(tnt, "Crate");
         Checkbox buyDynamite = Add<Checkbox>(tnt, "objectUnchecked", Obj("Up", tnt.transform), "objectChecked", Obj("Down", tnt.transform, default(Vector3), false));
-        EasyFontTextMesh dynamiteLabel;
-        Transform buyLabel = WorldText("BuyDynamiteLabel", tnt.transform, new Vector3(0f, 2f, 0f), "50", out dynamiteLabel);
+        EasyFontTextMesh buyLabel = WorldText("BuyDynamiteLabel", tnt.transform, new Vector3(0f, 2f, 0f), "50");
 
         // The car park: a space with a checkbox, the car's model, a padlock and a price per car.
         GameObject carPark = Root("CarPark");
@@ -268,11 +265,6 @@ public static class HostScene
 
     // ---- the menu's screen UI ----
 
-    static Button MenuButton(string name, Transform parent, Object target, string method, string key = null, Object arg = null)
-    {
-        return Button(name, parent, target, method, key, arg);
-    }
-
     /// <summary>
     /// The buy-or-go button: child 0 the go icon, child 1 the price text.
     /// </summary>
@@ -292,19 +284,18 @@ public static class HostScene
         Add<PlayerValueLabel>(Ui("CoinsValue", c), "key", "Coins");
 
         GameObject main = Ui("MainMenuGroup", c);
-        MenuButton("Go", main.transform, menu, "startPressed", "Go");
-        MenuButton("Garage", main.transform, menu, "moveToGarage", "Garage");
-        MenuButton("Shop", main.transform, menu, "moveToShop", "Shop");
-        MenuButton("Me", main.transform, menu, "OnAchievementPressed", "Achievements");
-        MenuButton("Leaderboards", main.transform, menu, "OnLeaderBoardPressed", "Leaderboards");
-        Button offers = MenuButton("Offers", main.transform, menu, "offerPressed", "Offers");
-        Button kamcord = MenuButton("Kamcord", main.transform, menu, "KamCordPressed", null, null);
-        kamcord.gameObject.SetActive(false);
+        Button("Go", main.transform, menu, "startPressed", "Go");
+        Button("Garage", main.transform, menu, "moveToGarage", "Garage");
+        Button("Shop", main.transform, menu, "moveToShop", "Shop");
+        Button("Me", main.transform, menu, "OnAchievementPressed", "Achievements");
+        Button("Leaderboards", main.transform, menu, "OnLeaderBoardPressed", "Leaderboards");
+        Button offers = Button("Offers", main.transform, menu, "offerPressed", "Offers");
+        Button kamcord = Button("Kamcord", main.transform, menu, "KamCordPressed", null, null, false);
 
         Button sound = Button("Sound", c, null, null);
         SoundBtn soundBtn = Add<SoundBtn>(sound.gameObject, "mImage", sound.image, "SoundOnBtn", Sprite("SoundOn"), "SoundOffBtn", Sprite("SoundOff"));
         Listen(sound, soundBtn, "Clicked");
-        Button buyDynamite = MenuButton("BuyDynamite", c, menu, "BuyDynamite", "Dynamite");
+        Button buyDynamite = Button("BuyDynamite", c, menu, "BuyDynamite", "Dynamite");
         Label("Price", buyDynamite.transform, "50");
         GameObject dynamiteLabel = Ui("DynamiteCount", buyDynamite.transform);
         Add<PlayerValueLabel>(dynamiteLabel, "key", "Dynamite");
@@ -313,14 +304,14 @@ public static class HostScene
         // Each platform's groups (touch or TV keys) are in the scene; the other platform's stay hidden.
         bool tv = GamePlatform.HasKeyInput;
         GameObject garage = Ui("GarageMenuGroup", c, !tv);
-        Button garageBack = MenuButton("GarageBack", garage.transform, menu, "moveToDefault", "Back");
-        Button garageShop = MenuButton("GarageShop", garage.transform, menu, "moveToShop", "Shop");
+        Button garageBack = Button("GarageBack", garage.transform, menu, "moveToDefault", "Back");
+        Button garageShop = Button("GarageShop", garage.transform, menu, "moveToShop", "Shop");
         Button buyStart = BuyOrGo("BuyOrGo", garage.transform, menu);
 
         GameObject atvGarage = Ui("ATVGarageMenuGroup", c, tv);
-        Button atvShop = MenuButton("GarageShopATV", atvGarage.transform, menu, "moveToShop", "Shop");
+        Button atvShop = Button("GarageShopATV", atvGarage.transform, menu, "moveToShop", "Shop");
         Button buyStartAtv = BuyOrGo("BuyOrGoATV", atvGarage.transform, menu);
-        Button buyDynamiteAtv = MenuButton("BuyDynamiteATV", atvGarage.transform, menu, "BuyDynamite", "Dynamite");
+        Button buyDynamiteAtv = Button("BuyDynamiteATV", atvGarage.transform, menu, "BuyDynamite", "Dynamite");
 
         // The garage's space buttons are made from this template by CarParkElementsManager.
         GameObject garageItems = Ui("GarageMenuItemsGroup", c);
@@ -333,14 +324,14 @@ public static class HostScene
             "Checked", Sprite("Checked"), "Unchecked", Sprite("Unchecked"));
 
         GameObject shop = Ui("ShopMenuGroup", c, !tv);
-        Button shopBack = MenuButton("ShopBack", shop.transform, menu, "moveToGarage", "Back");
-        Button shopOffers = MenuButton("ShopOffers", shop.transform, menu, "offerPressed", "Offers");
+        Button shopBack = Button("ShopBack", shop.transform, menu, "moveToGarage", "Back");
+        Button shopOffers = Button("ShopOffers", shop.transform, menu, "offerPressed", "Offers");
         Button restore = Button("Restore", shop.transform, null, null, "Restore");
         RestoreButton restoreButton = Add<RestoreButton>(restore.gameObject, "BackButton", shopBack.transform, "OffersButton", shopOffers.transform,
             "MyRectT", restore.transform);
         Listen(restore, restoreButton, "Pressed");
         GameObject atvShopGroup = Ui("ATVShopMenuGroup", c, tv);
-        MenuButton("ShopBackATV", atvShopGroup.transform, menu, "moveToGarage", "Back");
+        Button("ShopBackATV", atvShopGroup.transform, menu, "moveToGarage", "Back");
 
         // The shop's item buttons are made from this template by ShopElementsManager.
         GameObject shopItems = Ui("ShopMenuItemsGroup", c);

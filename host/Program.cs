@@ -1,6 +1,6 @@
 // The start: does the engine's part (scenes, frame loop, typed input) and prints what the screen shows.
-// Commands, one a line on stdin: frames N, click NAME, key NAME, hold NAME, release NAME, tap X Y,
-// swipe X Y DX DY, pause, resume, screen, quit; the end of input quits too.
+// Commands, one a line on stdin: frames N, click NAME, key NAME, hold NAME, release NAME, tap X Y (or
+// tap OBJECT), swipe X Y DX DY, pause, resume, screen, quit; the end of input quits too.
 using System;
 
 public static class Program

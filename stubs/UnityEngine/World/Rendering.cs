@@ -119,6 +119,9 @@ namespace UnityEngine
         public float time { get { return m_Time; } set { m_Time = value; } }
     }
 
+    // Unity's built-in halo light component, looked up by its type name ("Halo"); keeps its enabled state.
+    public sealed class Halo : Behaviour { }
+
     public sealed class Light : Behaviour { }
     public sealed class Terrain : Behaviour { }
 
