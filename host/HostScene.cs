@@ -194,7 +194,7 @@ public static class HostScene
         Add<SimpleAnimation>(tapToRace.gameObject, "Active", false);
         GameObject carUp = Obj("CarUp", menuWorld.transform, kSpawnPos + new Vector3(0f, 0f, 6f));
         Visual(carUp, "Arrow");
-        GameObject carDown = Obj("CarDown", menuWorld.transform, kSpawnPos + new Vector3(0f, 0f, -6f));
+        GameObject carDown = Obj("CarDown", menuWorld.transform, kSpawnPos + new Vector3(6f, 0f, 0f));
         Visual(carDown, "Arrow");
         GameObject tnt = Obj("TNTCrate", menuWorld.transform, new Vector3(-4f, 0f, -24f));
         Visual(tnt, "Crate");

@@ -212,14 +212,19 @@ namespace UnityEngine
             return r;
         }
 
+        // Objects made by a Start are started in the same pass, before the physics step reaches them.
         static void RunStarts()
         {
-            foreach (var c in s_Live.ToArray())
-                if (c.m_Live && !c.m_Started)
-                {
-                    c.m_Started = true;
-                    CallMessage(c, "Start");
-                }
+            for (bool again = true; again; )
+            {
+                again = false;
+                foreach (var c in s_Live.ToArray())
+                    if (c.m_Live && !c.m_Started)
+                    {
+                        c.m_Started = again = true;
+                        CallMessage(c, "Start");
+                    }
+            }
         }
 
         static void CallAll(string method, bool startedOnly)
