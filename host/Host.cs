@@ -29,6 +29,7 @@ public static class Host
         Engine.Reset();
         HostPrefabs.Current = null;
         msFrame = 0;
+        msLastTapFrame = -100;
         msExceptionsShown = 0;
         QuitRequested = false;
         HostScene.Register();
@@ -158,21 +159,30 @@ public static class Host
         return (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
     }
 
+    static int msTapCount;
+    static int msLastTapFrame = -100;
+    static Vector2 msLastTap;
+
     static Touch Finger(float x, float y, TouchPhase phase)
     {
         Touch t = new Touch();
         t.fingerId = 0;
         t.position = new Vector2(x, y);
         t.phase = phase;
-        t.tapCount = 1;
+        t.tapCount = msTapCount;
         return t;
     }
 
     /// <summary>
-    /// A touch down and up again a frame later.
+    /// A touch down and up again a frame later; a second tap at the same place within 0.3 s counts
+    /// as a double tap, as on a phone.
     /// </summary>
     static void Tap(float x, float y)
     {
+        bool again = msFrame - msLastTapFrame <= 18 && (new Vector2(x, y) - msLastTap).sqrMagnitude < 400f;
+        msTapCount = again ? msTapCount + 1 : 1;
+        msLastTapFrame = msFrame;
+        msLastTap = new Vector2(x, y);
         Engine.SetTouches(Finger(x, y, TouchPhase.Began));
         Frames(1);
         Engine.SetTouches(Finger(x, y, TouchPhase.Ended));
@@ -186,6 +196,7 @@ public static class Host
     /// </summary>
     static void Swipe(float x, float y, float dx, float dy)
     {
+        msTapCount = 1;
         Engine.SetTouches(Finger(x, y, TouchPhase.Began));
         Frames(1);
         for (int i = 1; i <= 3; i++)

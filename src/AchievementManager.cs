@@ -69,11 +69,12 @@ public static class AchievementManager
     }
 
     /// <summary>
-    /// A copy in unlock order, oldest first.
+    /// A copy in unlock order, oldest first; the cars' own achievements (their model names, kept
+    /// for SynchUp) are not listed.
     /// </summary>
     public static List<string> getEarned()
     {
-        return new List<string>(Earned);
+        return Earned.FindAll(msCoins.ContainsKey);
     }
 
     public static List<string> getNonHiddenAchievements()
@@ -159,7 +160,8 @@ public static class AchievementManager
     }
 
     /// <summary>
-    /// Earned achievements are ignored, so each is unlocked and paid once.
+    /// Earned achievements are ignored, so each is unlocked and paid once. A car's achievement
+    /// is not shown at game over.
     /// </summary>
     public static void UnlockAchievement(string name)
     {
@@ -169,7 +171,10 @@ public static class AchievementManager
         }
 
         Earned.Add(name);
-        unLocksThisRound.Add(name);
+        if (msCoins.ContainsKey(name))
+        {
+            unLocksThisRound.Add(name);
+        }
     }
 
     /// <summary>

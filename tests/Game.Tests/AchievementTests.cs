@@ -1,39 +1,112 @@
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 public class AchievementTests
 {
-    readonly ITestOutputHelper o;
-    public AchievementTests(ITestOutputHelper o) { this.o = o; }
-
-    [Fact]
-    public void Scratch()
+    /// <summary>
+    /// Drives the run with a lane change every step frames until the game over screen (or the
+    /// offer) shows.
+    /// </summary>
+    internal static PlayerCar DriveToGameOver(int step)
     {
-        int step = 90;
-        TestGame.Fresh();
-        TestGame.Run("click Go");
-        int f = 0;
-        while (f < 6000 && !(GameOverMenu.Instance.canvas.gameObject.activeSelf || TVPanel.instance.gameObject.activeSelf))
+        PlayerCar player = PlayerCar.active;
+        for (int f = 0; f < 6000 && !GameOverMenu.Instance.canvas.gameObject.activeSelf && !TVPanel.instance.gameObject.activeSelf; f += step)
         {
             TestGame.Run("frames " + step, (f / step) % 2 == 0 ? "key LeftArrow" : "key RightArrow");
-            f += step + 2;
         }
-        PlayerCar p = Object.FindObjectOfType<PlayerCar>();
-        o.WriteLine("collected " + p.coinsCollected + " earned " + p.coinsEarned + " vault " + PlayerVault.GetLong("Coins"));
-        o.WriteLine(TestGame.Run("frames 60"));
-        o.WriteLine(TestGame.Run("click GameOverBack", "frames 60"));
-        o.WriteLine("vault " + PlayerVault.GetLong("Coins") + " " + Application.loadedLevelName + " ex " + Engine.Exceptions.Count);
-        TestGame.Run("click Me", "frames 5");
-        o.WriteLine("active " + MainMenu.Instance.UIAchievements.activeSelf);
-        Engine.SetKey(KeyCode.Escape, true);
-        Host.Frames(1);
-        o.WriteLine("active " + MainMenu.Instance.UIAchievements.activeSelf + " handled " + GameScene.BackKeyHandled);
-        Engine.SetKey(KeyCode.Escape, false);
-        Host.Frames(1);
-        o.WriteLine("active " + MainMenu.Instance.UIAchievements.activeSelf + " handled " + GameScene.BackKeyHandled + " uis " + Object.FindObjectsOfType<AchievementUI>().Length);
-        Host.Frames(1);
-        o.WriteLine("active " + MainMenu.Instance.UIAchievements.activeSelf + " handled " + GameScene.BackKeyHandled);
-        o.WriteLine(string.Join("\n", Engine.Exceptions));
+        return player;
+    }
+
+    static long Paid(IEnumerable<string> names)
+    {
+        return names.Sum(n => (long)AchievementManager.giveCoins(n));
+    }
+
+    [Fact]
+    public void CrashRunUnlocksSmashUpPaysItOnceAndKeepsIt()
+    {
+        TestGame.Fresh();
+        // Past the first run (the tutorial), so the crashes come sooner.
+        PlayerVault.SetLong("GamesPlayed", 1);
+        PlayerVault.SetLong("GameTime", 60);
+        PlayerVault.Save(true);
+        TestGame.Restart();
+        TestGame.Run("click Go");
+        PlayerCar player = DriveToGameOver(70);
+        string screen = TestGame.Run("frames 60");
+        Assert.Contains("Smash Up 1", screen);
+        Assert.Contains("Game Over", screen);
+        List<string> earned = AchievementManager.getEarned();
+        Assert.Contains("SmashUp1", earned);
+        long coins = (long)player.coinsCollected + Paid(earned);
+        Assert.Equal(coins, PlayerVault.GetLong("Coins"));
+
+        Assert.Contains("Coins\n" + coins.ToString("#,0"), TestGame.Run("click GameOverBack", "frames 60"));
+        TestGame.Restart();
+        Assert.Equal(earned, AchievementManager.getEarned());
+        Assert.Equal(coins, PlayerVault.GetLong("Coins"));
+
+        // Unlocked again in a later round: neither queued nor paid.
+        AchievementManager.UnlockAchievement("SmashUp1");
+        Assert.Equal(0, AchievementManager.processCoins());
+        TestGame.NoExceptions();
+    }
+
+    [Fact]
+    public void AchievementsScreenListsEarnedThenProgressThenHintsAndBackCloses()
+    {
+        TestGame.Fresh();
+        AchievementManager.UnlockAchievement("SmashUp1");
+        AchievementManager.SafeToVault();
+        PlayerVault.SetLong("AchProgress.Vandal1", 20);
+        PlayerVault.Save(true);
+        TestGame.Restart();
+
+        string screen = TestGame.Run("click Me", "frames 5");
+        string[] lines = screen.Split('\n');
+        int first = System.Array.IndexOf(lines, "Leaderboards") + 1;
+        Assert.Equal("Smash Up 1", lines[first]);
+        Assert.Equal("Crash into 5 cars in one run.", lines[first + 1]);
+        Assert.Contains("Vandal 1\nCause $ 1,000,000 of damage in total.\n100\n20 %", screen);
+        Assert.Contains("Hidden Achievement\nUnlock the Tank to find this one.", screen);
+        Assert.True(MainMenu.Instance.UIAchievements.activeSelf);
+
+        TestGame.Run("key Escape");
+        Assert.False(MainMenu.Instance.UIAchievements.activeSelf);
+        Assert.Contains("Tap to race", TestGame.Run("frames 5"));
+        TestGame.NoExceptions();
+    }
+
+    [Fact]
+    public void TiersProgressAndHiddenAchievements()
+    {
+        TestGame.Fresh();
+        string key, title;
+        AchievementManager.getTitle("CrashMaster3", out key, out title);
+        Assert.Equal("CrashMaster", key);
+        Assert.Equal("Crash Master 3", title);
+        AchievementManager.getTitle("TNT", out key, out title);
+        Assert.Equal("TNT", title);
+
+        // Progress only grows; reaching the target unlocks.
+        AchievementManager.ProgressAchievement("IceCream1", 0.4f);
+        AchievementManager.ProgressAchievement("IceCream1", 0.2f);
+        Assert.Equal(40, PlayerVault.GetLong("AchProgress.IceCream1"));
+        AchievementManager.ProgressAchievement("IceCream1", 1f);
+        Assert.Contains("IceCream1", AchievementManager.getEarned());
+
+        // A hidden one leaves the hidden list when earned; the cars' own achievements are kept but
+        // neither listed nor shown at game over.
+        Assert.Contains("TNT", AchievementManager.getHiddenAchievements());
+        Assert.DoesNotContain("TNT", AchievementManager.getNonHiddenAchievements());
+        AchievementManager.UnlockAchievement("TNT");
+        Assert.DoesNotContain("TNT", AchievementManager.getHiddenAchievements());
+        GameScene.UnlockCarAchievement("Coupe");
+        Assert.Equal(new[] { "IceCream1", "TNT" }, AchievementManager.unLocksThisRound);
+        Assert.Equal(new[] { "IceCream1", "TNT" }, AchievementManager.getEarned());
+        Assert.Equal(350, AchievementManager.processCoins());
+        Assert.Equal(0, AchievementManager.processCoins());
     }
 }

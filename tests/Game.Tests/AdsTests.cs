@@ -1,48 +1,154 @@
 using UnityEngine;
 using UnityEngine.Analytics;
 using Xunit;
-using Xunit.Abstractions;
 
 public class AdsTests
 {
-    readonly ITestOutputHelper o;
-    public AdsTests(ITestOutputHelper o) { this.o = o; }
-
-    int Shown() { return Analytics.Events.FindAll(e => e == "ad.shown").Count; }
-
-    void ToGameOver()
+    static int Shown()
     {
-        int f = 0;
-        while (f < 6000 && !(GameOverMenu.Instance.canvas.gameObject.activeSelf || TVPanel.instance.gameObject.activeSelf))
-        {
-            TestGame.Run("frames 40", (f / 40) % 2 == 0 ? "key LeftArrow" : "key RightArrow");
-            f += 42;
-        }
-        o.WriteLine("over at " + f + " t " + Time.realtimeSinceStartup + " shown " + Shown() + " vault coins " + PlayerVault.GetLong("Coins") + " games " + PlayerVault.GetLong("GamesPlayed") + " tv " + TVPanel.instance.gameObject.activeSelf);
+        return Analytics.Events.FindAll(e => e == "ad.shown").Count;
+    }
+
+    /// <summary>
+    /// A new process starts with no ad denied; TestGame.Restart leaves a denial from an earlier
+    /// test's test drive in place.
+    /// </summary>
+    static void NoAdDenied()
+    {
+        typeof(AdsManager).GetField("msNextAdDenied", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+    }
+
+    static PlayerCar Drive(string start = "click Go")
+    {
+        TestGame.Run(start);
+        return AchievementTests.DriveToGameOver(40);
     }
 
     [Fact]
-    public void Scratch()
+    public void BackFromGameOverShowsAnInterstitialNotAgainWithin30Seconds()
     {
         TestGame.Fresh();
+        // Past the tutorial, with no reward offered at game over.
+        PlayerVault.SetLong("GamesPlayed", 1);
+        PlayerVault.SetLong("GameTime", 60);
+        PlayerVault.SetLong("PostGameOfferGame", 10);
+        PlayerVault.Save(true);
+        TestGame.Restart();
+        NoAdDenied();
+        int shown = Shown();
+        Drive();
+        Assert.Contains("Tap to race", TestGame.Run("frames 30", "click GameOverBack", "frames 30"));
+        Assert.Equal(shown + 1, Shown());
+        float last = Time.realtimeSinceStartup;
+
+        Drive();
+        TestGame.Run("frames 30", "click GameOverBack", "frames 30");
+        Assert.True(Time.realtimeSinceStartup - last < 30f);
+        Assert.Equal(shown + 1, Shown());
+        TestGame.NoExceptions();
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void PostGameOfferGrantsCoinsWhenWatchedAndCreditsTheRunOnce(bool watch)
+    {
+        TestGame.Fresh();
+        // The second game is offered a reward; this run collects 12 coins.
+        PlayerVault.SetLong("GamesPlayed", 1);
+        PlayerVault.SetLong("GameTime", 60);
+        PlayerVault.Save(true);
+        TestGame.Restart();
         TestGame.Run("click Go");
-        ToGameOver();
-        o.WriteLine(TestGame.Run("frames 30", "click GameOverBack", "frames 30"));
-        o.WriteLine("shown " + Shown() + " vault coins " + PlayerVault.GetLong("Coins"));
-        TestGame.Run("click Go");
-        ToGameOver();
-        o.WriteLine(TestGame.Run("frames 30"));
-        if (TVPanel.instance.gameObject.activeSelf) o.WriteLine(TestGame.Run("click WatchVideo", "frames 30"));
-        o.WriteLine("vault coins " + PlayerVault.GetLong("Coins") + " dyn " + PlayerVault.GetLong("Dynamite"));
-        o.WriteLine(TestGame.Run("frames 120", "key Escape", "frames 60"));
-        o.WriteLine(TestGame.Run("click Play", "frames 30"));
-        o.WriteLine("shown " + Shown() + " td " + PlayerVault.GetString("TestDrive"));
-        ToGameOver();
-        o.WriteLine(TestGame.Run("frames 30"));
-        o.WriteLine(TestGame.Run("click Play", "frames 30"));
-        if (GameObject.Find("TestDriveWatch") != null) o.WriteLine(TestGame.Run("click TestDriveWatch", "frames 60"));
-        o.WriteLine("shown " + Shown() + " td " + PlayerVault.GetString("TestDrive") + " has " + MainMenu.hasTestDrive);
-        o.WriteLine(TestGame.Run("frames 60"));
-        o.WriteLine(string.Join("\n", Engine.Exceptions));
+        for (int i = 0; i < 12; i++)
+        {
+            Object.Instantiate(HostPrefabs.Current.Coin).OnTriggerEnter(PlayerCar.active.GetComponent<Collider>());
+        }
+
+        PlayerCar player = Drive("frames 1");
+        long run = (long)player.coinsCollected;
+        Assert.Equal(12, run);
+        Assert.Contains(run + " Coins", TestGame.Run("frames 30"));
+        string screen = TestGame.Run(watch ? "click WatchVideo" : "click NoThanks", "frames 60");
+        Assert.Contains("Game Over", screen);
+        Assert.Equal(watch, screen.Contains("Reward\n" + run));
+
+        TestGame.Run("frames 120", watch ? "click TapToContinue" : "screen", "frames 60", "click GameOverBack", "frames 30");
+        Assert.Equal(watch ? 2 * run : run, PlayerVault.GetLong("Coins"));
+        TestGame.NoExceptions();
+    }
+
+    [Fact]
+    public void TestDriveWonByVideoIsOneRunInThatCarWithNoAdBefore()
+    {
+        TestGame.Fresh();
+        // The pre-game offer is due after this run; the post-game one is not.
+        PlayerVault.SetLong("GamesPlayed", 2);
+        PlayerVault.SetLong("GameTime", 60);
+        PlayerVault.SetLong("PostGameOfferGame", 3);
+        PlayerVault.Save(true);
+        TestGame.Restart();
+        NoAdDenied();
+
+        Drive();
+        string screen = TestGame.Run("frames 30", "click Play", "frames 5");
+        string car = PlayerVault.GetString("TestDrive");
+        Assert.Null(car);
+        Assert.Contains("Test drive", screen);
+        int shown = Shown();
+        screen = TestGame.Run("click TestDriveWatch", "frames 30");
+        car = PlayerVault.GetString("TestDrive");
+        Assert.Contains(car, PlayerCar.ksTestableCars);
+        Assert.Contains("You have won a test drive!", screen);
+        Assert.NotNull(GameObject.Find("TestDriveCrate(Clone)"));
+        Assert.Equal(shown, Shown());
+
+        TestGame.Run("click OK", "click Go", "frames 60");
+        Assert.Equal(car, PlayerCar.active.modelName);
+        Drive("frames 1");
+        TestGame.Run("frames 30", "click GameOverBack", "frames 30");
+        Assert.Equal("Sedan", PlayerCar.active.modelName);
+        TestGame.NoExceptions();
+    }
+
+    [Fact]
+    public void ChoosingAnotherCarWarnsThatTheTestDriveIsLost()
+    {
+        TestGame.Fresh();
+        PlayerVault.SetString("TestDrive", "Coupe");
+        PlayerVault.Save(true);
+        TestGame.Restart();
+        Assert.Equal("Coupe", PlayerCar.active.modelName);
+        string screen = TestGame.Run("click Garage", "frames 240", "tap SpaceSedan", "frames 5");
+        Assert.Contains("If you choose another car, you will lose your test drive.", screen);
+        TestGame.Run("click Continue", "frames 5");
+        Assert.Null(PlayerVault.GetString("TestDrive"));
+        Assert.False(MainMenu.hasTestDrive);
+        TestGame.NoExceptions();
+    }
+
+    [Fact]
+    public void OffersComeEverySecondAndThirdGameAndPoorRunsGetDynamite()
+    {
+        TestGame.Fresh();
+        RewardConstants.RewardType type;
+        int amount;
+        Assert.False(RewardConstants.CheckForPostGameRewardOffer(40, out type, out amount));
+        Assert.Equal(RewardConstants.RewardType.Coins, type);
+        Assert.Equal(40, amount);
+        PlayerVault.SetLong("GamesPlayed", 1);
+        Assert.True(RewardConstants.CheckForPostGameRewardOffer(5, out type, out amount));
+        Assert.Equal(RewardConstants.RewardType.Dynamite, type);
+        Assert.Equal(3, amount);
+        RewardConstants.PostGameRewardOfferShown();
+        Assert.False(RewardConstants.CheckForPostGameRewardOffer(5, out type, out amount));
+
+        PlayerVault.SetLong("GamesPlayed", 3);
+        Assert.True(RewardConstants.CheckForPreGameRewardOffer());
+        PlayerVault.SetString("TestDrive", "Coupe");
+        Assert.False(RewardConstants.CheckForPreGameRewardOffer());
+        PlayerVault.DeleteKey("TestDrive");
+        RewardConstants.PreGameRewardOfferShown();
+        Assert.False(RewardConstants.CheckForPreGameRewardOffer());
     }
 }

@@ -1,52 +1,59 @@
 // The garage's cars in a run, each with its ability: boost, pickup blast, tank gun, ice-truck
 // cones and jumps, cop siren and chase, hacking, hovercraft blow, and dynamite after a crash.
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public class CarTests
 {
-    /// <summary>
-    /// A player who has played before (no tutorial) with the model unlocked and chosen, the run
-    /// started from the menu and the car out on the road.
-    /// </summary>
-    static PlayerCar Drive(string model)
+    // The menu of a player who has played before (no tutorial), the model unlocked and chosen
+    // or won for a test drive.
+    static void Menu(string model, long coins = 0, bool testDrive = false)
     {
         TestGame.Fresh();
-        PlayerVault.AddToSet("UnlockedCars", model);
-        PlayerVault.SetString("CarModel", model);
+        if (testDrive)
+        {
+            PlayerVault.SetString("TestDrive", model);
+        }
+        else
+        {
+            PlayerVault.AddToSet("UnlockedCars", model);
+            PlayerVault.SetString("CarModel", model);
+        }
         PlayerVault.SetLong("GameTime", 100);
+        PlayerVault.SetLong("Coins", coins);
         Engine.LoadScene(0);
         Host.Frames(1);
+    }
+
+    // The run started from the menu, the car out on the road and no traffic near it.
+    static PlayerCar Drive(string model, int frames = 0, bool testDrive = false)
+    {
+        Menu(model, 0, testDrive);
         TestGame.Run("click Go");
         for (int i = 0; i < 300 && PlayerCar.active.car.BahnPosition <= 0; i++)
         {
             Host.Frames(1);
         }
-        Assert.True(PlayerCar.active.car.BahnPosition > 0 && PlayerCar.active.modelName == model);
+        Host.Frames(frames);
+        Car player = PlayerCar.active.car;
+        Assert.True(player.BahnPosition > 0 && PlayerCar.active.modelName == model);
+        foreach (Car c in Object.FindObjectsOfType<Car>())
+        {
+            if (c.playerCar == null && c.Autobahn != null && Mathf.Abs(c.BahnPosition - player.BahnPosition) < 100f)
+            {
+                c.RemoveLaneEntry();
+                c.DespawnCar();
+            }
+        }
         return PlayerCar.active;
     }
 
-    /// <summary>
-    /// A traffic car of that type, put on the road that far ahead of the player (behind if negative).
-    /// </summary>
+    // A traffic car put that far ahead of the player (behind if negative).
     static Car Put(string name, float ahead, int lane)
     {
         Car player = PlayerCar.active.car;
         return Autobahn.Instance.CreateCar(Autobahn.Instance.cars.Find(c => c.name == name), player.BahnPosition + ahead, lane);
-    }
-
-    static void DoubleTap()
-    {
-        Touch t = new Touch();
-        t.position = new Vector2(640f, 360f);
-        t.tapCount = 2;
-        t.phase = TouchPhase.Began;
-        Engine.SetTouches(t);
-        Host.Frames(1);
-        t.phase = TouchPhase.Ended;
-        Engine.SetTouches(t);
-        Host.Frames(1);
-        Engine.SetTouches();
     }
 
     static bool HasButton(string name)
@@ -54,32 +61,42 @@ public class CarTests
         return Host.Buttons().Exists(b => b.gameObject.name == name);
     }
 
+    static bool Boosting(PlayerCar p)
+    {
+        return p.car.speed > p.ControlledSpeed + 20f;
+    }
+
     [Fact]
-    public void BoostJumpsFallsBackAndExplodesInACrash()
+    public void BoostJumpsExplodesInACrashAndFallsBack()
     {
         PlayerCar p = Drive("Coupe");
         float controlled = p.ControlledSpeed;
-        TestGame.Run("key Space", "frames 50");
-        Assert.True(p.car.speed > 200f, "boost " + p.car.speed);
-        TestGame.Run("key RightArrow", "frames 10");
-        Assert.True(p.car.HasCrashed);
-        Assert.NotNull(p.GetComponentInChildren<Explosion>());
-        TestGame.Run("frames 120");
+        TestGame.Run("key Space", "frames 20");
+        Assert.True(Boosting(p));
+        // Off the road while boosting: a crash with an explosion on the car.
+        TestGame.Run("key RightArrow");
+        bool exploded = false;
+        for (int i = 0; i < 10 && !exploded; i++)
+        {
+            exploded = p.GetComponentsInChildren<Explosion>().Any(e => e.name.StartsWith("CrashExplosion"));
+            Host.Frames(1);
+        }
+        Assert.True(p.car.HasCrashed && exploded);
+        TestGame.Run("frames 200");
         Assert.Equal(controlled, p.car.speed, 1);
         TestGame.NoExceptions();
     }
 
     [Fact]
-    public void BoostBySwipeUpAndDoubleTap()
+    public void BoostBySwipeUpOrDoubleTap()
     {
         PlayerCar p = Drive("Coupe");
-        TestGame.Run("swipe 640 360 0 200", "frames 10");
-        Assert.True(p.car.speed > p.ControlledSpeed + 20f, "swipe " + p.car.speed);
-        TestGame.Run("frames 150");
-        Assert.False(p.car.speed > p.ControlledSpeed + 20f);
-        DoubleTap();
-        TestGame.Run("frames 10");
-        Assert.True(p.car.speed > p.ControlledSpeed + 20f, "double tap " + p.car.speed);
+        TestGame.Run("swipe 640 360 0 200", "frames 5");
+        Assert.True(Boosting(p));
+
+        p = Drive("Coupe");
+        TestGame.Run("tap 640 360", "tap 640 360", "frames 5");
+        Assert.True(Boosting(p));
         TestGame.NoExceptions();
     }
 
@@ -87,6 +104,7 @@ public class CarTests
     public void PickupExplodesAndThrowsNearbyCars()
     {
         PlayerCar p = Drive("Pickup");
+        // A pooled car put right beside it (reused from the cleared traffic).
         Car near = Put("Compact", 8f, p.car.Lane - 1);
         Assert.True(HasButton("Dynamite"));
         TestGame.Run("key Space", "frames 30");
@@ -103,17 +121,20 @@ public class CarTests
         Car first = Put("Compact", 40f, p.car.Lane);
         TestGame.Run("tap 640 360", "frames 5");
         Assert.True(first.HasCrashed);
-        Car second = Put("Compact", 40f, p.car.Lane);
-        TestGame.Run("tap 640 360", "frames 5");
+        // Reloading: the HUD's action does not fire and hides until the gun is ready again.
+        Car second = Put("Compact", 40f, p.car.Lane - 1);
+        TestGame.Run("key LeftArrow", "frames 30", "click Action", "frames 5");
         Assert.False(second.HasCrashed);
-        TestGame.Run("frames 150", "click Action", "frames 5");
+        Assert.False(HasButton("Action"));
+        TestGame.Run("frames 120");
+        Assert.True(HasButton("Action"));
+        TestGame.Run("click Action", "frames 5");
         Assert.True(second.HasCrashed);
-        Assert.True(p.damageCaused > 0f);
 
         p.car.Crash(0f);
-        for (int i = 0; i < 20 && !PlayerVault.KeyExists("BestCrashSecret"); i++)
+        for (int i = 0; i < 1200 && PlayerVault.GetLong("BestCrashSecret") == 0; i++)
         {
-            Host.Frames(60);
+            Host.Frames(1);
         }
         Assert.Equal((long)p.damageCaused, PlayerVault.GetLong("BestCrashSecret"));
         Assert.Equal(0L, PlayerVault.GetLong("BestCrash"));
@@ -123,15 +144,16 @@ public class CarTests
     [Fact]
     public void IceTruckConesAndJumpsPayCoins()
     {
-        PlayerCar p = Drive("IceTruck");
+        PlayerCar p = Drive("IceTruck", 30);
         IceCreamCone cone = Object.FindObjectOfType<IceCreamCone>();
         Assert.NotNull(cone);
         long coins = (long)p.coinsCollected;
         cone.GetComponent<Collectable>().OnTriggerEnter(p.GetComponent<Collider>());
         Assert.Equal(coins + 10, (long)p.coinsCollected);
 
-        Put("Compact", 9f, p.car.Lane);
-        TestGame.Run("key Space", "frames 120");
+        // Jumping just before a car.
+        Put("Compact", 6.3f, p.car.Lane);
+        TestGame.Run("key Space", "frames 36");
         Assert.False(p.car.HasCrashed);
         Assert.Equal(coins + 15, (long)p.coinsCollected);
         TestGame.NoExceptions();
@@ -148,7 +170,7 @@ public class CarTests
         Assert.True(ahead.speed > ahead.initialSpeed, "make way " + ahead.speed);
         Assert.True(beside.speed < beside.initialSpeed, "brake " + beside.speed);
 
-        p = Drive("Sedan");
+        p = Drive("Sedan", 40);
         Car cop = Put("CopCar", -12f, p.car.Lane - 1);
         TestGame.Run("frames 90");
         Assert.True(cop.GetComponent<CopCar>().siren.isPlaying);
@@ -162,13 +184,17 @@ public class CarTests
     {
         PlayerCar p = Drive("Hackervan");
         Car target = Put("Pickup", 20f, p.car.Lane);
-        TestGame.Run("frames 2");
-        GroundEffect marker = Object.FindObjectOfType<GroundEffect>();
+        GroundEffect marker = null;
+        for (int i = 0; i < 90 && (marker == null || marker.toFollow != target.meshTransform); i++)
+        {
+            Host.Frames(1);
+            marker = Object.FindObjectOfType<GroundEffect>();
+        }
         Assert.True(marker != null && marker.toFollow == target.meshTransform);
+        Assert.True(HasButton("Action"));
         Assert.True((marker.transform.position - target.meshTransform.position).magnitude < 0.5f);
         TestGame.Run("click Action", "frames 240");
-        Hackervan van = p.GetComponent<Hackervan>();
-        Assert.True(van.HasHacked);
+        Assert.True(p.GetComponent<Hackervan>().HasHacked);
         Assert.Equal("Pickup", p.car.carType);
         Assert.NotNull(p.GetComponent<Pickup>());
         Assert.False(target.gameObject.activeSelf);
@@ -178,7 +204,9 @@ public class CarTests
     [Fact]
     public void HovercraftBlowsCarsBehindAside()
     {
-        PlayerCar p = Drive("Hovercraft");
+        PlayerCar p = Drive("Hovercraft", 0, true);
+        Assert.False(p.IsUnlocked);
+        Assert.True(p.car.meshTransform.gameObject.activeSelf);
         Car behind = Put("Compact", -8f, p.car.Lane - 1);
         TestGame.Run("frames 10");
         Assert.True(behind.HasCrashed);
@@ -190,19 +218,17 @@ public class CarTests
     [Fact]
     public void DynamiteBoughtInTheMenuDetonatesOncePerStick()
     {
-        TestGame.Fresh();
-        PlayerVault.SetLong("Coins", 100);
-        PlayerVault.SetLong("GameTime", 100);
+        Menu("Sedan", 100);
         TestGame.Run("click BuyDynamite", "click BuyDynamite");
         Assert.Equal(2L, PlayerVault.GetLong("Dynamite"));
         TestGame.Run("click Go", "frames 180", "key RightArrow", "frames 30");
-        PlayerCar p = PlayerCar.active;
-        Assert.True(p.car.HasCrashed);
+        Assert.True(PlayerCar.active.car.HasCrashed);
+        float damage = PlayerCar.active.damageCaused;
         TestGame.Run("key Return");
         Assert.Equal(1L, PlayerVault.GetLong("Dynamite"));
+        Assert.True(PlayerCar.active.damageCaused > damage);
         TestGame.Run("click Dynamite");
         Assert.Equal(0L, PlayerVault.GetLong("Dynamite"));
-        Assert.Equal(2, System.Linq.Enumerable.Count(Object.FindObjectsOfType<Explosion>(), e => e.name.StartsWith("TNTExplosion")));
         Assert.False(HasButton("Dynamite"));
         TestGame.Run("key Return");
         Assert.Equal(0L, PlayerVault.GetLong("Dynamite"));

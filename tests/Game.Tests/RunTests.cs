@@ -1,5 +1,5 @@
-// A run: start, road and traffic, steering, coins, crashes, game over, pause, tutorial, cargo, water.
 using System;
+using PathologicalGames;
 using UnityEngine;
 using Xunit;
 
@@ -7,14 +7,11 @@ public class RunTests
 {
     static PlayerCar P { get { return PlayerCar.active; } }
 
-    // A fresh save; past the tutorial unless asked for it.
+    // A fresh save, past the tutorial unless asked for it.
     static void NewGame(bool tutorial = false, string car = null)
     {
         TestGame.Fresh();
-        if (!tutorial)
-        {
-            PlayerVault.SetLong("GameTime", 100);
-        }
+        PlayerVault.SetLong("GameTime", tutorial ? 0 : 100);
         if (car != null)
         {
             PlayerVault.AddToSet("UnlockedCars", car);
@@ -56,31 +53,36 @@ public class RunTests
         }
         TestGame.Run("click Go", "frames 700");
         Car car = P.car;
-        Assert.True(car.BahnPosition > 300f && car.Lane == 3 && !car.HasCrashed);
-        Assert.True(car.speed > car.initialSpeed);
+        Assert.True(car.BahnPosition > 300f && car.Lane == 3 && !car.HasCrashed && car.speed > car.initialSpeed);
         foreach (string label in new[] { "Damage", "Multiplier", "Coins", "Dynamite" })
         {
             Assert.Contains(label, Host.Texts());
         }
-        // Road parts and traffic lie around the car; those left behind went back to their pools.
+        // Road parts and traffic lie ahead; those left behind went back to their pools.
         foreach (string pool in new[] { "Bahn", "Vehicles" })
         {
-            int active = 0, idle = 0;
-            float ahead = float.MinValue;
-            foreach (Transform t in PathologicalGames.PoolManager.Pools[pool].transform)
+            int idle = 0;
+            float ahead = 0f;
+            foreach (Transform t in PoolManager.Pools[pool].transform)
             {
-                if (!t.gameObject.activeSelf)
-                {
-                    idle++;
-                    continue;
-                }
-                active++;
                 float z = t.position.z - car.transform.position.z;
-                Assert.True(z > -300f, pool + " " + t.name + " left behind at " + z);
-                ahead = Mathf.Max(ahead, z);
+                idle += t.gameObject.activeSelf ? 0 : 1;
+                ahead = t.gameObject.activeSelf ? Mathf.Max(ahead, z) : ahead;
+                Assert.True(!t.gameObject.activeSelf || z > -300f, pool);
             }
-            Assert.True(active > 0 && idle > 0 && ahead > 150f, pool + ": " + active + " " + idle + " " + ahead);
+            Assert.True(idle > 0 && ahead > 150f, pool);
         }
+        // Each part, straight or curved, runs on where the next begins; lanes map back to the road.
+        int curves = 0;
+        for (AutobahnPart p = Autobahn.Instance.GetPart(car.BahnPosition); p.Next != null; p = p.Next)
+        {
+            float end = p.Start + p.Length, side;
+            curves += p.curved ? 1 : 0;
+            Assert.True((p.GetCarPosition(end, -3) - p.Next.GetCarPosition(end, -3)).magnitude < 0.01f);
+            Assert.True(Mathf.Abs(p.GetBahnPosition(p.GetCarPosition(end - 5f, 2), out side) - end + 5f) < 0.01f);
+            Assert.True(Mathf.Abs(side - 2 * AutobahnPart.LaneWidth) < 0.01f);
+        }
+        Assert.True(curves > 0);
         TestGame.NoExceptions();
     }
 
@@ -108,7 +110,6 @@ public class RunTests
         NewGame(true);
         TestGame.Run("click Go");
         long last = 0;
-        // Each step is a coin's amount, and the HUD shows the sum.
         for (int i = 0; i < 900 && last < 3; i++)
         {
             Host.Frames(1);
@@ -117,7 +118,145 @@ public class RunTests
             last = coins;
         }
         Assert.Equal(3L, last);
-        Assert.Contains("3", Host.Texts());
+        Assert.Equal("3", PlayerHUD_uGUI.Instance.coinsLabel.text);
+        TestGame.NoExceptions();
+    }
+
+    [Fact]
+    public void DrivingIntoTrafficCrashesAndScoresTheChain()
+    {
+        NewGame();
+        TestGame.Run("click Go");
+        Assert.True(Until(() => P.car.HasCrashed, 900));
+        float first = P.damageCaused;
+        Assert.True(first > 0f && P.DamageMultiplicator > 1f);
+        Host.Frames(300);
+        CrashCamController cam = CrashCamController.Instance;
+        Assert.True(cam.crashStarted && cam.target != null);
+        // More hits on the wrecks add damage; the HUD and the hit list show it.
+        Assert.True(P.damageCaused > first);
+        Assert.Contains(string.Format("{0:#,0}", (long)P.damageCaused), Host.Texts());
+        Assert.Equal(1f, HitList.Instance.hitListPanelCanvasGroup.alpha);
+        Assert.True(HitList.Instance.rows[0].transform.childCount > 0);
+        TestGame.NoExceptions();
+    }
+
+    // Past the start, off the right edge, until the wreck rests; returns the coins gained.
+    static long CrashToGameOver()
+    {
+        TestGame.Run("frames 160", "key RightArrow");
+        Assert.True(Until(() => P.GameOver, 1500));
+        // The run's achievements show first, each until tapped.
+        GameOverCanvas canvas = GameOverMenu.Instance.canvas;
+        for (int i = 0; i < 600 && !canvas.contentPanel.gameObject.activeInHierarchy; i++)
+        {
+            Host.Run(Host.Buttons().Exists(b => b.name == "TapToContinue") ? "click TapToContinue" : "frames 1");
+        }
+        Host.Frames(30);
+        Assert.Contains("Game Over", Host.Texts());
+        Assert.Contains(string.Format("$ {0:#,0}", (long)P.damageCaused), Host.Texts());
+        // The run's coins with the achievements' rewards.
+        long coins = P.coinsCollected + P.coinsEarned;
+        Assert.Equal(coins.ToString(), canvas.CoinsEarned.text);
+        return coins;
+    }
+
+    [Fact]
+    public void GameOverShowsTheRunSavesItAndLeadsToTheNextRunOrTheMenu()
+    {
+        NewGame();
+        PlayerVault.SetLong("GamesPlayed", 4);
+        PlayerVault.SetLong("Coins", 10);
+        // No reward video offers in these two games.
+        PlayerVault.SetLong("PreGameOfferGame", 4);
+        PlayerVault.SetLong("PostGameOfferGame", 5);
+        TestGame.Run("click Go");
+        P.coinsCollected = 7;
+        long gained = CrashToGameOver();
+        long damage = (long)P.damageCaused;
+        TestGame.Run("click Play", "frames 120");
+        Assert.True(P.gameStarted && !P.GameOver);
+        gained += CrashToGameOver();
+        long best = Math.Max(damage, (long)P.damageCaused);
+        TestGame.Run("click GameOverBack", "frames 60");
+        Assert.Contains("Tap to race", Host.Texts());
+        Assert.False(P.gameStarted);
+        // Saved: a new start reads the two runs back.
+        TestGame.Restart();
+        Assert.Equal(best, PlayerVault.GetLong("BestCrash"));
+        Assert.True(PlayerVault.GetLong("Best") > 0);
+        Assert.Equal(6L, PlayerVault.GetLong("GamesPlayed"));
+        Assert.True(PlayerVault.GetLong("GameTime") > 100);
+        Assert.Equal(7L, PlayerVault.GetLong("CoinsCollected"));
+        Assert.Equal(10 + gained, PlayerVault.GetLong("Coins"));
+        TestGame.NoExceptions();
+    }
+
+    [Fact]
+    public void PauseStopsTimeAndResumeRestartAndBackWork()
+    {
+        NewGame();
+        TestGame.Run("click Go", "frames 160", "click Pause");
+        float pos = P.car.BahnPosition;
+        TestGame.Run("frames 60");
+        Assert.True(Time.timeScale == 0f && P.car.BahnPosition == pos);
+        Assert.Contains("Paused", Host.Texts());
+        TestGame.Run("click Resume", "frames 30");
+        Assert.DoesNotContain("Paused", Host.Texts());
+        Assert.True(P.car.BahnPosition > pos);
+        TestGame.Run("click Pause", "click Restart", "frames 60");
+        Assert.True(P.gameStarted && P.car.BahnPosition < pos);
+        TestGame.Run("click Pause", "click PauseBack", "frames 60");
+        Assert.False(P.gameStarted);
+        Assert.Contains("Tap to race", Host.Texts());
+        TestGame.NoExceptions();
+    }
+
+    [Fact]
+    public void TheFirstRunIsTheTutorial()
+    {
+        NewGame(true);
+        TestGame.Run("click Go");
+        // The first coins come on the start lane; no traffic on its side of the road.
+        Assert.True(Until(() => P.coinsCollected >= 3, 900));
+        Assert.True(Autobahn.Instance.tutorialMode && P.car.Lane == 3);
+        Assert.True(Traffic(1) == 0 && Traffic(-1) > 0);
+        Assert.True(Tooltip.Instance.switchLaneArrow.gameObject.activeSelf);
+        TestGame.Run("key LeftArrow", "frames 30", "key LeftArrow", "frames 30");
+        Assert.False(Autobahn.Instance.tutorialMode);
+        Assert.True(Until(() => Traffic(1) > 0, 600));
+        TestGame.NoExceptions();
+    }
+
+    [Fact]
+    public void APickupExplodesAndItsWreckSinksInTheWater()
+    {
+        NewGame(false, "Pickup");
+        TestGame.Run("click Go", "frames 160", "key Space", "frames 30");
+        Assert.True(P.car.HasCrashed && P.damageCaused > 0f);
+        // The blast threw the wreck up; put it down over the water beside the road.
+        Rigidbody wreck = P.GetComponent<Rigidbody>();
+        wreck.velocity = Vector3.zero;
+        wreck.transform.position = new Vector3(50f, 1f, wreck.position.z);
+        Host.Frames(150);
+        Assert.True(wreck.position.y < WaterController.waterLevel);
+        Assert.Equal(1, P.carsInWater);
+        TestGame.NoExceptions();
+    }
+
+    [Fact]
+    public void CargoOfACarHitHardExplodes()
+    {
+        NewGame();
+        TestGame.Run("click Go", "frames 160");
+        Car pickup = Autobahn.Instance.cars.Find(c => c.carType == "Pickup");
+        Autobahn.Instance.CreateCar(pickup, P.car.BahnPosition + 12f, 3).speed = 5f;
+        Assert.True(Until(() => P.car.HasCrashed, 60));
+        Host.Frames(5);
+        // The crate came from the CarLoad pool, exploded and went back to it.
+        Transform pool = PoolManager.Pools["CarLoad"].transform;
+        Assert.True(pool.childCount == 1 && !pool.GetChild(0).gameObject.activeSelf);
+        Assert.Contains(PoolManager.Pools["Shuriken"].GetComponentsInChildren<Transform>(), t => t.name.StartsWith("ExplosionFx"));
         TestGame.NoExceptions();
     }
 }

@@ -33,6 +33,9 @@ namespace UnityEngine
 
         public Rigidbody() { PhysicsWorld.Add(this); }
 
+        // A deactivated body leaves the physics scene: a pending kinematic move is dropped.
+        void OnDisable() { m_HasMovePos = m_HasMoveRot = false; }
+
         public float mass { get { return m_Mass; } set { m_Mass = Mathf.Max(value, 1E-07f); } }
         public float drag { get { return m_Drag; } set { m_Drag = value; } }
         public float angularDrag { get { return m_AngularDrag; } set { m_AngularDrag = value; } }
