@@ -98,7 +98,7 @@ public static class HostScene
         Add<TimeManager>(Root("TimeManager"));
         GameObject ads = Root("AdsManager");
         Add<AdsManager>(ads);
-        Add<ChartboostProvider>(ads);
+        Add<ChartboostAdUtils>(ads);
         Add<SocialManager>(Root("SocialManager"));
         Add<ConnectionManager>(Root("ConnectionManager"));
         GameObject fps = Root("FPS");
