@@ -290,6 +290,30 @@ public static class Host
         return v.z > 0f && v.x >= 0f && v.x <= 1f && v.y >= 0f && v.y <= 1f;
     }
 
+    /// <summary>
+    /// False when a CanvasGroup above lets raycasts through (blocksRaycasts off), as Unity's
+    /// raycaster then hits none of the graphics under it; a group that ignores its parents ends
+    /// the walk.
+    /// </summary>
+    static bool Hit(GameObject go)
+    {
+        for (Transform t = go.transform; t != null; t = t.parent)
+        {
+            foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
+            {
+                if (!g.blocksRaycasts)
+                {
+                    return false;
+                }
+                if (g.ignoreParentGroups)
+                {
+                    return true;
+                }
+            }
+        }
+        return true;
+    }
+
     static bool On(Behaviour b)
     {
         return b.enabled && b.gameObject.activeInHierarchy;
@@ -305,7 +329,7 @@ public static class Host
                 continue;
             }
             Button b = go.GetComponent<Button>();
-            if (b != null && b.IsActive() && b.IsInteractable() && Shown(go))
+            if (b != null && b.IsActive() && b.IsInteractable() && Shown(go) && Hit(go))
             {
                 list.Add(b);
             }

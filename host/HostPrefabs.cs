@@ -138,7 +138,7 @@ public class HostPrefabs
 
     // ---- road ----
 
-    Transform Part(string name, float length, float start, AutobahnPartInfo info = null)
+    Transform Part(string name, float length, float start)
     {
         GameObject go = Prefab(name);
         Visual(go, "Asphalt");
@@ -156,20 +156,46 @@ public class HostPrefabs
         return go.transform;
     }
 
+    /// <summary>
+    /// The centre strip's barrier along lane 0 of a closed part: static boxes (no body) 0.6 wide
+    /// and 1 high from z = from for length, as Car's crash rules expect it. Short boxes keep their
+    /// world bounds narrow where the road has turned; on the curve they follow its arc, which
+    /// starts at z = from and bends to -x, its model turned round.
+    /// </summary>
+    void Barrier(Transform part, float from, float length, int boxes, float curveDegree = 0f)
+    {
+        GameObject go = Obj("CenterBarrier", part);
+        for (int i = 0; i < boxes; i++)
+        {
+            float s = (i + 0.5f) * length / boxes;
+            Vector3 c = new Vector3(0f, 0.5f, from + s);
+            if (curveDegree != 0f)
+            {
+                float r = length * Mathf.Rad2Deg / curveDegree;
+                c = new Vector3((Mathf.Cos(s / r) - 1f) * r, 0.5f, from - Mathf.Sin(s / r) * r);
+            }
+            Box(go, c, new Vector3(0.6f, 1f, length / boxes));
+        }
+    }
+
     void BuildRoad()
     {
         PartBase = Part("RoadBase", 15f, -7.5f);
+        Barrier(PartBase, -7.5f, 15f, 6);
         PartOpen = Part("RoadOpen", 15f, -7.5f);
         PartOpenToBase = Part("RoadOpenToBase", 15f, -7.5f);
         PartBridge = Part("RoadBridge", 15f, -7.5f);
+        Barrier(PartBridge, -7.5f, 15f, 6);
         GameObject bridge = PartBridge.gameObject;
         Add<AutobahnPartInfo>(bridge, "bridge", true);
         Add<BridgePart>(bridge, "lastTransition", Obj("LastTransition", bridge.transform), "nextTransition", Obj("NextTransition", bridge.transform));
         PartCurve15 = Part("RoadCurve15", 80f, -40f);
         Add<AutobahnPartInfo>(PartCurve15.gameObject, "curved", true, "length", 74f, "posExtra", 6f, "rot", 180f, "curveDegree", 15f);
+        Barrier(PartCurve15, 40f, 74f, 30, 15f);
         PartParkingSpace = Part("RoadParkingSpace", 240f, -120f);
         // The stretched part starts at its origin and reaches far ahead.
         PartBaseStretched = Part("RoadBaseStretched", 2000f, 0f);
+        Barrier(PartBaseStretched, 0f, 2000f, 1);
     }
 
     // ---- collectables ----
@@ -284,30 +310,36 @@ public class HostPrefabs
             "chaseCrashEarnAmount", earn);
     }
 
+    /// <summary>
+    /// A truck as Car lays it on the road: its origin hangerLength / 2 (8 m) ahead of its road
+    /// position (its middle), facing -z, so its 18 m reach from 1 m ahead of the origin to 17 m
+    /// behind. The tractor (cab and load bed) holds the road position, where a hacker van takes
+    /// its place; the trailer hangs behind it, on the tractor's hinge.
+    /// </summary>
     Car Truck(string name, string actualType, float spawn)
     {
         CarInfo info = Info(name, actualType, 18f, 8000f, 10f, spawn);
         GameObject go = Prefab(name);
         go.tag = Tags.Car;
         GameObject mesh = Obj("Mesh", go.transform);
-        GameObject tractorMesh = Obj("TractorMesh", mesh.transform, new Vector3(0f, 0f, -6f));
+        GameObject tractorMesh = Obj("TractorMesh", mesh.transform, new Vector3(0f, 0f, 8f));
         Visual(tractorMesh, name);
-        GameObject trailerMesh = Obj("TrailerMesh", mesh.transform, new Vector3(0f, 0f, 3f));
+        GameObject trailerMesh = Obj("TrailerMesh", mesh.transform, new Vector3(0f, 0f, 14f));
         Visual(trailerMesh, name);
         GameObject shadow = Obj("Shadow", mesh.transform);
         GameObject text = Obj("DamageText", tractorMesh.transform, new Vector3(0f, 4f, 0f), false);
         Car car = Add<Car>(go, "carInfo", info, "meshTransform", mesh.transform, "shadow", shadow.transform,
             "text", Add<EasyFontTextMesh>(text));
 
-        GameObject tractor = Obj("Tractor", go.transform, new Vector3(0f, 0f, -6f));
+        GameObject tractor = Obj("Tractor", go.transform, new Vector3(0f, 0f, 8f));
         tractor.tag = Tags.Car;
-        GameObject trailer = Obj("Trailer", go.transform, new Vector3(0f, 0f, 3f));
+        GameObject trailer = Obj("Trailer", go.transform, new Vector3(0f, 0f, 14f));
         trailer.tag = Tags.Car;
-        Rigidbody tractorBody = Body(tractor, 3000f, true);
-        Rigidbody trailerBody = Body(trailer, 5000f, true);
-        Box(tractor, new Vector3(0f, 1.6f, 0f), new Vector3(2.5f, 3f, 6f));
-        Box(trailer, new Vector3(0f, 1.8f, 0f), new Vector3(2.5f, 3.4f, 12f));
-        Add<HingeJoint>(tractor, "connectedBody", trailerBody);
+        Rigidbody tractorBody = Body(tractor, 5000f, true);
+        Rigidbody trailerBody = Body(trailer, 3000f, true);
+        Box(tractor, new Vector3(0f, 1.6f, -3.25f), new Vector3(2.5f, 3f, 11.5f));
+        Box(trailer, new Vector3(0f, 1.8f, 0f), new Vector3(2.5f, 3.4f, 6f));
+        Add<HingeJoint>(tractor, "connectedBody", trailerBody, "anchor", new Vector3(0f, 1f, 2.75f), "axis", Vector3.up);
         Add<CarBodyDelegate>(tractor, "Delegate", car);
         Add<CarBodyDelegate>(trailer, "Delegate", car);
         Add<Truck>(go, "tractor", tractorBody, "trailer", trailerBody, "tractorMesh", tractorMesh.transform,

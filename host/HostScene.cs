@@ -201,7 +201,7 @@ public static class HostScene
         Checkbox buyDynamite = Add<Checkbox>(tnt, "objectUnchecked", Obj("Up", tnt.transform), "objectChecked", Obj("Down", tnt.transform, default(Vector3), false));
         EasyFontTextMesh buyLabel = WorldText("BuyDynamiteLabel", tnt.transform, new Vector3(0f, 2f, 0f), "50");
 
-        // The car park: a space with a checkbox, the car's model, a padlock and a price per car.
+        // The car park: a space with a checkbox and the car's model per car.
         GameObject carPark = Root("CarPark");
         for (int i = 0; i < P.PlayerCars.Count; i++)
         {
@@ -211,10 +211,7 @@ public static class HostScene
             Checkbox check = Add<Checkbox>(space, "objectUnchecked", Obj("Unchecked", space.transform), "objectChecked", Obj("Checked", space.transform, default(Vector3), false));
             GameObject mesh = Obj("Car", space.transform);
             Visual(mesh, car.modelName);
-            GameObject padlock = Obj("Lock", space.transform, new Vector3(0f, 2f, 0f));
-            Visual(padlock, "Lock");
-            TextMesh price = Add<TextMesh>(Obj("Price", space.transform, new Vector3(0f, 0.2f, -3f)));
-            Add<ParkingSpace>(space, "carPrefab", car, "checkbox", check, "carMesh", mesh, "lockObject", padlock, "priceLabel", price);
+            Add<ParkingSpace>(space, "carPrefab", car, "checkbox", check, "carMesh", mesh);
             TvMarker(space);
         }
         GameObject padLockRotating = Obj("PadLock", carPark.transform, new Vector3(-35f, 4f, -30f));

@@ -6,7 +6,6 @@ using UnityEngine;
 /// </summary>
 public class AutobahnLabel
 {
-    public string Text;
     public float Position;
     public bool Sticked;
     public float StickyTime;
@@ -24,7 +23,6 @@ public class AutobahnLabel
         if (part == null)
             return;
         mTextMesh = (TextMesh)Object.Instantiate(prefab, part.GetCarPosition(Position, 0f), part.GetCarRotation(Position));
-        mTextMesh.text = Text;
     }
 
     /// <summary>

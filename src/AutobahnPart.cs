@@ -149,7 +149,7 @@ public class AutobahnPart : IReusable
         }
         float r = Radius;
         float cx = x - r;
-        float angle = (float)System.Math.Atan2(z / r, -cx / r);
+        float angle = Mathf.Atan2(z / r, -cx / r);
         sideways = r - Mathf.Sign(r) * Mathf.Sqrt(cx * cx + z * z);
         return mStart + angle / Mathf.Deg2Rad / curveDegree * mLength;
     }

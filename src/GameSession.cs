@@ -5,16 +5,22 @@ public static class GameSession
 {
     private static bool? msFirstLaunchOrUpgrade;
 
-    // The cloud saved game, opened once signed in to Google Play; null while not signed in.
+    /// <summary>
+    /// The cloud saved game, opened once signed in to Google Play; null while not signed in.
+    /// </summary>
     public static ISavedGameMetadata SavedGameMetadata;
 
-    // Low-end devices skip effects and ads; the stand-in device is not one.
+    /// <summary>
+    /// Low-end devices skip effects and ads; the stand-in device is not one.
+    /// </summary>
     public static bool IsLegacyDevice()
     {
         return false;
     }
 
-    // True on the first launch of this build (the vault does not yet name its version).
+    /// <summary>
+    /// True on the first launch of this build (the vault does not yet name its version).
+    /// </summary>
     public static bool FirstLaunchOrUpgrade
     {
         get
@@ -29,7 +35,10 @@ public static class GameSession
         }
     }
 
-    // Writes the vault as it is now (e.g. cleared by GameResetScene) and reads it back from the save file.
+    /// <summary>
+    /// Writes the vault as it is now (e.g. cleared by GameResetScene) and reads it back from the
+    /// save file.
+    /// </summary>
     public static void ReloadPlayerData()
     {
         PlayerVault.Save(true);

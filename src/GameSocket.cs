@@ -3,8 +3,10 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 
-// The game's own UDP client. Datagrams go to the game server named by the GAME_SERVER setting
-// ("ip:port", default 127.0.0.1:13888) in place of the address the caller names.
+/// <summary>
+/// The game's own UDP client. Datagrams go to the game server named by the GAME_SERVER setting
+/// ("ip:port", default 127.0.0.1:13888) in place of the address the caller names.
+/// </summary>
 public class GameSocket
 {
     private static readonly byte PING = 1;
@@ -20,7 +22,9 @@ public class GameSocket
         mSocket.Bind(new IPEndPoint(IPAddress.Any, 0));
     }
 
-    // Takes in the datagrams that have arrived; the echo of a ping gives the round-trip time.
+    /// <summary>
+    /// Takes in the datagrams that have arrived; the echo of a ping gives the round-trip time.
+    /// </summary>
     public void ClearQueues()
     {
         try
@@ -41,7 +45,9 @@ public class GameSocket
         }
     }
 
-    // Sends a ping carrying its send time; the server echoes it back.
+    /// <summary>
+    /// Sends a ping carrying its send time; the server echoes it back.
+    /// </summary>
     public void Ping(IPEndPoint address)
     {
         byte[] ping = new byte[9];
@@ -56,7 +62,9 @@ public class GameSocket
         }
     }
 
-    // The last measured round-trip time in ms, or -1 while no reply has come.
+    /// <summary>
+    /// The last measured round-trip time in ms, or -1 while no reply has come.
+    /// </summary>
     public int GetPingRTT(IPEndPoint address)
     {
         ClearQueues();

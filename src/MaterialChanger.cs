@@ -42,15 +42,11 @@ public class MaterialChanger : MonoBehaviour
     /// </summary>
     public void StepMaterial(int delta)
     {
-        if (materials.Count == 0)
-            return;
         SetMaterial(((mIndex + delta) % materials.Count + materials.Count) % materials.Count);
     }
 
     private void SetMaterial(int index)
     {
-        if (index < 0 || index >= materials.Count)
-            return;
         mIndex = index;
         foreach (Renderer r in renderers)
             r.sharedMaterial = materials[index];

@@ -23,18 +23,11 @@ public class PauseCanvas : MonoBehaviour
         }
     }
 
-    /// <summary>
-    /// Without a listener the canvas hides itself.
-    /// </summary>
     public void Close()
     {
         if (OnHidden != null)
         {
             OnHidden();
-        }
-        else
-        {
-            gameObject.SetActive(false);
         }
     }
 

@@ -1,5 +1,8 @@
 public static class Preloader
 {
-    // The game's scene (MainMenu and Autobahn): the first scene, index 0, that GameResetScene returns to.
+    /// <summary>
+    /// The game's scene (MainMenu and Autobahn): the first scene, index 0, that GameResetScene
+    /// returns to.
+    /// </summary>
     public static int LoadedScene = 0;
 }

@@ -11,11 +11,11 @@ public static class RewardConstants
     }
 
     // The test drive (pre-game) offer comes every third game, the post-game reward every second.
-    public const int PreGameOfferEvery = 3;
-    public const int PostGameOfferEvery = 2;
+    private const int ksPreGameOfferEvery = 3;
+    private const int ksPostGameOfferEvery = 2;
     // A run with at least this many coins is offered its coins again; a poorer one gets dynamite.
-    public const int MinCoinsForCoinReward = 10;
-    public const int DynamiteReward = 3;
+    private const int ksMinCoinsForCoinReward = 10;
+    private const int ksDynamiteReward = 3;
 
     /// <summary>
     /// Asked on the game over screen, after the run's coins (and its game) were counted; never
@@ -28,7 +28,7 @@ public static class RewardConstants
         {
             return false;
         }
-        return PlayerVault.GetLong("GamesPlayed") - PlayerVault.GetLong("PreGameOfferGame") >= PreGameOfferEvery;
+        return PlayerVault.GetLong("GamesPlayed") - PlayerVault.GetLong("PreGameOfferGame") >= ksPreGameOfferEvery;
     }
 
     public static void PreGameRewardOfferShown()
@@ -42,7 +42,7 @@ public static class RewardConstants
     /// </summary>
     public static bool CheckForPostGameRewardOffer(int coinsCollected, out RewardType type, out int amount)
     {
-        if (coinsCollected >= MinCoinsForCoinReward)
+        if (coinsCollected >= ksMinCoinsForCoinReward)
         {
             type = RewardType.Coins;
             amount = coinsCollected;
@@ -50,9 +50,9 @@ public static class RewardConstants
         else
         {
             type = RewardType.Dynamite;
-            amount = DynamiteReward;
+            amount = ksDynamiteReward;
         }
-        return PlayerVault.GetLong("GamesPlayed") + 1 - PlayerVault.GetLong("PostGameOfferGame") >= PostGameOfferEvery;
+        return PlayerVault.GetLong("GamesPlayed") + 1 - PlayerVault.GetLong("PostGameOfferGame") >= ksPostGameOfferEvery;
     }
 
     public static void PostGameRewardOfferShown()

@@ -22,11 +22,10 @@ namespace UnityEngine
         static double s_FixedAcc;
         static Transform s_PrefabHolder;
 
-        class InvokeEntry { public MonoBehaviour target; public string method; public float time, repeat; }
+        class InvokeEntry { public MonoBehaviour target; public string method; public float time; }
 
         public static readonly List<string> GuiLabels = new List<string>();
         public static readonly List<Exception> Exceptions = new List<Exception>(); // thrown by the game's callbacks (the first 1000)
-        public static readonly List<string> OpenedURLs = new List<string>();
         public static Action<float> PhysicsStep;
         public static Vector3 Acceleration;
         public static bool QuitRequested;
@@ -76,7 +75,6 @@ namespace UnityEngine
                     if (!go.m_Destroyed && (object)go.m_Transform.m_Parent == null && !go.m_DontDestroy) DestroyNow(go);
                 Application.s_Level = index;
                 Application.s_LevelName = s_Scenes[index].Key;
-                Time.s_LevelLoadTime = Time.s_Time;
                 s_Building = true;
                 Guard(s_Scenes[index].Value);
                 s_Building = false;
@@ -133,10 +131,9 @@ namespace UnityEngine
             }
             s_Objects.Clear(); s_Live.Clear(); s_Coroutines.Clear(); s_Invokes.Clear(); s_Destroys.Clear(); s_Scenes.Clear();
             s_PendingScene = -1; s_InFrame = s_Building = false; s_FixedAcc = 0; s_PrefabHolder = null;
-            GuiLabels.Clear(); Exceptions.Clear(); OpenedURLs.Clear();
+            GuiLabels.Clear(); Exceptions.Clear();
             Acceleration = Vector3.zero; QuitRequested = false;
             Application.s_Level = -1; Application.s_LevelName = "";
-            Screen.s_Width = 1280; Screen.s_Height = 720;
             Time.Reset();
             Input.Reset();
             Random.InitState(0);
@@ -144,7 +141,6 @@ namespace UnityEngine
             AudioListener.volume = 1f; AudioListener.pause = false; Physics.gravity = new Vector3(0f, -9.81f, 0f);
         }
 
-        public static void SetScreenSize(int width, int height) { Screen.s_Width = width; Screen.s_Height = height; }
         public static void SetKey(KeyCode key, bool held) { Input.SetKey(key, held); }
         public static void SetMouse(Vector3 pos, bool held) { Input.s_Mouse = pos; Input.SetKey(KeyCode.Mouse0, held); }
         public static void SetAxis(string name, float value) { Input.s_Axes[name] = value; }
@@ -351,7 +347,7 @@ namespace UnityEngine
             object y = c.m_Routine.Current;
             c.m_Frame = Time.frameCount;
             var e2 = y as IEnumerator;
-            if (e2 != null && !(y is CustomYieldInstruction))
+            if (e2 != null)
             {
                 y = StartCoroutine(c.m_Owner, e2);
                 if (y == null) { Step(c); return; }
@@ -371,7 +367,7 @@ namespace UnityEngine
                 if (p.m_Wait == c && !p.m_Done) Step(p);
         }
 
-        // phase 1: after Update (null, seconds, custom, WWW); 2: after a fixed step; 3: end of frame.
+        // phase 1: after Update (null, seconds, WWW); 2: after a fixed step; 3: end of frame.
         static void ResumeCoroutines(int phase)
         {
             foreach (var c in s_Coroutines.ToArray())
@@ -383,7 +379,6 @@ namespace UnityEngine
                 else if (w is WaitForEndOfFrame) go = phase == 3;
                 else if (phase != 1 || c.m_Frame >= Time.frameCount) go = false;
                 else if (w is WaitForSeconds) go = Time.s_Time >= c.m_Until;
-                else if (w is CustomYieldInstruction) go = !((CustomYieldInstruction)w).keepWaiting;
                 else if (w is Coroutine) go = false;
                 else go = true;
                 if (go) Step(c);
@@ -397,9 +392,9 @@ namespace UnityEngine
         }
 
         // ---- invokes ----
-        internal static void AddInvoke(MonoBehaviour target, string method, float time, float repeat)
+        internal static void AddInvoke(MonoBehaviour target, string method, float time)
         {
-            s_Invokes.Add(new InvokeEntry { target = target, method = method, time = Time.time + time, repeat = repeat });
+            s_Invokes.Add(new InvokeEntry { target = target, method = method, time = Time.time + time });
         }
         internal static void CancelInvoke(MonoBehaviour target, string method)
         {
@@ -415,8 +410,7 @@ namespace UnityEngine
             {
                 if (i.target.m_Destroyed) { s_Invokes.Remove(i); continue; }
                 if (i.time > Time.s_Time || !s_Invokes.Contains(i)) continue;
-                if (i.repeat > 0f) i.time += i.repeat;
-                else s_Invokes.Remove(i);
+                s_Invokes.Remove(i);
                 var m = FindMethod(i.target.GetType(), i.method, false);
                 if (m != null) Invoke(i.target, m, null);
                 else Debug.LogError("Trying to Invoke method: " + i.method + " couldn't be called.");

@@ -149,15 +149,12 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutines(this, c => c.m_Routine == routine); }
         public void StopCoroutine(Coroutine routine) { Engine.StopCoroutines(this, c => c == routine); }
         public void StopCoroutine(string methodName) { Engine.StopCoroutines(this, c => c.m_MethodName == methodName); }
-        public void StopAllCoroutines() { Engine.StopCoroutines(this, c => true); }
 
-        public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, -1f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.AddInvoke(this, methodName, time, repeatRate); }
+        public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time); }
         public void CancelInvoke() { Engine.CancelInvoke(this, null); }
         public void CancelInvoke(string methodName) { Engine.CancelInvoke(this, methodName); }
         public bool IsInvoking() { return Engine.IsInvoking(this, null); }
         public bool IsInvoking(string methodName) { return Engine.IsInvoking(this, methodName); }
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class ScriptableObject : Object { }
@@ -326,20 +323,6 @@ namespace UnityEngine
             foreach (var go in Engine.Objects)
                 if (go.m_Name == name && go.activeInHierarchy) return go;
             return null;
-        }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (var go in Engine.Objects)
-                if (go.m_Tag == tag && go.activeInHierarchy) return go;
-            return null;
-        }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var l = new List<GameObject>();
-            foreach (var go in Engine.Objects)
-                if (go.m_Tag == tag && go.activeInHierarchy) l.Add(go);
-            return l.ToArray();
         }
     }
 }

@@ -11,23 +11,20 @@ namespace UnityEngine
 {
     public class Time
     {
-        internal static float s_Delta = 1f / 60f, s_Time, s_Unscaled, s_Realtime, s_FixedTime, s_LevelLoadTime;
+        internal static float s_Delta = 1f / 60f, s_Time, s_Realtime, s_FixedTime;
         internal static bool s_InFixed;
         static float s_TimeScale = 1f, s_Fixed = 1f / 60f;
         internal static int s_FrameCount;
         public static float time { get { return s_InFixed ? s_FixedTime : s_Time; } }
         public static float deltaTime { get { return s_InFixed ? s_Fixed : s_Delta; } }
         public static float unscaledDeltaTime { get { return 1f / 60f; } }
-        public static float unscaledTime { get { return s_Unscaled; } }
-        public static float fixedTime { get { return s_FixedTime; } }
         public static float fixedDeltaTime { get { return s_Fixed; } set { s_Fixed = value; } }
         public static float realtimeSinceStartup { get { return s_Realtime; } }
-        public static float timeSinceLevelLoad { get { return time - s_LevelLoadTime; } }
         public static float timeScale { get { return s_TimeScale; } set { s_TimeScale = value < 0f ? 0f : value; } }
         public static int frameCount { get { return s_FrameCount; } }
         internal static void Reset()
         {
-            s_Time = s_Unscaled = s_Realtime = s_FixedTime = s_LevelLoadTime = 0f;
+            s_Time = s_Realtime = s_FixedTime = 0f;
             s_TimeScale = 1f; s_Fixed = s_Delta = 1f / 60f; s_FrameCount = 0; s_InFixed = false;
         }
         internal static void Advance()
@@ -35,7 +32,6 @@ namespace UnityEngine
             s_FrameCount++;
             s_Delta = 1f / 60f * s_TimeScale;
             s_Time += s_Delta;
-            s_Unscaled += 1f / 60f;
             s_Realtime += 1f / 60f;
         }
     }
@@ -44,8 +40,6 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 rawPosition { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
         public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
@@ -92,7 +86,6 @@ namespace UnityEngine
                 if (t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled) continue;
                 var s = t;
                 s.phase = TouchPhase.Stationary;
-                s.deltaPosition = Vector2.zero;
                 l.Add(s);
             }
             s_Touches = l.ToArray();
@@ -104,14 +97,10 @@ namespace UnityEngine
         public static bool GetKey(string name) { return GetKey(KeyFromName(name)); }
         public static bool GetKeyDown(string name) { return GetKeyDown(KeyFromName(name)); }
         public static bool GetKeyUp(string name) { return GetKeyUp(KeyFromName(name)); }
-        public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
-        public static bool anyKey { get { return s_Held.Count > 0; } }
-        public static bool anyKeyDown { get { return s_Down.Count > 0; } }
         public static Vector3 mousePosition { get { return s_Mouse; } }
         public static Vector3 acceleration { get { return Engine.Acceleration; } }
-        public static bool multiTouchEnabled { get; set; }
         public static bool touchSupported { get { return Environment.GetEnvironmentVariable("GAME_PLATFORM") != "tv"; } }
         public static int touchCount { get { return s_Touches.Length; } }
         public static Touch[] touches { get { return (Touch[])s_Touches.Clone(); } }
@@ -126,8 +115,6 @@ namespace UnityEngine
                 return (GetKey(KeyCode.UpArrow) || GetKey(KeyCode.W) ? 1f : 0f) - (GetKey(KeyCode.DownArrow) || GetKey(KeyCode.S) ? 1f : 0f);
             return 0f;
         }
-        public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
-        public static bool GetButton(string buttonName) { return GetAxis(buttonName) != 0f; }
 
         // Unity's key names: "a", "1", "up", "space", "return", "escape", "left shift", ...
         internal static KeyCode KeyFromName(string name)
@@ -184,11 +171,8 @@ namespace UnityEngine
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { return Get(key, 's') ?? defaultValue; }
         public static void SetInt(string key, int value) { Data[key] = "i:" + value; }
-        public static void SetFloat(string key, float value) { Data[key] = "f:" + value.ToString("R", System.Globalization.CultureInfo.InvariantCulture); }
         public static void SetString(string key, string value) { Data[key] = "s:" + value; }
-        public static bool HasKey(string key) { return Data.ContainsKey(key); }
         public static void DeleteKey(string key) { Data.Remove(key); }
-        public static void DeleteAll() { Data.Clear(); }
         public static void Save()
         {
             if (s_Data == null) return;
@@ -198,9 +182,8 @@ namespace UnityEngine
 
     public sealed class Screen
     {
-        internal static int s_Width = 1280, s_Height = 720;
-        public static int width { get { return s_Width; } }
-        public static int height { get { return s_Height; } }
+        public static int width { get { return 1280; } }
+        public static int height { get { return 720; } }
         public static int sleepTimeout { get; set; }
     }
 
@@ -216,8 +199,6 @@ namespace UnityEngine
         internal static string s_LevelName = "";
         public static bool isEditor { get { return false; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
-        public static int targetFrameRate { get; set; }
         public static string persistentDataPath
         {
             get
@@ -233,7 +214,6 @@ namespace UnityEngine
         public static void LoadLevel(int index) { Engine.LoadScene(index); }
         public static void LoadLevel(string name) { Engine.LoadScene(name); }
         public static void Quit() { Engine.QuitRequested = true; }
-        public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); Engine.OpenedURLs.Add(url); }
     }
 
     public sealed class QualitySettings : Object
@@ -249,10 +229,8 @@ namespace UnityEngine
     public sealed class RenderSettings : Object
     {
         public static bool fog { get; set; }
-        public static Color fogColor { get; set; }
         public static float fogStartDistance { get; set; }
         public static float fogEndDistance { get; set; }
-        public static Color ambientLight { get; set; }
     }
 
     public class TextAsset : Object
@@ -287,7 +265,6 @@ namespace UnityEngine
             if (type == typeof(GameObject)) return null;
             return Placeholder(type, Path.GetFileName(path));
         }
-        public static T[] LoadAll<T>(string path) where T : Object { var o = Load<T>(path); return o != null ? new[] { o } : new T[0]; }
         public static void UnloadAsset(Object assetToUnload) { }
 
         // A blank object of an art type (its field initialisers run when it has a parameterless constructor).
@@ -312,18 +289,12 @@ namespace UnityEngine
         static void Write(string kind, object message) { if (s_Verbose) Console.Error.WriteLine(kind + message); }
         public static void Log(object message) { Write("", message); }
         public static void Log(object message, Object context) { Write("", message); }
-        public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args)); }
-        public static void LogWarning(object message) { Write("Warning: ", message); }
-        public static void LogWarning(object message, Object context) { Write("Warning: ", message); }
         public static void LogError(object message) { Write("Error: ", message); }
         public static void LogError(object message, Object context) { Write("Error: ", message); }
-        public static void LogErrorFormat(string format, params object[] args) { Write("Error: ", string.Format(format, args)); }
         public static void LogException(Exception exception) { Write("Exception: ", exception); }
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
     }
 
     public class YieldInstruction { }
@@ -332,21 +303,8 @@ namespace UnityEngine
         internal float m_Seconds;
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float m_Until;
-        public WaitForSecondsRealtime(float time) { m_Until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting { get { return Time.realtimeSinceStartup < m_Until; } }
-    }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
     public sealed class WaitForFixedUpdate : YieldInstruction { }
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current { get { return null; } }
-        public bool MoveNext() { return keepWaiting; }
-        public void Reset() { }
-    }
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour m_Owner;
@@ -360,18 +318,16 @@ namespace UnityEngine
     }
 
     // No network here: every request completes at once with an error.
-    public sealed class WWW : IDisposable
+    public sealed class WWW
     {
         readonly string m_Url;
         public WWW(string url) { m_Url = url; }
         public string url { get { return m_Url; } }
-        public bool isDone { get { return true; } }
         public float progress { get { return 1f; } }
         public string error { get { return "Cannot connect to destination host"; } }
         public string text { get { return ""; } }
         public byte[] bytes { get { return new byte[0]; } }
         public Texture2D texture { get { return (Texture2D)Resources.Placeholder(typeof(Texture2D), "WWW"); } }
-        public void Dispose() { }
     }
 
 

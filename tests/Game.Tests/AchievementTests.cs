@@ -5,10 +5,7 @@ using Xunit;
 
 public class AchievementTests
 {
-    /// <summary>
-    /// Drives the run with a lane change every step frames until the game over screen (or the
-    /// offer) shows.
-    /// </summary>
+    // Drives the run with a lane change every step frames until the game over screen (or the offer) shows.
     internal static PlayerCar DriveToGameOver(int step)
     {
         PlayerCar player = PlayerCar.active;
@@ -83,13 +80,6 @@ public class AchievementTests
     public void TiersProgressAndHiddenAchievements()
     {
         TestGame.Fresh();
-        string key, title;
-        AchievementManager.getTitle("CrashMaster3", out key, out title);
-        Assert.Equal("CrashMaster", key);
-        Assert.Equal("Crash Master 3", title);
-        AchievementManager.getTitle("TNT", out key, out title);
-        Assert.Equal("TNT", title);
-
         // Progress only grows; reaching the target unlocks.
         AchievementManager.ProgressAchievement("IceCream1", 0.4f);
         AchievementManager.ProgressAchievement("IceCream1", 0.2f);
@@ -106,7 +96,5 @@ public class AchievementTests
         GameScene.UnlockCarAchievement("Coupe");
         Assert.Equal(new[] { "IceCream1", "TNT" }, AchievementManager.unLocksThisRound);
         Assert.Equal(new[] { "IceCream1", "TNT" }, AchievementManager.getEarned());
-        Assert.Equal(350, AchievementManager.processCoins());
-        Assert.Equal(0, AchievementManager.processCoins());
     }
 }

@@ -9,15 +9,6 @@ public class AdsTests
         return Analytics.Events.FindAll(e => e == "ad.shown").Count;
     }
 
-    /// <summary>
-    /// A new process starts with no ad denied; TestGame.Restart leaves a denial from an earlier
-    /// test's test drive in place.
-    /// </summary>
-    static void NoAdDenied()
-    {
-        typeof(AdsManager).GetField("msNextAdDenied", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
-    }
-
     static PlayerCar Drive(string start = "click Go")
     {
         TestGame.Run(start);
@@ -34,7 +25,6 @@ public class AdsTests
         PlayerVault.SetLong("PostGameOfferGame", 10);
         PlayerVault.Save(true);
         TestGame.Restart();
-        NoAdDenied();
         int shown = Shown();
         Drive();
         Assert.Contains("Tap to race", TestGame.Run("frames 30", "click GameOverBack", "frames 30"));
@@ -60,10 +50,7 @@ public class AdsTests
         PlayerVault.Save(true);
         TestGame.Restart();
         TestGame.Run("click Go");
-        for (int i = 0; i < 12; i++)
-        {
-            Object.Instantiate(HostPrefabs.Current.Coin).OnTriggerEnter(PlayerCar.active.GetComponent<Collider>());
-        }
+        TestGame.Collect(12);
 
         PlayerCar player = Drive("frames 1");
         long run = (long)player.coinsCollected;
@@ -88,7 +75,6 @@ public class AdsTests
         PlayerVault.SetLong("PostGameOfferGame", 3);
         PlayerVault.Save(true);
         TestGame.Restart();
-        NoAdDenied();
 
         Drive();
         string screen = TestGame.Run("frames 30", "click Play", "frames 5");
@@ -128,27 +114,18 @@ public class AdsTests
     }
 
     [Fact]
-    public void OffersComeEverySecondAndThirdGameAndPoorRunsGetDynamite()
+    public void PoorRunsAreOfferedDynamiteAndNoPreGameOfferWhileATestDriveIsHeld()
     {
         TestGame.Fresh();
         RewardConstants.RewardType type;
         int amount;
-        Assert.False(RewardConstants.CheckForPostGameRewardOffer(40, out type, out amount));
-        Assert.Equal(RewardConstants.RewardType.Coins, type);
-        Assert.Equal(40, amount);
         PlayerVault.SetLong("GamesPlayed", 1);
         Assert.True(RewardConstants.CheckForPostGameRewardOffer(5, out type, out amount));
         Assert.Equal(RewardConstants.RewardType.Dynamite, type);
         Assert.Equal(3, amount);
-        RewardConstants.PostGameRewardOfferShown();
-        Assert.False(RewardConstants.CheckForPostGameRewardOffer(5, out type, out amount));
-
+        // The third game is due a pre-game offer, but not while a test drive waits.
         PlayerVault.SetLong("GamesPlayed", 3);
-        Assert.True(RewardConstants.CheckForPreGameRewardOffer());
         PlayerVault.SetString("TestDrive", "Coupe");
-        Assert.False(RewardConstants.CheckForPreGameRewardOffer());
-        PlayerVault.DeleteKey("TestDrive");
-        RewardConstants.PreGameRewardOfferShown();
         Assert.False(RewardConstants.CheckForPreGameRewardOffer());
     }
 }

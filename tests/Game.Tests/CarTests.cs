@@ -1,6 +1,8 @@
 // The garage's cars in a run, each with its ability: boost, pickup blast, tank gun, ice-truck
-// cones and jumps, cop siren and chase, hacking, hovercraft blow, and dynamite after a crash.
+// cones and jumps, cop siren and chase, hacking, hovercraft blow, and dynamite after a crash; crates
+// and trucks on the road.
 using System.Linq;
+using PathologicalGames;
 using UnityEngine;
 using Xunit;
 
@@ -8,7 +10,7 @@ public class CarTests
 {
     // The menu of a player who has played before (no tutorial), the model unlocked and chosen
     // or won for a test drive.
-    static void Menu(string model, long coins = 0, bool testDrive = false)
+    static void Menu(string model, bool testDrive = false)
     {
         TestGame.Fresh();
         if (testDrive)
@@ -21,7 +23,6 @@ public class CarTests
             PlayerVault.SetString("CarModel", model);
         }
         PlayerVault.SetLong("GameTime", 100);
-        PlayerVault.SetLong("Coins", coins);
         Engine.LoadScene(0);
         Host.Frames(1);
     }
@@ -29,12 +30,9 @@ public class CarTests
     // The run started from the menu, the car out on the road and no traffic near it.
     static PlayerCar Drive(string model, int frames = 0, bool testDrive = false)
     {
-        Menu(model, 0, testDrive);
+        Menu(model, testDrive);
         TestGame.Run("click Go");
-        for (int i = 0; i < 300 && PlayerCar.active.car.BahnPosition <= 0; i++)
-        {
-            Host.Frames(1);
-        }
+        TestGame.Until(() => PlayerCar.active.car.BahnPosition > 0, 300);
         Host.Frames(frames);
         Car player = PlayerCar.active.car;
         Assert.True(player.BahnPosition > 0 && PlayerCar.active.modelName == model);
@@ -75,13 +73,8 @@ public class CarTests
         Assert.True(Boosting(p));
         // Off the road while boosting: a crash with an explosion on the car.
         TestGame.Run("key RightArrow");
-        bool exploded = false;
-        for (int i = 0; i < 10 && !exploded; i++)
-        {
-            exploded = p.GetComponentsInChildren<Explosion>().Any(e => e.name.StartsWith("CrashExplosion"));
-            Host.Frames(1);
-        }
-        Assert.True(p.car.HasCrashed && exploded);
+        Assert.True(TestGame.Until(() => p.GetComponentsInChildren<Explosion>().Any(e => e.name.StartsWith("CrashExplosion")), 10));
+        Assert.True(p.car.HasCrashed);
         TestGame.Run("frames 200");
         Assert.Equal(controlled, p.car.speed, 1);
         TestGame.NoExceptions();
@@ -120,7 +113,10 @@ public class CarTests
         PlayerCar p = Drive("Tank");
         Car first = Put("Compact", 40f, p.car.Lane);
         TestGame.Run("tap 640 360", "frames 5");
+        // The shell's hit explodes on the car.
         Assert.True(first.HasCrashed);
+        Assert.Contains(PoolManager.Pools["Shuriken"].GetComponentsInChildren<Transform>(), t => t.name.StartsWith("ExplosionFx")
+            && (t.position - first.transform.position).magnitude < 10f);
         // Reloading: the HUD's action does not fire and hides until the gun is ready again.
         Car second = Put("Compact", 40f, p.car.Lane - 1);
         TestGame.Run("key LeftArrow", "frames 30", "click Action", "frames 5");
@@ -132,10 +128,7 @@ public class CarTests
         Assert.True(second.HasCrashed);
 
         p.car.Crash(0f);
-        for (int i = 0; i < 1200 && PlayerVault.GetLong("BestCrashSecret") == 0; i++)
-        {
-            Host.Frames(1);
-        }
+        TestGame.Until(() => PlayerVault.GetLong("BestCrashSecret") != 0, 1200);
         Assert.Equal((long)p.damageCaused, PlayerVault.GetLong("BestCrashSecret"));
         Assert.Equal(0L, PlayerVault.GetLong("BestCrash"));
         TestGame.NoExceptions();
@@ -185,12 +178,7 @@ public class CarTests
         PlayerCar p = Drive("Hackervan");
         Car target = Put("Pickup", 20f, p.car.Lane);
         GroundEffect marker = null;
-        for (int i = 0; i < 90 && (marker == null || marker.toFollow != target.meshTransform); i++)
-        {
-            Host.Frames(1);
-            marker = Object.FindObjectOfType<GroundEffect>();
-        }
-        Assert.True(marker != null && marker.toFollow == target.meshTransform);
+        Assert.True(TestGame.Until(() => (marker = Object.FindObjectOfType<GroundEffect>()) != null && marker.toFollow == target.meshTransform, 90));
         Assert.True(HasButton("Action"));
         Assert.True((marker.transform.position - target.meshTransform.position).magnitude < 0.5f);
         TestGame.Run("click Action", "frames 240");
@@ -205,7 +193,6 @@ public class CarTests
     public void HovercraftBlowsCarsBehindAside()
     {
         PlayerCar p = Drive("Hovercraft", 0, true);
-        Assert.False(p.IsUnlocked);
         Assert.True(p.car.meshTransform.gameObject.activeSelf);
         Car behind = Put("Compact", -8f, p.car.Lane - 1);
         TestGame.Run("frames 10");
@@ -218,7 +205,8 @@ public class CarTests
     [Fact]
     public void DynamiteBoughtInTheMenuDetonatesOncePerStick()
     {
-        Menu("Sedan", 100);
+        Menu("Sedan");
+        PlayerVault.SetLong("Coins", 100);
         TestGame.Run("click BuyDynamite", "click BuyDynamite");
         Assert.Equal(2L, PlayerVault.GetLong("Dynamite"));
         TestGame.Run("click Go", "frames 180", "key RightArrow", "frames 30");
@@ -232,6 +220,46 @@ public class CarTests
         Assert.False(HasButton("Dynamite"));
         TestGame.Run("key Return");
         Assert.Equal(0L, PlayerVault.GetLong("Dynamite"));
+        TestGame.NoExceptions();
+    }
+
+    // A loose crate lying on the player's lane that far ahead.
+    static Transform Crate(float ahead)
+    {
+        Car player = PlayerCar.active.car;
+        float pos = player.BahnPosition + ahead;
+        Vector3 at = Autobahn.Instance.GetPart(pos).GetCarPosition(pos, player.Lane);
+        return PoolManager.Pools["CarLoad"].Spawn(HostPrefabs.Current.CrateLoad.transform, at, player.transform.rotation);
+    }
+
+    [Fact]
+    public void CrateHitAfterItsFirstHalfSecondExplodes()
+    {
+        // Reached within half a second: the car crashes into it, but it does not go off.
+        PlayerCar p = Drive("Sedan");
+        Transform crate = Crate(8f);
+        TestGame.Run("frames 20");
+        Assert.True(p.car.HasCrashed && crate.gameObject.activeSelf);
+
+        p = Drive("Sedan");
+        crate = Crate(30f);
+        TestGame.Run("frames 50");
+        Assert.True(p.car.HasCrashed && !crate.gameObject.activeSelf);
+        Assert.Contains(PoolManager.Pools["Shuriken"].GetComponentsInChildren<Transform>(), t => t.name.StartsWith("ExplosionFx"));
+        TestGame.NoExceptions();
+    }
+
+    [Fact]
+    public void TruckHitBreaksLooseAndAWoodTruckCountsForTheForest()
+    {
+        PlayerCar p = Drive("Sedan");
+        Car wood = Autobahn.Instance.trucks.Find(c => c.name == "WoodTruck");
+        wood = Autobahn.Instance.CreateCar(wood, p.car.BahnPosition + 30f, p.car.Lane);
+        wood.speed = 5f;
+        TestGame.Run("frames 40");
+        Assert.True(wood.HasCrashed);
+        Assert.False(wood.GetComponent<Truck>().trailer.isKinematic);
+        Assert.Equal(4L, PlayerVault.GetLong("AchProgress.SafeTheForest"));
         TestGame.NoExceptions();
     }
 }

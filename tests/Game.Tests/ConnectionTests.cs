@@ -54,9 +54,7 @@ public class ConnectionTests
         TestGame.NoExceptions();
     }
 
-    /// <summary>
-    /// Starts against that server and runs up to 5 s of frames; the "RTT: n" text once shown, or null.
-    /// </summary>
+    // Starts against that server and runs up to 5 s of frames; the "RTT: n" text once shown, or null.
     static string RttAfterFrames(string server)
     {
         string old = Environment.GetEnvironmentVariable("GAME_SERVER");

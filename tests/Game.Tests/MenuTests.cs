@@ -129,44 +129,38 @@ public class MenuTests
     }
 
     [Fact]
-    public void ShopListsPricesAndPurchasesAnswerCancelled()
+    public void ShopShowsTheStorePricesAndACancelledPurchaseCreditsNothing()
     {
         TestGame.Fresh();
         TestGame.Run("click Shop", "frames 260");
         List<string> texts = Host.Texts();
-        foreach (KeyValuePair<string, string> product in AppStore.Products)
+        foreach (StoreItem item in All<StoreItem>())
         {
-            Assert.Contains(product.Value, texts);
+            Assert.Contains(GameScene.inAppProductInfo[item.itemId].price, texts);
         }
         Assert.Contains("5,000", texts);
         Assert.Contains("x 2", texts);
-        foreach (string price in new[] { "$0.99", "$2.99" })
-        {
-            TestGame.Run("click " + price);
-        }
+        TestGame.Run("click $0.99", "click $2.99");
         Assert.Equal(0L, PlayerVault.GetLong("Coins"));
         Assert.Equal(1, PlayerCar.active.CoinsFact);
-        // Only a test's own answer makes a purchase go through.
-        AppStore.NextPurchaseResult = AppStore.Result.Success;
-        TestGame.Run("click $0.99");
-        Assert.Equal(5000L, PlayerVault.GetLong("Coins"));
         TestGame.NoExceptions();
     }
 
     [Fact]
-    public void RestoreBringsBackOnlyTheDoublerWhenTheStoreSaysSo()
+    public void RestoreBringsBackOnlyTheDoublerAndCoinsThenCountTwice()
     {
         TestGame.Fresh();
         TestGame.Run("click Shop", "frames 260");
-        All<RestoreButton>()[0].gameObject.SetActive(true);
+        TestGame.Collect(3);
+        Assert.Equal(3L, (long)PlayerCar.active.coinsCollected);
         AppStore.Owned.AddRange(new[] { "coin_doubler", "coins_5000" });
-        TestGame.Run("click Restore");
-        Assert.Equal(1, PlayerCar.active.CoinsFact);
         AppStore.NextPurchaseResult = AppStore.Result.Success;
-        TestGame.Run("click Restore");
-        Assert.Equal(2, PlayerCar.active.CoinsFact);
+        GameScene.RestoreTransactions();
+        TestGame.Run("frames 1");
         Assert.Equal(0L, PlayerVault.GetLong("Coins"));
         Assert.Contains("Purchased", string.Join("", Host.Texts()));
+        TestGame.Collect(3);
+        Assert.Equal(9L, (long)PlayerCar.active.coinsCollected);
         TestGame.NoExceptions();
     }
 

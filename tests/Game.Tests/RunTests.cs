@@ -8,26 +8,12 @@ public class RunTests
     static PlayerCar P { get { return PlayerCar.active; } }
 
     // A fresh save, past the tutorial unless asked for it.
-    static void NewGame(bool tutorial = false, string car = null)
+    static void NewGame(bool tutorial = false)
     {
         TestGame.Fresh();
         PlayerVault.SetLong("GameTime", tutorial ? 0 : 100);
-        if (car != null)
-        {
-            PlayerVault.AddToSet("UnlockedCars", car);
-            PlayerVault.SetString("CarModel", car);
-        }
         Engine.LoadScene(0);
         Host.Frames(1);
-    }
-
-    static bool Until(Func<bool> done, int maxFrames)
-    {
-        for (int i = 0; i < maxFrames && !done(); i++)
-        {
-            Host.Frames(1);
-        }
-        return done();
     }
 
     static int Traffic(int side)
@@ -105,29 +91,11 @@ public class RunTests
     }
 
     [Fact]
-    public void CoinsCollectedAddTheirAmountToTheHud()
-    {
-        NewGame(true);
-        TestGame.Run("click Go");
-        long last = 0;
-        for (int i = 0; i < 900 && last < 3; i++)
-        {
-            Host.Frames(1);
-            long coins = P.coinsCollected;
-            Assert.Contains(coins - last, new long[] { 0, 1, 5 });
-            last = coins;
-        }
-        Assert.Equal(3L, last);
-        Assert.Equal("3", PlayerHUD_uGUI.Instance.coinsLabel.text);
-        TestGame.NoExceptions();
-    }
-
-    [Fact]
     public void DrivingIntoTrafficCrashesAndScoresTheChain()
     {
         NewGame();
         TestGame.Run("click Go");
-        Assert.True(Until(() => P.car.HasCrashed, 900));
+        Assert.True(TestGame.Until(() => P.car.HasCrashed, 900));
         float first = P.damageCaused;
         Assert.True(first > 0f && P.DamageMultiplicator > 1f);
         Host.Frames(300);
@@ -145,7 +113,7 @@ public class RunTests
     static long CrashToGameOver()
     {
         TestGame.Run("frames 160", "key RightArrow");
-        Assert.True(Until(() => P.GameOver, 1500));
+        Assert.True(TestGame.Until(() => P.GameOver, 1500));
         // The run's achievements show first, each until tapped.
         GameOverCanvas canvas = GameOverMenu.Instance.canvas;
         for (int i = 0; i < 600 && !canvas.contentPanel.gameObject.activeInHierarchy; i++)
@@ -213,28 +181,36 @@ public class RunTests
     }
 
     [Fact]
-    public void TheFirstRunIsTheTutorial()
+    public void TheFirstRunIsTheTutorialWithCoinsOnTheStartLane()
     {
         NewGame(true);
         TestGame.Run("click Go");
-        // The first coins come on the start lane; no traffic on its side of the road.
-        Assert.True(Until(() => P.coinsCollected >= 3, 900));
+        // The first coins come on the start lane, each adding its amount to the HUD; no traffic on
+        // its side of the road.
+        long last = 0;
+        for (int i = 0; i < 900 && last < 3; i++)
+        {
+            Host.Frames(1);
+            Assert.Contains((long)P.coinsCollected - last, new long[] { 0, 1, 5 });
+            last = P.coinsCollected;
+        }
+        Assert.Equal("3", PlayerHUD_uGUI.Instance.coinsLabel.text);
         Assert.True(Autobahn.Instance.tutorialMode && P.car.Lane == 3);
         Assert.True(Traffic(1) == 0 && Traffic(-1) > 0);
         Assert.True(Tooltip.Instance.switchLaneArrow.gameObject.activeSelf);
         TestGame.Run("key LeftArrow", "frames 30", "key LeftArrow", "frames 30");
         Assert.False(Autobahn.Instance.tutorialMode);
-        Assert.True(Until(() => Traffic(1) > 0, 600));
+        Assert.True(TestGame.Until(() => Traffic(1) > 0, 600));
         TestGame.NoExceptions();
     }
 
     [Fact]
-    public void APickupExplodesAndItsWreckSinksInTheWater()
+    public void AWreckInTheWaterSinksAndIsCounted()
     {
-        NewGame(false, "Pickup");
-        TestGame.Run("click Go", "frames 160", "key Space", "frames 30");
-        Assert.True(P.car.HasCrashed && P.damageCaused > 0f);
-        // The blast threw the wreck up; put it down over the water beside the road.
+        NewGame();
+        TestGame.Run("click Go", "frames 160", "key RightArrow", "frames 10");
+        Assert.True(P.car.HasCrashed);
+        // The wreck stops at the road's edge; put it down over the water beside the road.
         Rigidbody wreck = P.GetComponent<Rigidbody>();
         wreck.velocity = Vector3.zero;
         wreck.transform.position = new Vector3(50f, 1f, wreck.position.z);
@@ -251,7 +227,7 @@ public class RunTests
         TestGame.Run("click Go", "frames 160");
         Car pickup = Autobahn.Instance.cars.Find(c => c.carType == "Pickup");
         Autobahn.Instance.CreateCar(pickup, P.car.BahnPosition + 12f, 3).speed = 5f;
-        Assert.True(Until(() => P.car.HasCrashed, 60));
+        Assert.True(TestGame.Until(() => P.car.HasCrashed, 60));
         Host.Frames(5);
         // The crate came from the CarLoad pool, exploded and went back to it.
         Transform pool = PoolManager.Pools["CarLoad"].transform;

@@ -1,3 +1,5 @@
+using System.Linq;
+using UnityEngine;
 using Xunit;
 
 public class StartTests
@@ -12,7 +14,13 @@ public class StartTests
         {
             Assert.Contains(Host.Buttons(), b => b.gameObject.name == button);
         }
+        // The background traffic keeps driving; quit ends the loop.
+        Car car = Object.FindObjectsOfType<Car>().First(c => c.playerCar == null);
+        Vector3 start = car.transform.position;
         Assert.StartsWith("== frame 121 (Game) ==", TestGame.Run("frames 120"));
+        Assert.True(car.gameObject.activeSelf && (car.transform.position - start).magnitude > 10f);
+        TestGame.Run("quit");
+        Assert.True(Host.QuitRequested);
         TestGame.NoExceptions();
     }
 }

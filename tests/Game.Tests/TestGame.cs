@@ -14,9 +14,7 @@ public static class TestGame
 
     public static string SaveDir { get; private set; }
 
-    /// <summary>
-    /// A new, empty save folder and a start in it. Returns the screen.
-    /// </summary>
+    // A new, empty save folder and a start in it. Returns the screen.
     public static string Fresh()
     {
         if (SaveDir != null)
@@ -29,16 +27,19 @@ public static class TestGame
         return Restart();
     }
 
-    /// <summary>
-    /// A start in the same save folder, as a new process: the vault is read from the files again.
-    /// </summary>
+    // A start in the same save folder, as a new process: the vault is read from the files again.
     public static string Restart()
     {
-        // PlayerVault and GameSession keep what they read in private statics that only a new
-        // process clears; the rest is reset through the public members.
+        // PlayerVault, GameSession and AdsManager keep some state in private statics that only a
+        // new process clears; the rest is reset through the public members.
         typeof(PlayerVault).GetField("mData", Private).SetValue(null, null);
         typeof(PlayerVault).GetField("mDataLoaded", Private).SetValue(null, false);
         typeof(GameSession).GetField("msFirstLaunchOrUpgrade", Private).SetValue(null, null);
+        typeof(AdsManager).GetField("msNextAdDenied", Private).SetValue(null, false);
+        GameScene.BackKeyHandled = false;
+        GameScene.GameMode = default(GameMode);
+        GameScene.TVBeforeStart = false;
+        TVPanelDriveCar.shownFromGameOverScreen = false;
         AchievementManager.LoadFromVault();
         AchievementManager.unLocksThisRound.Clear();
         AchievementManager.emptyAchList();
@@ -50,9 +51,7 @@ public static class TestGame
         return Host.Start();
     }
 
-    /// <summary>
-    /// Runs the typed commands in turn; returns the last screen.
-    /// </summary>
+    // Runs the typed commands in turn; returns the last screen.
     public static string Run(params string[] commands)
     {
         string screen = Host.Screen();
@@ -64,14 +63,30 @@ public static class TestGame
         return screen;
     }
 
+    public static bool Until(Func<bool> done, int maxFrames)
+    {
+        for (int i = 0; i < maxFrames && !done(); i++)
+        {
+            Host.Frames(1);
+        }
+        return done();
+    }
+
+    // The player car collects that many coins.
+    public static void Collect(int coins)
+    {
+        for (int i = 0; i < coins; i++)
+        {
+            UnityEngine.Object.Instantiate(HostPrefabs.Current.Coin).OnTriggerEnter(PlayerCar.active.GetComponent<Collider>());
+        }
+    }
+
     public static void NoExceptions()
     {
         Assert.True(Engine.Exceptions.Count == 0, string.Join("\n", Engine.Exceptions));
     }
 
-    /// <summary>
-    /// Reaches AdsManager's protected time of the next allowed interstitial.
-    /// </summary>
+    // Reaches AdsManager's protected time of the next allowed interstitial.
     public class Ads : AdsManager
     {
         public static void NextAdAfter(float time)

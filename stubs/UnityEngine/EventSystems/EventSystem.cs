@@ -18,35 +18,21 @@ namespace UnityEngine.EventSystems
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
-    public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
 
     public class BaseEventData
     {
-        readonly EventSystem m_EventSystem;
-        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-        public bool used { get; private set; }
-        public void Use() { used = true; }
-        public GameObject selectedObject
-        {
-            get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; }
-            set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
-        }
+        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public class PointerEventData : BaseEventData
     {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public int pointerId { get; set; }
-        public Vector2 position { get; set; }
-        public Vector2 pressPosition { get; set; }
-        public int clickCount { get; set; }
         public GameObject pointerPress { get; set; }
     }
 
     public class EventSystem : UIBehaviour
     {
         static readonly List<EventSystem> s_Systems = new List<EventSystem>();
-        [SerializeField] GameObject m_FirstSelected;
         [NonSerialized] GameObject m_Selected;
         [NonSerialized] bool m_Selecting;
 
@@ -56,7 +42,6 @@ namespace UnityEngine.EventSystems
             get { s_Systems.RemoveAll(x => x == null); return s_Systems.Count > 0 ? s_Systems[0] : null; }
             set { s_Systems.Remove(value); if (value != null) s_Systems.Insert(0, value); }
         }
-        public GameObject firstSelectedGameObject { get { return m_FirstSelected; } set { m_FirstSelected = value; } }
         public GameObject currentSelectedGameObject { get { return m_Selected; } }
         public bool alreadySelecting { get { return m_Selecting; } }
 
@@ -83,18 +68,15 @@ namespace UnityEngine.EventSystems
             GameObject click = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
             data.pointerPress = down ?? click;
             ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
-            data.clickCount = 1;
             if (click != null) ExecuteEvents.Execute(click, data, ExecuteEvents.pointerClickHandler);
         }
 
         protected virtual void OnEnable() { s_Systems.Add(this); }
         protected virtual void OnDisable() { s_Systems.Remove(this); }
-        protected virtual void Start() { if (m_FirstSelected != null && m_Selected == null) SetSelectedGameObject(m_FirstSelected); }
     }
 
     public abstract class BaseInputModule : UIBehaviour { }
     public abstract class PointerInputModule : BaseInputModule { }
-    public class StandaloneInputModule : PointerInputModule { }
     public class TouchInputModule : PointerInputModule { }
 
     public static class ExecuteEvents
@@ -106,7 +88,6 @@ namespace UnityEngine.EventSystems
         public static readonly EventFunction<IPointerClickHandler> pointerClickHandler = (h, d) => h.OnPointerClick((PointerEventData)d);
         public static readonly EventFunction<ISelectHandler> selectHandler = (h, d) => h.OnSelect(d);
         public static readonly EventFunction<IDeselectHandler> deselectHandler = (h, d) => h.OnDeselect(d);
-        public static readonly EventFunction<ISubmitHandler> submitHandler = (h, d) => h.OnSubmit(d);
 
         // Calls the handler on every active, enabled component of the object that implements it.
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler

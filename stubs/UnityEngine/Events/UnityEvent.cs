@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Events: UnityAction, UnityEvent, UnityEvent<T0>. Persistent
+// Stand-in for Unity's UnityEngine.Events: UnityAction, UnityEvent. Persistent
 // (inspector) calls live in a serialized list so Instantiate remaps their targets; the host adds
 // them with AddPersistentListener. They run first, by reflection (private methods too), then the
 // runtime listeners.
@@ -10,7 +10,6 @@ using System.Runtime.ExceptionServices;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
 
     [Serializable]
     public class PersistentCall
@@ -41,7 +40,6 @@ namespace UnityEngine.Events
             }
             m_PersistentCalls.Add(call);
         }
-        public int GetPersistentEventCount() { return m_PersistentCalls.Count; }
 
         protected void InvokePersistent(object[] args)
         {
@@ -78,26 +76,10 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) { m_Calls.Add(call); }
         public void RemoveListener(UnityAction call) { m_Calls.Remove(call); }
-        public void RemoveAllListeners() { m_Calls.Clear(); }
         public void Invoke()
         {
             InvokePersistent(new object[0]);
             foreach (UnityAction a in m_Calls.ToArray()) a();
-        }
-    }
-
-    [Serializable]
-    public abstract class UnityEvent<T0> : UnityEventBase
-    {
-        [NonSerialized] List<UnityAction<T0>> m_Calls = new List<UnityAction<T0>>();
-
-        public void AddListener(UnityAction<T0> call) { m_Calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { m_Calls.Remove(call); }
-        public void RemoveAllListeners() { m_Calls.Clear(); }
-        public void Invoke(T0 arg0)
-        {
-            InvokePersistent(new object[] { arg0 });
-            foreach (UnityAction<T0> a in m_Calls.ToArray()) a(arg0);
         }
     }
 }

@@ -2,13 +2,9 @@
 // RectTransformUtility. Nothing is drawn; groups hold alpha/interactable/blocksRaycasts.
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
-
     public sealed class Canvas : Behaviour
     {
-        [SerializeField] RenderMode m_RenderMode;
         [SerializeField] Camera m_Camera;
-        public RenderMode renderMode { get { return m_RenderMode; } set { m_RenderMode = value; } }
         public Camera worldCamera { get { return m_Camera; } set { m_Camera = value; } }
     }
 

@@ -1,5 +1,5 @@
 // Stand-in for Unity's uGUI (UnityEngine.UI): Graphic, MaskableGraphic, Text, Image, Selectable,
-// Button, Toggle, Scrollbar, ScrollRect, LayoutElement, Navigation, BaseMeshEffect, Shadow, Outline.
+// Button, Scrollbar, LayoutElement, Navigation, BaseMeshEffect, Shadow.
 // Nothing is drawn; each holds its state. A click runs Button.onClick when the button is active
 // and interactable (its own flag and every CanvasGroup above it).
 using System;
@@ -59,7 +59,6 @@ namespace UnityEngine.UI
         public Navigation navigation { get { return m_Navigation; } set { m_Navigation = value; } }
         public Transition transition { get { return m_Transition; } set { m_Transition = value; } }
         public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
-        public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
         public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
 
         // Its own flag and the CanvasGroups above it (up to one that ignores its parents).
@@ -93,7 +92,7 @@ namespace UnityEngine.UI
         public virtual void OnDeselect(BaseEventData eventData) { }
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
@@ -107,65 +106,25 @@ namespace UnityEngine.UI
             m_OnClick.Invoke();
         }
         public virtual void OnPointerClick(PointerEventData eventData) { Press(); }
-        public virtual void OnSubmit(BaseEventData eventData) { Press(); }
-    }
-
-    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
-    {
-        [Serializable]
-        public class ToggleEvent : UnityEvent<bool> { }
-
-        [SerializeField] bool m_IsOn;
-        [SerializeField] ToggleEvent m_OnValueChanged = new ToggleEvent();
-        public ToggleEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public bool isOn
-        {
-            get { return m_IsOn; }
-            set { if (m_IsOn == value) return; m_IsOn = value; m_OnValueChanged.Invoke(value); }
-        }
-        void Press() { if (IsActive() && IsInteractable()) isOn = !isOn; }
-        public virtual void OnPointerClick(PointerEventData eventData) { Press(); }
-        public virtual void OnSubmit(BaseEventData eventData) { Press(); }
     }
 
     public class Scrollbar : Selectable
     {
         [SerializeField] float m_Value;
-        [SerializeField] float m_Size = 0.2f;
         public float value { get { return m_Value; } set { m_Value = Mathf.Clamp01(value); } }
-        public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
-    }
-
-    public class ScrollRect : UIBehaviour
-    {
-        [SerializeField] RectTransform m_Content;
-        [SerializeField] Scrollbar m_VerticalScrollbar;
-        public RectTransform content { get { return m_Content; } set { m_Content = value; } }
-        public Scrollbar verticalScrollbar { get { return m_VerticalScrollbar; } set { m_VerticalScrollbar = value; } }
-        public float verticalNormalizedPosition
-        {
-            get { return m_VerticalScrollbar != null ? m_VerticalScrollbar.value : 0f; }
-            set { if (m_VerticalScrollbar != null) m_VerticalScrollbar.value = value; }
-        }
     }
 
     public class LayoutElement : UIBehaviour
     {
         [SerializeField] float m_MinHeight = -1f;
-        [SerializeField] float m_PreferredHeight = -1f;
         public virtual float minHeight { get { return m_MinHeight; } set { m_MinHeight = value; } }
-        public virtual float preferredHeight { get { return m_PreferredHeight; } set { m_PreferredHeight = value; } }
     }
 
     public abstract class BaseMeshEffect : UIBehaviour { }
 
     public class Shadow : BaseMeshEffect
     {
-        [SerializeField] Color m_EffectColor = new Color(0f, 0f, 0f, 0.5f);
         [SerializeField] Vector2 m_EffectDistance = new Vector2(1f, -1f);
-        public Color effectColor { get { return m_EffectColor; } set { m_EffectColor = value; } }
         public Vector2 effectDistance { get { return m_EffectDistance; } set { m_EffectDistance = value; } }
     }
-
-    public class Outline : Shadow { }
 }

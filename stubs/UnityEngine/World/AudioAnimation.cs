@@ -78,15 +78,7 @@ namespace UnityEngine
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }
 
-    public struct AnimatorStateInfo
-    {
-        internal string m_Name;
-        internal float m_Time, m_Length;
-        public bool IsName(string name) { return m_Name == name; }
-        public int shortNameHash { get { return Animator.StringToHash(m_Name); } }
-        public float length { get { return m_Length; } }
-        public float normalizedTime { get { return m_Length > 0f ? m_Time / m_Length : 0f; } }
-    }
+    public struct AnimatorStateInfo { }
 
     // States are given by the host (AddState): the first is entered when the animator is enabled;
     // a state with a trigger (or bool parameter) name is entered when it is set; after its length a
@@ -144,23 +136,17 @@ namespace UnityEngine
             m_Pending = m_States.Find(x => StringToHash(x.name) == stateNameHash) ?? (m_States.Count > 0 ? m_States[0] : null);
         }
         public void StopPlayback() { }
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return Info(m_Current); }
-
-        AnimatorStateInfo Info(State s)
-        {
-            return new AnimatorStateInfo { m_Name = s != null ? s.name : null, m_Time = m_Time, m_Length = s != null ? s.length : 0f };
-        }
 
         void Enter(State s)
         {
             State old = m_Current;
             if (old != null)
                 foreach (StateMachineBehaviour b in old.behaviours.ToArray())
-                    if (b != null) b.OnStateExit(this, Info(old), 0);
+                    if (b != null) b.OnStateExit(this, new AnimatorStateInfo(), 0);
             m_Current = s;
             m_Time = 0f;
             foreach (StateMachineBehaviour b in s.behaviours.ToArray())
-                if (b != null && m_Current == s) b.OnStateEnter(this, Info(s), 0);
+                if (b != null && m_Current == s) b.OnStateEnter(this, new AnimatorStateInfo(), 0);
         }
 
         void OnEnable()

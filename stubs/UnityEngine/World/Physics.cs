@@ -10,9 +10,7 @@ namespace UnityEngine
     {
         public float dynamicFriction = 0.6f;
         public float staticFriction = 0.6f;
-        public float bounciness;
         public PhysicMaterialCombine frictionCombine;
-        public PhysicMaterialCombine bounceCombine;
         public PhysicMaterial() { }
         public PhysicMaterial(string name) { this.name = name; }
     }
@@ -190,24 +188,6 @@ namespace UnityEngine
         internal override void LocalBox(out Vector3 c, out Vector3 e) { c = m_Center; e = Vector3.one * m_Radius; }
     }
 
-    public sealed class CapsuleCollider : Collider
-    {
-        [SerializeField] Vector3 m_Center;
-        [SerializeField] float m_Radius = 0.5f;
-        [SerializeField] float m_Height = 2f;
-        [SerializeField] int m_Direction = 1;
-        public Vector3 center { get { return m_Center; } set { m_Center = value; } }
-        public float radius { get { return m_Radius; } set { m_Radius = value; } }
-        public float height { get { return m_Height; } set { m_Height = value; } }
-        public int direction { get { return m_Direction; } set { m_Direction = value; } }
-        internal override void LocalBox(out Vector3 c, out Vector3 e)
-        {
-            c = m_Center;
-            e = Vector3.one * m_Radius;
-            e[m_Direction] = Mathf.Max(m_Radius, m_Height * 0.5f);
-        }
-    }
-
     public sealed class MeshCollider : Collider
     {
         [SerializeField] Mesh m_Mesh;
@@ -223,20 +203,11 @@ namespace UnityEngine
         }
     }
 
-    // A terrain's collider: the box from the object's position over the terrain size.
-    public sealed class TerrainCollider : Collider
-    {
-        [SerializeField] Vector3 m_Size = new Vector3(1000f, 1f, 1000f);
-        public Vector3 size { get { return m_Size; } set { m_Size = value; } }
-        internal override void LocalBox(out Vector3 c, out Vector3 e) { c = new Vector3(m_Size.x * 0.5f, -m_Size.y * 0.5f, m_Size.z * 0.5f); e = m_Size * 0.5f; }
-    }
-
     public struct JointSpring { public float spring; public float damper; public float targetPosition; }
     public struct JointLimits
     {
         public float min { get; set; }
         public float max { get; set; }
-        public float bounciness { get; set; }
     }
     public struct WheelFrictionCurve
     {
@@ -328,11 +299,9 @@ namespace UnityEngine
         [SerializeField] JointLimits m_Limits;
         [SerializeField] bool m_UseLimits;
         [SerializeField] JointSpring m_Spring;
-        [SerializeField] bool m_UseSpring;
         public JointLimits limits { get { return m_Limits; } set { m_Limits = value; } }
         public bool useLimits { get { return m_UseLimits; } set { m_UseLimits = value; } }
         public JointSpring spring { get { return m_Spring; } set { m_Spring = value; } }
-        public bool useSpring { get { return m_UseSpring; } set { m_UseSpring = value; } }
     }
 
     public struct ContactPoint
@@ -375,14 +344,6 @@ namespace UnityEngine
         public Collider collider { get { return m_Collider; } }
         public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
         public Transform transform { get { Rigidbody r = rigidbody; return r != null ? r.transform : m_Collider != null ? m_Collider.transform : null; } }
-    }
-
-    public struct LayerMask
-    {
-        int m_Mask;
-        public int value { get { return m_Mask; } set { m_Mask = value; } }
-        public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-        public static implicit operator LayerMask(int intVal) { LayerMask m; m.m_Mask = intVal; return m; }
     }
 
     public class Physics

@@ -42,9 +42,7 @@ namespace UnityEngine
 
     public sealed class Shader : Object
     {
-        static readonly Dictionary<string, float> s_Floats = new Dictionary<string, float>();
-        public static void SetGlobalFloat(string name, float value) { s_Floats[name] = value; }
-        public static float GetGlobalFloat(string name) { float f; return s_Floats.TryGetValue(name, out f) ? f : 0f; }
+        public static void SetGlobalFloat(string name, float value) { }
     }
 
     // Colours and textures by property name; color is "_Color", mainTexture is "_MainTex".
@@ -176,7 +174,6 @@ namespace UnityEngine
         public float nearClipPlane { get { return m_NearClipPlane; } set { m_NearClipPlane = value; } }
         public float farClipPlane { get { return m_FarClipPlane; } set { m_FarClipPlane = value; } }
         public bool orthographic { get { return m_Orthographic; } set { m_Orthographic = value; } }
-        public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
         public int cullingMask { get { return m_CullingMask; } set { m_CullingMask = value; } }
         public CameraClearFlags clearFlags { get { return m_ClearFlags; } set { m_ClearFlags = value; } }
         public Color backgroundColor { get { return m_BackgroundColor; } set { m_BackgroundColor = value; } }
@@ -212,10 +209,6 @@ namespace UnityEngine
             float s = m_Orthographic ? 1f : position.z;
             Vector3 local = new Vector3((position.x - 0.5f) * 2f * hw * s, (position.y - 0.5f) * 2f * hh * s, position.z);
             return transform.position + transform.rotation * local;
-        }
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            return ViewportToWorldPoint(new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z));
         }
         public Ray ViewportPointToRay(Vector3 position)
         {
