@@ -126,19 +126,6 @@ public static class HostBuild
         return System.Convert.ChangeType(value, type);
     }
 
-    public static object Get(object target, string name)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(name, kAll | BindingFlags.DeclaredOnly);
-            if (f != null)
-            {
-                return f.GetValue(target);
-            }
-        }
-        return null;
-    }
-
     /// <summary>
     /// A UI text; with a key, LocalizedText shows the key's string from the strings file.
     /// </summary>

@@ -19,7 +19,7 @@ public class HostPrefabs
     public List<Car> Trucks = new List<Car>();
     public List<PlayerCar> PlayerCars = new List<PlayerCar>();
     public SoundEffect Sound;
-    public SoundEffectSet CrashSounds, CoinSounds, ExplosionSounds, EarnSounds, SplashSounds;
+    public SoundEffectSet CrashSounds, CoinSounds, EarnSounds, SplashSounds;
     public GameObject ExplosionFx, SmallExplosion, WaterSplash;
     public ParticleEmitter Sparks, Ripple;
     public Explosion TntExplosion, CrashExplosion, PickupExplosion, TankHit;
@@ -83,7 +83,6 @@ public class HostPrefabs
         Sound = Add<SoundEffect>(sound);
         CrashSounds = Sounds("CrashSounds");
         CoinSounds = Sounds("CoinSounds");
-        ExplosionSounds = Sounds("ExplosionSounds");
         EarnSounds = Sounds("EarnSounds");
         SplashSounds = Sounds("SplashSounds");
 
@@ -193,7 +192,8 @@ public class HostPrefabs
         Add<AutobahnPartInfo>(PartCurve15.gameObject, "curved", true, "length", 74f, "posExtra", 6f, "rot", 180f, "curveDegree", 15f);
         Barrier(PartCurve15, 40f, 74f, 30, 15f);
         PartParkingSpace = Part("RoadParkingSpace", 240f, -120f);
-        // The stretched part starts at its origin and reaches far ahead.
+        // The stretched part starts at its origin and reaches far ahead, beyond the road that is
+        // driven, so one box does for its barrier.
         PartBaseStretched = Part("RoadBaseStretched", 2000f, 0f);
         Barrier(PartBaseStretched, 0f, 2000f, 1);
     }
