@@ -366,6 +366,22 @@ public class HostPrefabs
         Add<Pickup>(pickup.gameObject, "crashExplosion", PickupExplosion);
         Truck("Truck", null, 0.6f);
         Truck("WoodTruck", null, 0.4f);
+        CarTruck();
+    }
+
+    /// <summary>
+    /// A car transporter: a truck with a car on the tractor's load bed and one on the trailer, each
+    /// a CarTruckLoad that shows a pooled mesh of a traffic car it picks and drops that car, crashed,
+    /// when the truck crashes. The loads sit just above the boxes, so a dropped car starts clear.
+    /// </summary>
+    void CarTruck()
+    {
+        Truck truck = Truck("CarTruck", null, 0.3f).GetComponent<Truck>();
+        List<Car> cars = Cars.FindAll(c => c.name == "Compact" || c.name == "Atilog" || c.name == "Cubara" || c.name == "Liga");
+        Add<CarTruckLoad>(Obj("Load", truck.tractorMesh, new Vector3(0f, 3.2f, -1.5f)), "cars", cars,
+            "spawnFacts", new List<float> { 0f, 1f, 1f, 1f });
+        Add<CarTruckLoad>(Obj("Load", truck.trailerMesh, new Vector3(0f, 3.6f, 0f)), "cars", cars,
+            "spawnFacts", new List<float> { 0f, 1f, 1f, 1f });
     }
 
     // ---- the garage's cars ----

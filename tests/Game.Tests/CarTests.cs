@@ -262,4 +262,25 @@ public class CarTests
         Assert.Equal(4L, PlayerVault.GetLong("AchProgress.SafeTheForest"));
         TestGame.NoExceptions();
     }
+
+    [Fact]
+    public void CarTransporterCarriesItsCarsAndDropsThemWhenHit()
+    {
+        PlayerCar p = Drive("Sedan");
+        Car truck = Autobahn.Instance.trucks.Find(c => c.name == "CarTruck");
+        truck = Autobahn.Instance.CreateCar(truck, p.car.BahnPosition + 30f, p.car.Lane);
+        truck.speed = 5f;
+        CarTruckLoad[] loads = truck.GetComponentsInChildren<CarTruckLoad>();
+        Assert.Equal(2, loads.Length);
+        TestGame.Run("frames 10");
+        // Each load rides with the mesh of the car it picked from its list.
+        Assert.All(loads, l => Assert.True(l.cars.Contains(l.mCarPrefab) && l.mCarMesh.prefab == l.mCarPrefab
+            && l.mCarMesh.mesh.parent == l.transform && l.mCarMesh.mesh.position == l.transform.position));
+        // Hit: each drops its car, crashed, where it rode, and gives the mesh back.
+        Assert.True(TestGame.Until(() => truck.HasCrashed, 60));
+        Car[] cars = Object.FindObjectsOfType<Car>();
+        Assert.All(loads, l => Assert.True(l.mCarMesh == null && cars.Any(c => c.HasCrashed && c.carType == l.mCarPrefab.carType
+            && (c.transform.position - l.transform.position).magnitude < 1f)));
+        TestGame.NoExceptions();
+    }
 }

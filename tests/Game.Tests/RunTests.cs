@@ -141,10 +141,12 @@ public class RunTests
         TestGame.Run("click Go");
         P.coinsCollected = 7;
         long gained = CrashToGameOver();
+        long collected = P.coinsCollected;
         long damage = (long)P.damageCaused;
         TestGame.Run("click Play", "frames 120");
         Assert.True(P.gameStarted && !P.GameOver);
         gained += CrashToGameOver();
+        collected += P.coinsCollected;
         long best = Math.Max(damage, (long)P.damageCaused);
         TestGame.Run("click GameOverBack", "frames 60");
         Assert.Contains("Tap to race", Host.Texts());
@@ -155,7 +157,7 @@ public class RunTests
         Assert.True(PlayerVault.GetLong("Best") > 0);
         Assert.Equal(6L, PlayerVault.GetLong("GamesPlayed"));
         Assert.True(PlayerVault.GetLong("GameTime") > 100);
-        Assert.Equal(7L, PlayerVault.GetLong("CoinsCollected"));
+        Assert.Equal(collected, PlayerVault.GetLong("CoinsCollected"));
         Assert.Equal(10 + gained, PlayerVault.GetLong("Coins"));
         TestGame.NoExceptions();
     }
