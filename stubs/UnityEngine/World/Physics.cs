@@ -1,6 +1,6 @@
 // Stand-in for Unity's physics (PhysX): Rigidbody, colliders, joints, physics data and queries.
-// No full solver: bodies integrate velocity; world bounds (AABB) overlap gives trigger/collision
-// events and the plainest contact response (see PhysicsWorld.cs).
+// No full solver: bodies integrate velocity; overlapping shapes (oriented boxes, spheres) give
+// trigger/collision events and the plainest contact response (see PhysicsWorld.cs).
 using System;
 using System.Collections.Generic;
 

@@ -1,6 +1,7 @@
 // Stand-in for Unity's physics scene (PhysX): the fixed step that integrates bodies, finds
-// overlapping world boxes, answers with the plainest contact response and sends the
-// trigger/collision messages; also the queries behind Physics.*.
+// overlapping world boxes, tests their real shapes (oriented boxes, spheres), answers with the
+// plainest contact response and sends the trigger/collision messages; also the queries behind
+// Physics.* (on the world boxes).
 using System;
 using System.Collections.Generic;
 
@@ -15,8 +16,11 @@ namespace UnityEngine
         static Dictionary<long, Contact> s_Next = new Dictionary<long, Contact>();
 
         class Contact { public Collider a, b; public bool trigger; public Vector3 point, normal, relVel; }
-        struct Shape { public Collider c; public Rigidbody r; public Vector3 min, max; public bool dyn; }
+        // World box (broad phase) and real shape: a sphere (radius e.x) or a box with centre,
+        // axes and half-sizes.
+        struct Shape { public Collider c; public Rigidbody r; public Vector3 min, max, center, ax, ay, az, e; public bool dyn, sphere; }
         static Shape[] s_Shapes = new Shape[64];
+        static readonly Vector3[] s_Axes = new Vector3[15];
 
         static void Hook() { Engine.PhysicsStep = Step; }
         internal static void Add(Collider c) { s_Colliders.Add(c); Hook(); }
@@ -44,7 +48,8 @@ namespace UnityEngine
                     if ((r != null) != (pass == 0)) continue;
                     if (n == s_Shapes.Length) Array.Resize(ref s_Shapes, n * 2);
                     Bounds b = c.bounds;
-                    s_Shapes[n++] = new Shape { c = c, r = r, min = b.min, max = b.max, dyn = r != null && !r.isKinematic };
+                    s_Shapes[n] = new Shape { c = c, r = r, min = b.min, max = b.max, dyn = r != null && !r.isKinematic };
+                    Orient(ref s_Shapes[n++]);
                     if (pass == 0) moving++;
                 }
 
@@ -123,19 +128,19 @@ namespace UnityEngine
             if (A.min.x >= B.max.x || B.min.x >= A.max.x || A.min.y >= B.max.y || B.min.y >= A.max.y
                 || A.min.z >= B.max.z || B.min.z >= A.max.z) return;
             if (!trigger && A.r != null && B.r != null && Connected(A.r, B.r)) return;
+            Vector3 normal;
+            float d, mid;
+            if (!Overlap(ref A, ref B, out normal, out d, out mid)) return;
 
-            // Least-penetration axis; the normal points from B towards A.
-            Vector3 omin = Vector3.Max(A.min, B.min), omax = Vector3.Min(A.max, B.max), depth = omax - omin;
-            int axis = depth.x <= depth.y && depth.x <= depth.z ? 0 : (depth.y <= depth.z ? 1 : 2);
-            Vector3 normal = Vector3.zero;
-            normal[axis] = A.min[axis] + A.max[axis] >= B.min[axis] + B.max[axis] ? 1f : -1f;
-            Vector3 point = (omin + omax) * 0.5f;
+            // The middle of the world boxes' overlap, moved along the normal into the middle of
+            // the shapes' overlap.
+            Vector3 point = (Vector3.Max(A.min, B.min) + Vector3.Min(A.max, B.max)) * 0.5f;
+            point += normal * (mid - Vector3.Dot(point, normal));
             Vector3 va = A.r != null ? A.r.PointVelocity(point) : Vector3.zero;
             Vector3 vb = B.r != null ? B.r.PointVelocity(point) : Vector3.zero;
             s_Next[Key(A.c, B.c)] = new Contact { a = A.c, b = B.c, trigger = trigger, point = point, normal = normal, relVel = vb - va };
             if (trigger) return;
 
-            float d = depth[axis];
             if (A.dyn && B.dyn)
             {
                 float ma = A.r.mass, mb = B.r.mass, m = ma + mb;
@@ -155,7 +160,78 @@ namespace UnityEngine
             else { PushOut(B.r, va, -normal, d, 0.5f * (Friction(A.c) + Friction(B.c)), dt); Shift(ref B, -normal * d); }
         }
 
-        static void Shift(ref Shape s, Vector3 by) { s.min += by; s.max += by; }
+        static void Shift(ref Shape s, Vector3 by) { s.min += by; s.max += by; s.center += by; }
+
+        // The collider's local box under its transform's rotation and scale (a sphere: its
+        // radius times the largest scale).
+        static void Orient(ref Shape s)
+        {
+            Transform t = s.c.transform;
+            Vector3 c, e, k = t.lossyScale;
+            s.c.LocalBox(out c, out e);
+            Quaternion q = t.rotation;
+            s.center = t.TransformPoint(c);
+            s.ax = q * Vector3.right;
+            s.ay = q * Vector3.up;
+            s.az = q * Vector3.forward;
+            s.e = new Vector3(Mathf.Abs(e.x * k.x), Mathf.Abs(e.y * k.y), Mathf.Abs(e.z * k.z));
+            s.sphere = s.c is SphereCollider;
+            if (s.sphere) s.e.x = Mathf.Max(s.e.x, Mathf.Max(s.e.y, s.e.z));
+        }
+
+        static Vector3 Axis(ref Shape s, int i) { return i == 0 ? s.ax : i == 1 ? s.ay : s.az; }
+
+        // Half the shape's extent along a unit axis.
+        static float Reach(ref Shape s, Vector3 l)
+        {
+            if (s.sphere) return s.e.x;
+            return Mathf.Abs(s.e.x * Vector3.Dot(s.ax, l)) + Mathf.Abs(s.e.y * Vector3.Dot(s.ay, l)) + Mathf.Abs(s.e.z * Vector3.Dot(s.az, l));
+        }
+
+        // Separating-axis test: two boxes on their 15 axes; a sphere on the box's axes and the
+        // line from the box's nearest point; two spheres on the line between them. When nothing
+        // separates them: the axis of least overlap (pointing from B towards A), the overlap and
+        // its middle along that axis.
+        static bool Overlap(ref Shape A, ref Shape B, out Vector3 normal, out float depth, out float mid)
+        {
+            normal = Vector3.zero;
+            depth = float.MaxValue;
+            mid = 0f;
+            int n = 0;
+            if (A.sphere && B.sphere) s_Axes[n++] = (A.center - B.center).magnitude < 1E-03f ? Vector3.up : A.center - B.center;
+            else if (A.sphere || B.sphere)
+            {
+                Shape box = A.sphere ? B : A;
+                Vector3 p = A.sphere ? A.center : B.center, q = box.center;
+                for (int i = 0; i < 3; i++)
+                {
+                    Vector3 u = s_Axes[n++] = Axis(ref box, i);
+                    q += u * Mathf.Clamp(Vector3.Dot(p - box.center, u), -box.e[i], box.e[i]);
+                }
+                s_Axes[n++] = p - q;
+            }
+            else
+            {
+                for (int i = 0; i < 3; i++) { s_Axes[n++] = Axis(ref A, i); s_Axes[n++] = Axis(ref B, i); }
+                for (int i = 0; i < 9; i++) s_Axes[n++] = Vector3.Cross(Axis(ref A, i / 3), Axis(ref B, i % 3));
+            }
+            for (int i = 0; i < n; i++)
+            {
+                Vector3 l = s_Axes[i];
+                float len = l.magnitude;
+                if (len < 1E-04f) continue;   // parallel edges, or a centre on the box: other axes decide
+                l /= len;
+                float pa = Vector3.Dot(A.center, l), pb = Vector3.Dot(B.center, l), ra = Reach(ref A, l), rb = Reach(ref B, l);
+                float o = ra + rb - Mathf.Abs(pa - pb);
+                if (o <= 0f) return false;
+                if (o >= depth) continue;
+                float sign = pa >= pb ? 1f : -1f;
+                depth = o;
+                normal = l * sign;
+                mid = sign * 0.5f * (Mathf.Max(pa - ra, pb - rb) + Mathf.Min(pa + ra, pb + rb));
+            }
+            return true;
+        }
 
         // A body against something immovable (static or kinematic, moving at vo): out of it, no
         // speed into it, slowed along it by friction.
