@@ -141,16 +141,8 @@ public class HostPrefabs
     {
         GameObject go = Prefab(name);
         Visual(go, "Asphalt");
-        // The ground: 40 wide, its top at the road's height (0); water beyond it on both sides,
-        // its surface at the water level, with a bed under it.
+        // The ground: 40 wide, its top at the road's height (0); beside it the terrain's.
         Box(go, new Vector3(0f, -0.5f, start + length * 0.5f), new Vector3(40f, 1f, length));
-        for (int side = -1; side <= 1; side += 2)
-        {
-            GameObject water = Obj("Water", go.transform, new Vector3(side * 50f, WaterController.waterLevel, start + length * 0.5f));
-            Box(water, new Vector3(0f, -5f, 0f), new Vector3(60f, 10f, length), true);
-            Box(water, new Vector3(0f, -10.5f, 0f), new Vector3(60f, 1f, length));
-            go.AddComponent<WaterPart>().surface = water.AddComponent<WaterSurface>();
-        }
         Add<AutobahnPartInfo>(go, "length", length);
         return go.transform;
     }
@@ -192,6 +184,8 @@ public class HostPrefabs
         Add<AutobahnPartInfo>(PartCurve15.gameObject, "curved", true, "length", 74f, "posExtra", 6f, "rot", 180f, "curveDegree", 15f);
         Barrier(PartCurve15, 40f, 74f, 30, 15f);
         PartParkingSpace = Part("RoadParkingSpace", 240f, -120f);
+        // Before the terrain's start, the parking space has its own ground beside it.
+        Box(PartParkingSpace.gameObject, new Vector3(0f, -0.5f, 0f), new Vector3(300f, 1f, 240f));
         // The stretched part starts at its origin and reaches far ahead, beyond the road that is
         // driven, so one box does for its barrier.
         PartBaseStretched = Part("RoadBaseStretched", 2000f, 0f);

@@ -154,7 +154,60 @@ public static class HostScene
             "partParkingSpace", P.PartParkingSpace, "conePrefab", P.Cone,
             "collectables", new[] { P.Coin, P.CoinStack }, "trees", new[] { P.Tree },
             "cars", P.Cars, "trucks", P.Trucks, "cameraObj", camera, "backgroundPlane", background,
-            "infoTextPrefab", P.InfoText);
+            "infoTextPrefab", P.InfoText, "terrainPart", BuildTerrain());
+    }
+
+    // The looping terrain segment the road is read from, a piece a letter: S straight, B bridge,
+    // + and - the 15-degree curves: a bridge over a lake, an S-bend, then room for open road.
+    const string kRoadPieces = "BBBBBBBBSSSSSSSSSSSSSS+-SSSSSSSSSSSSSSSSSSSSSSSSSS";
+
+    /// <summary>
+    /// The terrain: its road pieces in order (the bridges in group 0, which groupFactors always
+    /// switches on), finalTransform at the road's end, ground tiles 300 wide beside the road, and
+    /// under the bridges a lake: its tile has the bed and the WaterPart, its surface the water.
+    /// </summary>
+    static TerrainPart BuildTerrain()
+    {
+        GameObject go = Root("Terrain");
+        Transform parts = Obj("Parts", go.transform).transform;
+        Vector3 pos = Vector3.zero;
+        float heading = 0f;
+        foreach (char c in kRoadPieces)
+        {
+            GameObject piece = Obj("Piece", parts, pos);
+            Quaternion rot = Quaternion.Euler(0f, heading, 0f);
+            piece.transform.localRotation = rot;
+            float deg = c == '+' ? 15f : c == '-' ? -15f : 0f;
+            if (deg == 0f)
+            {
+                Add<AutobahnPartInfo>(piece, "bridge", c == 'B', "bridgeGroup", c == 'B' ? 0 : -1);
+                pos += rot * new Vector3(0f, 0f, 15f);
+                continue;
+            }
+            Add<AutobahnPartInfo>(piece, "curved", true, "length", 74f, "posExtra", 6f, "rot", 180f, "curveDegree", deg);
+            float r = 74f * Mathf.Rad2Deg / deg;
+            pos += rot * new Vector3((1f - Mathf.Cos(deg * Mathf.Deg2Rad)) * r, 0f, Mathf.Sin(deg * Mathf.Deg2Rad) * r);
+            heading += deg;
+        }
+        Transform end = Obj("FinalTransform", go.transform, pos).transform;
+        end.localRotation = Quaternion.Euler(0f, heading, 0f);
+        GameObject lake = Obj("Lake", go.transform, new Vector3(0f, WaterController.waterLevel, 60f));
+        Box(lake, new Vector3(0f, -5f, 0f), new Vector3(300f, 10f, 120f), true);
+        WaterSurface surface = Add<WaterSurface>(lake);
+        Transform terrain = Obj("Tiles", go.transform).transform;
+        float[] z = { 0f, 120f, 240f, 360f, 480f, 600f, 720f, pos.z };
+        for (int i = 0; i + 1 < z.Length; i++)
+        {
+            GameObject tile = Obj("Tile" + i, terrain, new Vector3(0f, 0f, (z[i] + z[i + 1]) * 0.5f));
+            Visual(tile, "Ground");
+            Box(tile, new Vector3(0f, i == 0 ? -10.5f : -0.5f, 0f), new Vector3(300f, 1f, z[i + 1] - z[i]));
+            if (i == 0)
+            {
+                Add<WaterPart>(tile, "surface", surface);
+            }
+        }
+        return Add<TerrainPart>(go, "parts", parts.gameObject, "finalTransform", end, "trees", Obj("Trees", go.transform).transform,
+            "terrain", terrain, "groupFactors", new[] { 1f });
     }
 
     // ---- the menu's world: start point, paths, car park, store, dynamite crate ----

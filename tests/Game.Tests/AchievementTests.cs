@@ -16,6 +16,22 @@ public class AchievementTests
         return player;
     }
 
+    // With the traffic cleared, crashes into that many stopped cars, each put ahead in the player's
+    // lane once the one before has crashed; then drives to the game over.
+    internal static PlayerCar CrashInto(int cars)
+    {
+        PlayerCar player = PlayerCar.active;
+        Assert.True(TestGame.Until(() => player.car.BahnPosition > 0, 300));
+        TestGame.ClearTraffic(1000f);
+        for (int i = 0; i < cars; i++)
+        {
+            int crashes = player.crashesTotal;
+            Autobahn.Instance.CreateCar(Autobahn.Instance.cars[0], player.car.BahnPosition + 8f, player.car.Lane).speed = 0f;
+            Assert.True(TestGame.Until(() => player.crashesTotal > crashes, 120));
+        }
+        return DriveToGameOver(40);
+    }
+
     static long Paid(IEnumerable<string> names)
     {
         return names.Sum(n => (long)AchievementManager.giveCoins(n));
@@ -25,13 +41,13 @@ public class AchievementTests
     public void CrashRunUnlocksSmashUpPaysItOnceAndKeepsIt()
     {
         TestGame.Fresh();
-        // Past the first run (the tutorial), so the crashes come sooner.
+        // Past the first run (the tutorial).
         PlayerVault.SetLong("GamesPlayed", 1);
         PlayerVault.SetLong("GameTime", 60);
         PlayerVault.Save(true);
         TestGame.Restart();
         TestGame.Run("click Go");
-        PlayerCar player = DriveToGameOver(70);
+        PlayerCar player = CrashInto(5);
         string screen = TestGame.Run("frames 60");
         Assert.Contains("Smash Up 1", screen);
         Assert.Contains("Game Over", screen);

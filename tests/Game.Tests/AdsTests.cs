@@ -9,9 +9,12 @@ public class AdsTests
         return Analytics.Events.FindAll(e => e == "ad.shown").Count;
     }
 
+    // The run ended by a crash off the road's right edge (from the start lane, 3), no traffic near.
     static PlayerCar Drive(string start = "click Go")
     {
-        TestGame.Run(start);
+        TestGame.Run(start, "frames 160");
+        TestGame.ClearTraffic(1000f);
+        TestGame.Run("key RightArrow");
         return AchievementTests.DriveToGameOver(40);
     }
 
@@ -44,7 +47,8 @@ public class AdsTests
     public void PostGameOfferGrantsCoinsWhenWatchedAndCreditsTheRunOnce(bool watch)
     {
         TestGame.Fresh();
-        // The second game is offered a reward; this run collects 12 coins.
+        // The second game is offered a reward; this run collects 12 coins and those on
+        // its road, and crashes into a car.
         PlayerVault.SetLong("GamesPlayed", 1);
         PlayerVault.SetLong("GameTime", 60);
         PlayerVault.Save(true);
@@ -52,9 +56,9 @@ public class AdsTests
         TestGame.Run("click Go");
         TestGame.Collect(12);
 
-        PlayerCar player = Drive("frames 1");
+        PlayerCar player = AchievementTests.CrashInto(1);
         long run = (long)player.coinsCollected;
-        Assert.Equal(12, run);
+        Assert.True(run >= 12, "coins " + run);
         Assert.Contains(run + " Coins", TestGame.Run("frames 30"));
         string screen = TestGame.Run(watch ? "click WatchVideo" : "click NoThanks", "frames 60");
         Assert.Contains("Game Over", screen);

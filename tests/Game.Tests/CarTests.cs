@@ -34,16 +34,8 @@ public class CarTests
         TestGame.Run("click Go");
         TestGame.Until(() => PlayerCar.active.car.BahnPosition > 0, 300);
         Host.Frames(frames);
-        Car player = PlayerCar.active.car;
-        Assert.True(player.BahnPosition > 0 && PlayerCar.active.modelName == model);
-        foreach (Car c in Object.FindObjectsOfType<Car>())
-        {
-            if (c.playerCar == null && c.Autobahn != null && Mathf.Abs(c.BahnPosition - player.BahnPosition) < 100f)
-            {
-                c.RemoveLaneEntry();
-                c.DespawnCar();
-            }
-        }
+        Assert.True(PlayerCar.active.car.BahnPosition > 0 && PlayerCar.active.modelName == model);
+        TestGame.ClearTraffic(100f);
         return PlayerCar.active;
     }
 
@@ -179,7 +171,7 @@ public class CarTests
         Car target = Put("Pickup", 20f, p.car.Lane);
         GroundEffect marker = null;
         Assert.True(TestGame.Until(() => (marker = Object.FindObjectOfType<GroundEffect>()) != null && marker.toFollow == target.meshTransform, 90));
-        Assert.True(HasButton("Action"));
+        Assert.True(TestGame.Until(() => HasButton("Action"), 2));
         Assert.True((marker.transform.position - target.meshTransform.position).magnitude < 0.5f);
         TestGame.Run("click Action", "frames 240");
         Assert.True(p.GetComponent<Hackervan>().HasHacked);

@@ -81,6 +81,20 @@ public static class TestGame
         }
     }
 
+    // The traffic within that distance of the player car leaves the road.
+    public static void ClearTraffic(float within)
+    {
+        Car player = PlayerCar.active.car;
+        foreach (Car c in UnityEngine.Object.FindObjectsOfType<Car>())
+        {
+            if (c.playerCar == null && c.Autobahn != null && Mathf.Abs(c.BahnPosition - player.BahnPosition) < within)
+            {
+                c.RemoveLaneEntry();
+                c.DespawnCar();
+            }
+        }
+    }
+
     public static void NoExceptions()
     {
         Assert.True(Engine.Exceptions.Count == 0, string.Join("\n", Engine.Exceptions));
