@@ -43,7 +43,8 @@ public class CarTests
     static Car Put(string name, float ahead, int lane)
     {
         Car player = PlayerCar.active.car;
-        return Autobahn.Instance.CreateCar(Autobahn.Instance.cars.Find(c => c.name == name), player.BahnPosition + ahead, lane);
+        Car prefab = Autobahn.Instance.cars.Find(c => c.name == name) ?? Autobahn.Instance.trucks.Find(c => c.name == name);
+        return Autobahn.Instance.CreateCar(prefab, player.BahnPosition + ahead, lane);
     }
 
     static bool HasButton(string name)
@@ -245,8 +246,7 @@ public class CarTests
     public void TruckHitBreaksLooseAndAWoodTruckCountsForTheForest()
     {
         PlayerCar p = Drive("Sedan");
-        Car wood = Autobahn.Instance.trucks.Find(c => c.name == "WoodTruck");
-        wood = Autobahn.Instance.CreateCar(wood, p.car.BahnPosition + 30f, p.car.Lane);
+        Car wood = Put("WoodTruck", 30f, p.car.Lane);
         wood.speed = 5f;
         TestGame.Run("frames 40");
         Assert.True(wood.HasCrashed);
@@ -259,8 +259,7 @@ public class CarTests
     public void CarTransporterCarriesItsCarsAndDropsThemWhenHit()
     {
         PlayerCar p = Drive("Sedan");
-        Car truck = Autobahn.Instance.trucks.Find(c => c.name == "CarTruck");
-        truck = Autobahn.Instance.CreateCar(truck, p.car.BahnPosition + 30f, p.car.Lane);
+        Car truck = Put("CarTruck", 30f, p.car.Lane);
         truck.speed = 5f;
         CarTruckLoad[] loads = truck.GetComponentsInChildren<CarTruckLoad>();
         Assert.Equal(2, loads.Length);
