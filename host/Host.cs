@@ -212,7 +212,8 @@ public static class Host
 
     /// <summary>
     /// Clicks the active, interactable button of that object name, or else the one whose label
-    /// (its child texts) reads so, as a dialog's buttons are known by their titles.
+    /// (its child texts) reads so, as a dialog's buttons are known by their titles. The event
+    /// system gives the click in the next frame's Update, as a touch is.
     /// </summary>
     static bool Click(string name)
     {
@@ -242,14 +243,7 @@ public static class Host
         {
             return false;
         }
-        try
-        {
-            EventSystem.current.Click(found.gameObject);
-        }
-        catch (Exception e)
-        {
-            Engine.Exceptions.Add(e);
-        }
+        EventSystem.current.Click(found.gameObject);
         return true;
     }
 

@@ -153,9 +153,12 @@ namespace UnityEngine
             if (paused) PlayerPrefs.Save();
         }
         public static void ApplicationFocus(bool focus) { CallOnActive("OnApplicationFocus", focus); }
+        // As Unity quits: OnApplicationQuit, then every object is disabled and destroyed.
         public static void ApplicationQuit()
         {
             CallOnActive("OnApplicationQuit", null);
+            foreach (var go in s_Objects.ToArray())
+                if (!go.m_Destroyed && (object)go.m_Transform.m_Parent == null) DestroyNow(go);
             PlayerPrefs.Save();
         }
 

@@ -86,7 +86,7 @@ public class AdsTests
         Assert.Null(car);
         Assert.Contains("Test drive", screen);
         int shown = Shown();
-        screen = TestGame.Run("click TestDriveWatch", "frames 30");
+        screen = TestGame.Run("click TestDriveWatch", "frames 40");
         car = PlayerVault.GetString("TestDrive");
         Assert.Contains(car, PlayerCar.ksTestableCars);
         Assert.Contains("You have won a test drive!", screen);

@@ -64,10 +64,12 @@ public class MenuTests
         TestGame.Run("click BuyOrGo");
         Assert.Equal(500L, PlayerVault.GetLong("Coins"));
         Assert.True(PlayerVault.IsInSet("UnlockedCars", "Coupe"));
-        // Go with the now unlocked car returns to the menu with it and starts the run.
+        // Go with the now unlocked car returns to the menu with it and starts the run; the car
+        // it replaced is gone before it could be hit.
         TestGame.Run("click BuyOrGo", "frames 200");
         Assert.True(Menu.GameStarted);
         Assert.Equal("Coupe", PlayerCar.active.modelName);
+        Assert.Equal(0, PlayerCar.active.crashesWithPlayer);
         TestGame.Run("quit");
         TestGame.Restart();
         Assert.True(PlayerVault.IsInSet("UnlockedCars", "Coupe"));
@@ -104,7 +106,6 @@ public class MenuTests
         TestGame.Run("tap CarDown");
         Assert.Equal("Red", Paint());
         TestGame.Run("tap CarDown", "click Go", "frames 10", "quit");
-        Assert.Equal("White", Paint());
         TestGame.Restart();
         Assert.Equal("White", Paint());
         TestGame.NoExceptions();

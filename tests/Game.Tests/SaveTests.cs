@@ -47,6 +47,25 @@ public class SaveTests
     }
 
     [Fact]
+    public void QuitMidRunKeepsItsCoinsAndTheChosenCar()
+    {
+        TestGame.Fresh();
+        PlayerVault.AddToSet("UnlockedCars", "Coupe");
+        PlayerVault.Save(true);
+        TestGame.Restart();
+        TestGame.Run("click Garage", "frames 130", "tap SpaceCoupe", "click BuyOrGo", "frames 500");
+        TestGame.Collect(4);
+        long run = (long)PlayerCar.active.coinsCollected;
+        TestGame.Run("quit");
+
+        TestGame.Restart();
+        Assert.Equal("Coupe", PlayerCar.active.modelName);
+        Assert.True(run >= 4);
+        Assert.Equal(run, PlayerVault.GetLong("Coins"));
+        TestGame.NoExceptions();
+    }
+
+    [Fact]
     public void GameResetEmptiesTheVaultAndReturnsToTheGame()
     {
         TestGame.Fresh();

@@ -35,6 +35,7 @@ namespace UnityEngine.EventSystems
         static readonly List<EventSystem> s_Systems = new List<EventSystem>();
         [NonSerialized] GameObject m_Selected;
         [NonSerialized] bool m_Selecting;
+        [NonSerialized] GameObject m_Click;
 
         // The first enabled event system (set when one is enabled, as Unity does).
         public static EventSystem current
@@ -59,10 +60,15 @@ namespace UnityEngine.EventSystems
             m_Selecting = false;
         }
 
-        // For the host: a tap on target as the input module gives it: pointer down and up on the
-        // nearest handlers up its hierarchy, then the click.
-        public void Click(GameObject target)
+        // For the host: a tap on target, given in this system's next Update as the input module
+        // gives it: pointer down and up on the nearest handlers up its hierarchy, then the click.
+        public void Click(GameObject target) { m_Click = target; }
+
+        void Update()
         {
+            GameObject target = m_Click;
+            m_Click = null;
+            if (target == null) return;
             var data = new PointerEventData(this);
             GameObject down = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
             GameObject click = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
