@@ -313,9 +313,28 @@ public static class Host
         return b.enabled && b.gameObject.activeInHierarchy;
     }
 
+    /// <summary>
+    /// The sorting order of the top canvas that covers the screen: a backdrop (an Image on the
+    /// canvas's own object) stops the raycast for the canvases sorted below it.
+    /// </summary>
+    static int TopCover()
+    {
+        int top = int.MinValue;
+        foreach (Canvas c in UnityEngine.Object.FindObjectsOfType<Canvas>())
+        {
+            Image backdrop = c.GetComponent<Image>();
+            if (backdrop != null && On(backdrop) && On(c) && Shown(c.gameObject) && Hit(c.gameObject))
+            {
+                top = Math.Max(top, c.sortingOrder);
+            }
+        }
+        return top;
+    }
+
     public static List<Button> Buttons()
     {
         List<Button> list = new List<Button>();
+        int top = TopCover();
         foreach (GameObject go in Engine.Objects)
         {
             if (!go.activeInHierarchy)
@@ -323,7 +342,7 @@ public static class Host
                 continue;
             }
             Button b = go.GetComponent<Button>();
-            if (b != null && b.IsActive() && b.IsInteractable() && Shown(go) && Hit(go))
+            if (b != null && b.IsActive() && b.IsInteractable() && Shown(go) && Hit(go) && go.GetComponentInParent<Canvas>().sortingOrder >= top)
             {
                 list.Add(b);
             }

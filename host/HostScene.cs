@@ -467,6 +467,15 @@ public static class HostScene
         return go;
     }
 
+    /// <summary>
+    /// A screen over the others: its backdrop takes the clicks meant for the canvases below.
+    /// </summary>
+    static void Cover(GameObject canvas)
+    {
+        Add<Image>(canvas);
+        canvas.GetComponent<Canvas>().sortingOrder = 1;
+    }
+
     // ---- offers: the post-game reward and the test drive ----
 
     static GameObject msTestDrive;
@@ -481,6 +490,7 @@ public static class HostScene
 
         // Hidden until offered (its OnEnable makes the offer).
         GameObject testDrive = Canvas("TVPanelDriveCar", null, false, false);
+        Cover(testDrive);
         msTestDrive = testDrive;
         Label("Title", testDrive.transform, "TestDrive", "TestDrive");
         TVPanelDriveCar drive = Add<TVPanelDriveCar>(testDrive, "carLabel", Label("Car", testDrive.transform, ""));
@@ -554,6 +564,7 @@ public static class HostScene
     {
         // Hidden until the achievements button shows it (its Awake builds the list).
         GameObject root = Canvas("UIAchievements", null, false, false);
+        Cover(root);
         Transform r = root.transform;
         Label("Title", r, "Achievements", "Achievements");
         GameObject panelTop = Ui("PanelTop", r);

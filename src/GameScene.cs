@@ -260,8 +260,10 @@ public static class GameScene
     static void ShowMessageBox(string title, string message, string[] buttons, Action<string> callback)
     {
         CloseMessageBox();
+        // Modal: its backdrop covers every screen.
         GameObject box = new GameObject("MessageBox");
-        box.AddComponent<Canvas>();
+        box.AddComponent<Canvas>().sortingOrder = short.MaxValue;
+        box.AddComponent<Image>();
         AddText(box.transform, "Title", title);
         AddText(box.transform, "Message", message);
         msMessageBox = box;

@@ -85,6 +85,10 @@ public class AchievementTests
         Assert.Contains("Vandal 1\nCause $ 1,000,000 of damage in total.\n100\n20 %", screen);
         Assert.Contains("Hidden Achievement\nUnlock the Tank to find this one.", screen);
         Assert.True(MainMenu.Instance.UIAchievements.activeSelf);
+        // The list covers the menu: only its own buttons can be pressed.
+        Assert.Contains("buttons: [AchievementsBack] [OnlineAchievements]", screen);
+        Assert.DoesNotContain("[Sound]", screen);
+        Assert.DoesNotContain("[BuyDynamite]", screen);
 
         TestGame.Run("key Escape");
         Assert.False(MainMenu.Instance.UIAchievements.activeSelf);

@@ -85,6 +85,7 @@ public class AdsTests
         string car = PlayerVault.GetString("TestDrive");
         Assert.Null(car);
         Assert.Contains("Test drive", screen);
+        Assert.EndsWith("buttons: [TestDriveWatch] [TestDriveDecline]", screen);
         int shown = Shown();
         screen = TestGame.Run("click TestDriveWatch", "frames 40");
         car = PlayerVault.GetString("TestDrive");

@@ -82,8 +82,10 @@ public class MenuTests
     {
         TestGame.Fresh();
         PlayerVault.SetLong("Coins", 300);
-        TestGame.Run("click Garage", "frames 130", "tap SpaceCoupe", "click BuyOrGo");
+        string screen = TestGame.Run("click Garage", "frames 130", "tap SpaceCoupe", "click BuyOrGo");
         Assert.Contains("Not enough coins", Host.Texts());
+        // The box is modal.
+        Assert.EndsWith("buttons: [Visit] [Cancel]", screen);
         Assert.Contains("You need 700 more coins.\nVisit the shop to get more!", Host.Texts());
         TestGame.Run("click Visit", "frames 130");
         Assert.Equal(MainMenu.MenuMode.Shop, Menu.mode);
