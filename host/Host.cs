@@ -17,10 +17,10 @@ public static class Host
     public static bool QuitRequested { get; private set; }
 
     /// <summary>
-    /// A fresh start: the engine reset, the scenes registered, the first one loaded and its first
-    /// frame run. Returns the screen.
+    /// A fresh start: the engine reset, the scenes registered, the game's preloader run (the
+    /// named scene, or else the first one) and its first frame run. Returns the screen.
     /// </summary>
-    public static string Start()
+    public static string Start(string scene = null)
     {
         if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_SERVER")))
         {
@@ -33,7 +33,7 @@ public static class Host
         msExceptionsShown = 0;
         QuitRequested = false;
         HostScene.Register();
-        Engine.LoadScene(0);
+        Preloader.Load(scene);
         Frames(1);
         return Screen();
     }

@@ -130,38 +130,26 @@ public static class GameScene
     /// </summary>
     public static void ShowLeaderboards()
     {
+        AfterSignIn(Social.ShowLeaderboardUI);
+    }
+
+    /// <summary>
+    /// The platform's achievements screen, after sign-in as for the leaderboards.
+    /// </summary>
+    public static void ShowAchievements()
+    {
+        AfterSignIn(Social.ShowAchievementsUI);
+    }
+
+    static void AfterSignIn(Action show)
+    {
         Social.localUser.Authenticate(delegate(bool success)
         {
             if (success)
             {
-                Social.ShowLeaderboardUI();
+                show();
             }
         });
-    }
-
-    /// <summary>
-    /// Opens the game's own achievements list (AchievementUI), or closes it when it shows.
-    /// </summary>
-    public static void ShowAchievements()
-    {
-        MainMenu menu = MainMenu.Instance;
-        if (menu == null)
-        {
-            return;
-        }
-        bool show = !menu.UIAchievements.activeSelf;
-        if (show)
-        {
-            TimeManager.LockTime("Achievements");
-        }
-        else
-        {
-            TimeManager.UnlockTime("Achievements");
-        }
-        menu.UIAchievements.SetActive(show);
-        menu.showAchievements = show;
-        GameCamera.Instance.SetEnabled(!show);
-        EventSystem.current.SetSelectedGameObject(show ? menu.AchievementBackButton : menu.GoButton);
     }
 
     /// <summary>

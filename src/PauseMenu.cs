@@ -103,6 +103,17 @@ public class PauseMenu : MonoBehaviour
         canvas.Close();
     }
 
+    // The system pausing the application pauses a run that has started and isn't over.
+    void OnApplicationPause(bool paused)
+    {
+        PlayerCar player = PlayerCar.active;
+        if (paused && !mVisible && player != null && player.gameStarted && !player.GameOver)
+        {
+            pausedBySystem = true;
+            Show();
+        }
+    }
+
     void DoShow()
     {
         // While paused the device may sleep; StayAwake is restored only when play resumes.

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 /// The post-game offer: a video for the reward PlayerCar puts in reward and type at game over.
 /// Watched or not, it goes on to the game over screen with the run's coins credited.
 /// </summary>
-public class TVPanel : MonoBehaviour
+public class TVPanel : RewardedVideoPanel
 {
     public static int reward;
     public static RewardConstants.RewardType type;
@@ -33,25 +33,15 @@ public class TVPanel : MonoBehaviour
         rewardLabel.text = reward + " " + type;
     }
 
-    public void WatchVideo()
+    protected override string VideoLocation
     {
-        gameObject.SetActive(false);
-        if (!AdsManager.Instance.ShowRewardedVideo(type == RewardConstants.RewardType.Coins ? "coins" : "dynamite", OnVideoFinished))
-        {
-            OnVideoFinished(false);
-        }
-    }
-
-    public void Decline()
-    {
-        gameObject.SetActive(false);
-        OnVideoFinished(false);
+        get { return type == RewardConstants.RewardType.Coins ? "coins" : "dynamite"; }
     }
 
     /// <summary>
     /// Coins join the run's earned coins, so ProcessCoins credits them with the run, once.
     /// </summary>
-    void OnVideoFinished(bool completed)
+    protected override void OnVideoFinished(bool completed)
     {
         PlayerCar player = PlayerCar.active;
         if (completed)

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -6,7 +5,7 @@ using UnityEngine.UI;
 /// Offers a test drive of a locked car for a video. A won test drive is stored for the menu,
 /// which shows it in a crate; from the game over screen a declined offer starts the next run.
 /// </summary>
-public class TVPanelDriveCar : MonoBehaviour
+public class TVPanelDriveCar : RewardedVideoPanel
 {
     public static bool shownFromGameOverScreen;
 
@@ -15,42 +14,22 @@ public class TVPanelDriveCar : MonoBehaviour
 
     void OnEnable()
     {
-        List<string> locked = new List<string>();
-        foreach (string model in PlayerCar.ksTestableCars)
-        {
-            PlayerCar car = MainMenu.Instance.GetCarPrefab(model, true);
-            if (car.modelName == model && !car.IsUnlocked)
-            {
-                locked.Add(model);
-            }
-        }
-
-        if (locked.Count == 0)
+        if (!PlayerCar.CanTestDriveCar())
         {
             Decline();
             return;
         }
 
-        mModel = locked[Random.Range(0, locked.Count)];
+        mModel = PlayerCar.PickRandomTestDriveCar().modelName;
         carLabel.text = mModel;
     }
 
-    public void WatchVideo()
+    protected override string VideoLocation
     {
-        gameObject.SetActive(false);
-        if (!AdsManager.Instance.ShowRewardedVideo("car", OnVideoFinished))
-        {
-            OnVideoFinished(false);
-        }
+        get { return "car"; }
     }
 
-    public void Decline()
-    {
-        gameObject.SetActive(false);
-        OnVideoFinished(false);
-    }
-
-    void OnVideoFinished(bool completed)
+    protected override void OnVideoFinished(bool completed)
     {
         if (completed)
         {

@@ -58,5 +58,10 @@ namespace UnityEngine
         {
             Debug.Log("Social: leaderboard UI (not signed in)");
         }
+
+        public static void ShowAchievementsUI()
+        {
+            Debug.Log("Social: achievements UI (not signed in)");
+        }
     }
 }

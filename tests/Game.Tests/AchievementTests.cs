@@ -89,6 +89,9 @@ public class AchievementTests
         Assert.Contains("buttons: [AchievementsBack] [OnlineAchievements]", screen);
         Assert.DoesNotContain("[Sound]", screen);
         Assert.DoesNotContain("[BuyDynamite]", screen);
+        // The platform's screen needs a sign-in, which the stand-in refuses: the list stays.
+        TestGame.Run("click OnlineAchievements");
+        Assert.True(MainMenu.Instance.UIAchievements.activeSelf);
 
         TestGame.Run("key Escape");
         Assert.False(MainMenu.Instance.UIAchievements.activeSelf);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Analytics;
 using Xunit;
@@ -99,6 +100,27 @@ public class AdsTests
         Drive("frames 1");
         TestGame.Run("frames 30", "click GameOverBack", "frames 30");
         Assert.Equal("Sedan", PlayerCar.active.modelName);
+        TestGame.NoExceptions();
+    }
+
+    [Fact]
+    public void TestDriveOffersTheCheaperLockedCarsMoreOften()
+    {
+        TestGame.Fresh();
+        PlayerVault.AddToSet("UnlockedCars", "CopCar");
+        GameObject offer = MainMenu.Instance.TVOfferTryCar;
+        var offered = new Dictionary<string, int>();
+        for (int i = 0; i < 300; i++)
+        {
+            offer.SetActive(true);
+            string car = offer.GetComponent<TVPanelDriveCar>().carLabel.text;
+            offered[car] = offered.GetValueOrDefault(car) + 1;
+            offer.SetActive(false);
+        }
+        // Weight 1/price: the Coupe (1,000) comes ten times as often as the Hovercraft (10,000).
+        Assert.False(offered.ContainsKey("CopCar"));
+        Assert.InRange(offered["Coupe"], 5 * offered["Hovercraft"], 20 * offered["Hovercraft"]);
+        Assert.True(offered["Pickup"] > offered["IceTruck"] && offered["IceTruck"] > offered["Hovercraft"]);
         TestGame.NoExceptions();
     }
 

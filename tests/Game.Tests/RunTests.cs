@@ -166,19 +166,23 @@ public class RunTests
     public void PauseStopsTimeAndResumeRestartAndBackWork()
     {
         NewGame();
-        TestGame.Run("click Go", "frames 160", "click Pause");
+        // The system pausing the application pauses the run.
+        TestGame.Run("click Go", "frames 160", "pause", "resume");
+        Assert.True(PauseMenu.Instance.pausedBySystem);
         float pos = P.car.BahnPosition;
         TestGame.Run("frames 60");
         Assert.True(Time.timeScale == 0f && P.car.BahnPosition == pos);
         Assert.Contains("Paused", Host.Texts());
         TestGame.Run("click Resume", "frames 30");
         Assert.DoesNotContain("Paused", Host.Texts());
+        Assert.False(PauseMenu.Instance.pausedBySystem);
         Assert.True(P.car.BahnPosition > pos);
         TestGame.Run("click Pause", "click Restart", "frames 60");
         Assert.True(P.gameStarted && P.car.BahnPosition < pos);
-        TestGame.Run("click Pause", "click PauseBack", "frames 60");
+        TestGame.Run("click Pause", "click PauseBack", "frames 60", "pause", "resume");
         Assert.False(P.gameStarted);
         Assert.Contains("Tap to race", Host.Texts());
+        Assert.DoesNotContain("Paused", Host.Texts());
         TestGame.NoExceptions();
     }
 

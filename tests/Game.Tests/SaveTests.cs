@@ -73,10 +73,9 @@ public class SaveTests
         PlayerVault.AddToSet("UnlockedCars", "Tank");
         PlayerVault.Save(true);
 
-        Engine.LoadScene(GameResetScene.kSceneName);
-        Host.Frames(3);
-        Assert.Equal("Game", Application.loadedLevelName);
-        Assert.False(PlayerVault.KeyExists("Coins"));
+        // Started in the reset scene, as `dotnet run --project host GameReset` does.
+        TestGame.Restart(GameResetScene.kSceneName);
+        Assert.Contains("(Game) ==\nTap to race\nCoins\n0\n", TestGame.Run("frames 2"));
         Assert.False(PlayerVault.IsInSet("UnlockedCars", "Tank"));
 
         TestGame.Restart();

@@ -27,8 +27,9 @@ public static class TestGame
         return Restart();
     }
 
-    // A start in the same save folder, as a new process: the vault is read from the files again.
-    public static string Restart()
+    // A start in the same save folder (in that scene, or the game's), as a new process: the vault
+    // is read from the files again.
+    public static string Restart(string scene = null)
     {
         // PlayerVault, GameSession and AdsManager keep some state in private statics that only a
         // new process clears; the rest is reset through the public members.
@@ -40,7 +41,7 @@ public static class TestGame
         GameScene.GameMode = default(GameMode);
         GameScene.TVBeforeStart = false;
         TVPanelDriveCar.shownFromGameOverScreen = false;
-        AchievementManager.LoadFromVault();
+        typeof(AchievementManager).GetField("msEarned", Private).SetValue(null, null);
         AchievementManager.unLocksThisRound.Clear();
         AchievementManager.emptyAchList();
         MainMenu.StartQueued = MainMenu.AdQueued = MainMenu.CrateAnimStarted = MainMenu.hasTestDrive = false;
@@ -48,7 +49,7 @@ public static class TestGame
         Ads.Reset();
         AppStore.NextPurchaseResult = AppStore.Result.Cancelled;
         AppStore.Owned.Clear();
-        return Host.Start();
+        return Host.Start(scene);
     }
 
     // Runs the typed commands in turn; returns the last screen.
