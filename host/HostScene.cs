@@ -219,6 +219,11 @@ public static class HostScene
         return mesh;
     }
 
+    // The store's items as the scene holds them: product id and coins (0: the coin doubler, an
+    // Entitlement); the doubler first, the value pack second to last.
+    static readonly (string id, int coins)[] kStoreItems = { ("coin_doubler", 0), ("coins_5000", 5000), ("coins_15000", 15000),
+        ("coins_40000", 40000), ("coins_100000", 100000), ("coins_250000", 250000) };
+
     static MainMenu BuildMenuWorld(Autobahn autobahn)
     {
         Vector3 lane3 = new Vector3(3f * AutobahnPart.LaneWidth, 0f, 0f);
@@ -252,7 +257,7 @@ public static class HostScene
         GameObject tnt = Obj("TNTCrate", menuWorld.transform, new Vector3(-4f, 0f, -24f));
         Visual(tnt, "Crate");
         Checkbox buyDynamite = Add<Checkbox>(tnt, "objectUnchecked", Obj("Up", tnt.transform), "objectChecked", Obj("Down", tnt.transform, default(Vector3), false));
-        EasyFontTextMesh buyLabel = WorldText("BuyDynamiteLabel", tnt.transform, new Vector3(0f, 2f, 0f), "50");
+        EasyFontTextMesh buyLabel = WorldText("BuyDynamiteLabel", tnt.transform, new Vector3(0f, 2f, 0f), "");
 
         // The car park: a space with a checkbox and the car's model per car.
         GameObject carPark = Root("CarPark");
@@ -270,21 +275,20 @@ public static class HostScene
         GameObject padLockRotating = Obj("PadLock", carPark.transform, new Vector3(-35f, 4f, -30f));
         Rotating padLock = Add<Rotating>(padLockRotating, "speed", new Vector3(0f, 90f, 0f));
 
-        // The store: the coin doubler first, then the coin packs; the value pack second to last.
         GameObject store = Root("Store");
         int n = 0;
-        foreach (KeyValuePair<string, string> product in AppStore.Products)
+        foreach ((string id, int coins) product in kStoreItems)
         {
-            GameObject item = Obj("Item" + product.Key, store.transform, new Vector3(-85f - 8f * n, 0f, -40f));
-            Visual(Obj("Mesh", item.transform), product.Key);
-            Add<StoreItem>(item, "itemId", product.Key);
-            if (product.Key == "coin_doubler")
+            GameObject item = Obj("Item" + product.id, store.transform, new Vector3(-85f - 8f * n, 0f, -40f));
+            Visual(Obj("Mesh", item.transform), product.id);
+            Add<StoreItem>(item, "itemId", product.id);
+            if (product.coins == 0)
             {
                 Add<Entitlement>(item);
             }
             else
             {
-                Add<CoinPack>(item, "coins", int.Parse(product.Key.Substring(6)), "itemId", product.Key);
+                Add<CoinPack>(item, "coins", product.coins, "itemId", product.id);
             }
             GameObject marker = Obj("PositionMarker", item.transform, new Vector3(0f, 3f, 0f));
             marker.tag = "PositionMarker";
@@ -293,8 +297,9 @@ public static class HostScene
             n++;
         }
 
-        GameObject go = Root("MainMenu");
-        return Add<MainMenu>(go, "defaultPlayerCarPrefab", P.PlayerCars[0], "spawnPos", spawnPos, "autobahn", autobahn,
+        MainMenu menu = Add<MainMenu>(Root("MainMenu"));
+        buyLabel.Text = menu.dynamiteCosts.ToString();
+        return Set(menu, "defaultPlayerCarPrefab", P.PlayerCars[0], "spawnPos", spawnPos, "autobahn", autobahn,
             "carPark", carPark, "store", store, "cashSound", Clip("Cash"), "cameraPathStart", cameraStart,
             "cameraPathCarPark", cameraCarPark, "cameraPathStore", cameraStore, "tapToRaceText", tapToRace,
             "carUpBtn", carUp.transform, "carDownBtn", carDown.transform, "bestScoreLabel", best,
@@ -346,7 +351,7 @@ public static class HostScene
         SoundBtn soundBtn = Add<SoundBtn>(sound.gameObject, "mImage", sound.image, "SoundOnBtn", Sprite("SoundOn"), "SoundOffBtn", Sprite("SoundOff"));
         Listen(sound, soundBtn, "Clicked");
         Button buyDynamite = Button("BuyDynamite", c, menu, "BuyDynamite", "Dynamite");
-        Label("Price", buyDynamite.transform, "50");
+        Label("Price", buyDynamite.transform, menu.dynamiteCosts.ToString());
         GameObject dynamiteLabel = Ui("DynamiteCount", buyDynamite.transform);
         Add<PlayerValueLabel>(dynamiteLabel, "key", "Dynamite");
         GameObject shopHint = Ui("ShopHint", c);

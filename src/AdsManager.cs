@@ -169,7 +169,7 @@ public partial class AdsManager : MonoBehaviour
         AdsManager.mShowNextAdAfter = Time.realtimeSinceStartup + mMinAdInterval;
     }
 
-    bool _MayShowInterstitial()
+    static bool _MayShowInterstitial()
     {
         return msMayShowInterstital && Time.realtimeSinceStartup >= mShowNextAdAfter;
     }
@@ -326,7 +326,7 @@ public partial class AdsManager : MonoBehaviour
     {
         get
         {
-            return msMayShowInterstital && Time.realtimeSinceStartup >= mShowNextAdAfter;
+            return _MayShowInterstitial();
         }
 
         set

@@ -33,8 +33,8 @@ namespace PathologicalGames
     }
 
     /// <summary>
-    /// A pool of instances of its prefabs. The host names it (poolName, or else the object's name)
-    /// and adds prefabs with AddPrefab; spawned instances live under the pool's transform.
+    /// A pool of instances of its prefabs. The host names it (poolName, or else the object's name);
+    /// a prefab joins the pool when first spawned; spawned instances live under the pool's transform.
     /// </summary>
     public sealed class SpawnPool : MonoBehaviour
     {
@@ -44,13 +44,6 @@ namespace PathologicalGames
         private readonly Dictionary<Transform, Transform> mPrefabOf = new Dictionary<Transform, Transform>();
         private readonly HashSet<Transform> mSpawned = new HashSet<Transform>();
         private readonly Dictionary<Transform, List<Transform>> mDespawned = new Dictionary<Transform, List<Transform>>();
-
-        /// <summary>Adds a prefab this pool spawns (for the host that builds the scene).</summary>
-        public void AddPrefab(Transform prefab)
-        {
-            if (!prefabs.Contains(prefab))
-                prefabs.Add(prefab);
-        }
 
         void Awake()
         {
@@ -75,7 +68,8 @@ namespace PathologicalGames
         /// </summary>
         public Transform Spawn(Transform prefab, Vector3 pos, Quaternion rot)
         {
-            AddPrefab(prefab);
+            if (!prefabs.Contains(prefab))
+                prefabs.Add(prefab);
             List<Transform> idle;
             if (!mDespawned.TryGetValue(prefab, out idle))
             {

@@ -99,17 +99,15 @@ namespace UnityEngine
                 Time.s_InFixed = true;
                 CallAll("FixedUpdate", true);
                 if (PhysicsStep != null) Guard(() => PhysicsStep(fdt));
-                ResumeCoroutines(2);
                 Time.s_InFixed = false;
             }
             RunStarts();
             CallAll("Update", true);
             RunInvokes();
-            ResumeCoroutines(1);
+            ResumeCoroutines();
             CallAll("LateUpdate", true);
             GuiLabels.Clear();
             CallAll("OnGUI", true);
-            ResumeCoroutines(3);
             for (int i = 0; i < s_Destroys.Count; i++)
                 if (s_Destroys[i].Value <= Time.s_Time)
                 {
@@ -142,8 +140,6 @@ namespace UnityEngine
         }
 
         public static void SetKey(KeyCode key, bool held) { Input.SetKey(key, held); }
-        public static void SetMouse(Vector3 pos, bool held) { Input.s_Mouse = pos; Input.SetKey(KeyCode.Mouse0, held); }
-        public static void SetAxis(string name, float value) { Input.s_Axes[name] = value; }
         // The touches of the next frame; afterwards Began/Moved ones stay as Stationary until replaced, Ended ones go.
         public static void SetTouches(params Touch[] touches) { Input.s_FedTouches = touches ?? new Touch[0]; }
 
@@ -152,7 +148,6 @@ namespace UnityEngine
             CallOnActive("OnApplicationPause", paused);
             if (paused) PlayerPrefs.Save();
         }
-        public static void ApplicationFocus(bool focus) { CallOnActive("OnApplicationFocus", focus); }
         // As Unity quits: OnApplicationQuit, then every object is disabled and destroyed.
         public static void ApplicationQuit()
         {
@@ -370,17 +365,15 @@ namespace UnityEngine
                 if (p.m_Wait == c && !p.m_Done) Step(p);
         }
 
-        // phase 1: after Update (null, seconds, WWW); 2: after a fixed step; 3: end of frame.
-        static void ResumeCoroutines(int phase)
+        // After Update: null, seconds, WWW.
+        static void ResumeCoroutines()
         {
             foreach (var c in s_Coroutines.ToArray())
             {
                 if (c.m_Done) continue;
                 object w = c.m_Wait;
                 bool go;
-                if (w is WaitForFixedUpdate) go = phase == 2;
-                else if (w is WaitForEndOfFrame) go = phase == 3;
-                else if (phase != 1 || c.m_Frame >= Time.frameCount) go = false;
+                if (c.m_Frame >= Time.frameCount) go = false;
                 else if (w is WaitForSeconds) go = Time.s_Time >= c.m_Until;
                 else if (w is Coroutine) go = false;
                 else go = true;

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's services: Time, Input (+Touch), PlayerPrefs (a JSON file in the save
-// folder), Screen, SleepTimeout, Application, SceneManagement.SceneManager, QualitySettings, Resources,
+// folder), Screen, SleepTimeout, Application, QualitySettings, Resources,
 // TextAsset, RenderSettings, GUI, Debug, WWW, yield instructions, AndroidJavaObject.
 using System;
 using System.Collections;
@@ -45,19 +45,18 @@ namespace UnityEngine
         public TouchPhase phase { get; set; }
     }
 
-    // Fed by the host through Engine.SetKey/SetMouse/SetTouches/SetAxis; edges are per frame.
+    // Fed by the host through Engine.SetKey/SetTouches; edges are per frame. Mouse and axes (but
+    // the arrow keys' Horizontal/Vertical) are read at rest.
     public sealed class Input
     {
         static readonly HashSet<KeyCode> s_Fed = new HashSet<KeyCode>(), s_PendDown = new HashSet<KeyCode>(), s_PendUp = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>(), s_Down = new HashSet<KeyCode>(), s_Up = new HashSet<KeyCode>();
-        internal static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
         internal static Touch[] s_FedTouches, s_Touches = new Touch[0];
-        internal static Vector3 s_Mouse;
 
         internal static void Reset()
         {
             s_Fed.Clear(); s_PendDown.Clear(); s_PendUp.Clear(); s_Held.Clear(); s_Down.Clear(); s_Up.Clear();
-            s_Axes.Clear(); s_FedTouches = null; s_Touches = new Touch[0]; s_Mouse = Vector3.zero;
+            s_FedTouches = null; s_Touches = new Touch[0];
         }
         internal static void SetKey(KeyCode key, bool held)
         {
@@ -99,7 +98,7 @@ namespace UnityEngine
         public static bool GetKeyUp(string name) { return GetKeyUp(KeyFromName(name)); }
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
-        public static Vector3 mousePosition { get { return s_Mouse; } }
+        public static Vector3 mousePosition { get { return Vector3.zero; } }
         public static Vector3 acceleration { get { return Engine.Acceleration; } }
         public static bool touchSupported { get { return Environment.GetEnvironmentVariable("GAME_PLATFORM") != "tv"; } }
         public static int touchCount { get { return s_Touches.Length; } }
@@ -107,8 +106,6 @@ namespace UnityEngine
         public static Touch GetTouch(int index) { return s_Touches[index]; }
         public static float GetAxis(string axisName)
         {
-            float v;
-            if (s_Axes.TryGetValue(axisName, out v)) return v;
             if (axisName == "Horizontal")
                 return (GetKey(KeyCode.RightArrow) || GetKey(KeyCode.D) ? 1f : 0f) - (GetKey(KeyCode.LeftArrow) || GetKey(KeyCode.A) ? 1f : 0f);
             if (axisName == "Vertical")
@@ -198,7 +195,6 @@ namespace UnityEngine
         internal static int s_Level = -1;
         internal static string s_LevelName = "";
         public static bool isEditor { get { return false; } }
-        public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
         public static string persistentDataPath
         {
             get
@@ -303,8 +299,6 @@ namespace UnityEngine
         internal float m_Seconds;
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour m_Owner;
@@ -333,19 +327,4 @@ namespace UnityEngine
 
     public class AndroidJavaObject { }
     public class UnassignedReferenceException : Exception { public UnassignedReferenceException(string message) : base(message) { } }
-}
-
-namespace UnityEngine.SceneManagement
-{
-    public struct Scene
-    {
-        public int buildIndex { get; internal set; }
-        public string name { get; internal set; }
-    }
-    public static class SceneManager
-    {
-        public static Scene GetActiveScene() { return new Scene { buildIndex = Application.s_Level, name = Application.s_LevelName }; }
-        public static void LoadScene(int sceneBuildIndex) { Engine.LoadScene(sceneBuildIndex); }
-        public static void LoadScene(string sceneName) { Engine.LoadScene(sceneName); }
-    }
 }

@@ -40,12 +40,7 @@ public class AchievementTests
     [Fact]
     public void CrashRunUnlocksSmashUpPaysItOnceAndKeepsIt()
     {
-        TestGame.Fresh();
-        // Past the first run (the tutorial).
-        PlayerVault.SetLong("GamesPlayed", 1);
-        PlayerVault.SetLong("GameTime", 60);
-        PlayerVault.Save(true);
-        TestGame.Restart();
+        TestGame.PastTheTutorial(1);
         TestGame.Run("click Go");
         PlayerCar player = CrashInto(5);
         string screen = TestGame.Run("frames 60");

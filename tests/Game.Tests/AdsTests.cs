@@ -22,13 +22,8 @@ public class AdsTests
     [Fact]
     public void BackFromGameOverShowsAnInterstitialNotAgainWithin30Seconds()
     {
-        TestGame.Fresh();
         // Past the tutorial, with no reward offered at game over.
-        PlayerVault.SetLong("GamesPlayed", 1);
-        PlayerVault.SetLong("GameTime", 60);
-        PlayerVault.SetLong("PostGameOfferGame", 10);
-        PlayerVault.Save(true);
-        TestGame.Restart();
+        TestGame.PastTheTutorial(1, 10);
         int shown = Shown();
         Drive();
         Assert.Contains("Tap to race", TestGame.Run("frames 30", "click GameOverBack", "frames 30"));
@@ -47,13 +42,9 @@ public class AdsTests
     [InlineData(false)]
     public void PostGameOfferGrantsCoinsWhenWatchedAndCreditsTheRunOnce(bool watch)
     {
-        TestGame.Fresh();
         // The second game is offered a reward; this run collects 12 coins and those on
         // its road, and crashes into a car.
-        PlayerVault.SetLong("GamesPlayed", 1);
-        PlayerVault.SetLong("GameTime", 60);
-        PlayerVault.Save(true);
-        TestGame.Restart();
+        TestGame.PastTheTutorial(1);
         TestGame.Run("click Go");
         TestGame.Collect(12);
 
@@ -73,13 +64,8 @@ public class AdsTests
     [Fact]
     public void TestDriveWonByVideoIsOneRunInThatCarWithNoAdBefore()
     {
-        TestGame.Fresh();
         // The pre-game offer is due after this run; the post-game one is not.
-        PlayerVault.SetLong("GamesPlayed", 2);
-        PlayerVault.SetLong("GameTime", 60);
-        PlayerVault.SetLong("PostGameOfferGame", 3);
-        PlayerVault.Save(true);
-        TestGame.Restart();
+        TestGame.PastTheTutorial(2, 3);
 
         Drive();
         string screen = TestGame.Run("frames 30", "click Play", "frames 5");

@@ -47,6 +47,14 @@ public class CarTests
         return Autobahn.Instance.CreateCar(prefab, player.BahnPosition + ahead, lane);
     }
 
+    // A truck driving slowly 30 ahead in the Sedan's lane.
+    static Car TruckAhead(string name)
+    {
+        Car truck = Put(name, 30f, Drive("Sedan").car.Lane);
+        truck.speed = 5f;
+        return truck;
+    }
+
     static bool HasButton(string name)
     {
         return Host.Buttons().Exists(b => b.gameObject.name == name);
@@ -245,9 +253,7 @@ public class CarTests
     [Fact]
     public void TruckHitBreaksLooseAndAWoodTruckCountsForTheForest()
     {
-        PlayerCar p = Drive("Sedan");
-        Car wood = Put("WoodTruck", 30f, p.car.Lane);
-        wood.speed = 5f;
+        Car wood = TruckAhead("WoodTruck");
         TestGame.Run("frames 40");
         Assert.True(wood.HasCrashed);
         Assert.False(wood.GetComponent<Truck>().trailer.isKinematic);
@@ -258,9 +264,7 @@ public class CarTests
     [Fact]
     public void CarTransporterCarriesItsCarsAndDropsThemWhenHit()
     {
-        PlayerCar p = Drive("Sedan");
-        Car truck = Put("CarTruck", 30f, p.car.Lane);
-        truck.speed = 5f;
+        Car truck = TruckAhead("CarTruck");
         CarTruckLoad[] loads = truck.GetComponentsInChildren<CarTruckLoad>();
         Assert.Equal(2, loads.Length);
         TestGame.Run("frames 10");

@@ -29,7 +29,7 @@ public class StartTests
     }
 
     [Fact]
-    public void TheStartLoadsTheVaultBeforeAnythingReadsIt()
+    public async Task TheStartLoadsTheVaultBeforeAnythingReadsIt()
     {
         TestGame.Fresh();
         // The program itself, with the game's log on.
@@ -44,7 +44,7 @@ public class StartTests
             host.StandardInput.Close();
             string log = host.StandardError.ReadToEnd();
             Assert.True(host.WaitForExit(60000));
-            Assert.Contains("== frame 3 (Game) ==\nTap to race", screen.Result);
+            Assert.Contains("== frame 3 (Game) ==\nTap to race", await screen);
             Assert.DoesNotContain("loaded implicitly", log);
         }
     }

@@ -52,6 +52,18 @@ public static class TestGame
         return Host.Start(scene);
     }
 
+    // A new save past the first run (the tutorial): that many games played, the post-game offer
+    // last shown at that game; then a start in it.
+    public static void PastTheTutorial(int gamesPlayed, int postGameOfferGame = 0)
+    {
+        Fresh();
+        PlayerVault.SetLong("GamesPlayed", gamesPlayed);
+        PlayerVault.SetLong("GameTime", 60);
+        PlayerVault.SetLong("PostGameOfferGame", postGameOfferGame);
+        PlayerVault.Save(true);
+        Restart();
+    }
+
     // Runs the typed commands in turn; returns the last screen.
     public static string Run(params string[] commands)
     {

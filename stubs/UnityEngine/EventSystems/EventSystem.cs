@@ -44,7 +44,6 @@ namespace UnityEngine.EventSystems
             set { s_Systems.Remove(value); if (value != null) s_Systems.Insert(0, value); }
         }
         public GameObject currentSelectedGameObject { get { return m_Selected; } }
-        public bool alreadySelecting { get { return m_Selecting; } }
 
         public void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, new BaseEventData(this)); }
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)

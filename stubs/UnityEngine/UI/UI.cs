@@ -74,13 +74,6 @@ namespace UnityEngine.UI
             return true;
         }
 
-        public virtual void Select()
-        {
-            EventSystem es = EventSystem.current;
-            if (es == null || es.alreadySelecting) return;
-            es.SetSelectedGameObject(gameObject);
-        }
-
         // A press selects it (when it can be navigated to), as Unity does.
         public virtual void OnPointerDown(PointerEventData eventData)
         {

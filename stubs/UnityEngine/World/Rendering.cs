@@ -260,7 +260,7 @@ namespace UnityEngine
         }
     }
 
-    // Particles are counted, not simulated: emitted ones live startLifetime seconds.
+    // Particles are counted, not simulated: emitted ones live their start lifetime.
     public sealed class ParticleSystem : Component
     {
         [SerializeField] float m_Duration = 5f;
@@ -271,7 +271,6 @@ namespace UnityEngine
         [NonSerialized] int m_Count;
 
         public bool loop { get { return m_Loop; } set { m_Loop = value; } }
-        public float startLifetime { get { return m_StartLifetime; } set { m_StartLifetime = value; } }
         public bool isPlaying { get { return m_Playing && (m_Loop || Time.time - m_PlayTime < m_Duration); } }
         public int particleCount { get { return Time.time - m_LastEmit < m_StartLifetime ? m_Count : 0; } }
 
