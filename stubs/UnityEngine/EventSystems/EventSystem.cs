@@ -1,7 +1,7 @@
 // Stand-in for Unity's UnityEngine.EventSystems: EventSystem (current, selection with
 // OnSelect/OnDeselect), UIBehaviour, the input modules, the handler interfaces, event data and
-// ExecuteEvents. There is no pointer raycasting: the host sends events to an object directly, e.g.
-// ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler).
+// ExecuteEvents. There is no pointer raycasting: the host names the object a click lands on
+// (EventSystem.Click), and the system sends it the pointer events in its next Update.
 using System;
 using System.Collections.Generic;
 
