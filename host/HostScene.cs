@@ -489,6 +489,7 @@ public static class HostScene
     static void BuildOffers(MainMenu menu)
     {
         GameObject reward = UiRoot("TVPanel");
+        Cover(reward);
         TVPanel panel = Add<TVPanel>(reward, "rewardLabel", Label("Reward", reward.transform, ""));
         Button("WatchVideo", reward.transform, panel, "WatchVideo", "WatchVideo");
         Button("NoThanks", reward.transform, panel, "Decline", "NoThanks");

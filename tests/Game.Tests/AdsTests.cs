@@ -51,7 +51,9 @@ public class AdsTests
         PlayerCar player = AchievementTests.CrashInto(1);
         long run = (long)player.coinsCollected;
         Assert.True(run >= 12, "coins " + run);
-        Assert.Contains(run + " Coins", TestGame.Run("frames 30"));
+        string offer = TestGame.Run("frames 30");
+        Assert.Contains(run + " Coins", offer);
+        Assert.EndsWith("buttons: [WatchVideo] [NoThanks]", offer);
         string screen = TestGame.Run(watch ? "click WatchVideo" : "click NoThanks", "frames 60");
         Assert.Contains("Game Over", screen);
         Assert.Equal(watch, screen.Contains("Reward\n" + run));
