@@ -84,10 +84,13 @@ namespace UnityEngine
         }
 
         public static void Frames(int n) { for (int i = 0; i < n; i++) Frame(); }
+        // A scene loaded in a frame is built at the start of the next one, so its Start runs before that
+        // frame ends and the screen is drawn.
         public static void Frame()
         {
-            s_InFrame = true;
             Time.Advance();
+            LoadPending();
+            s_InFrame = true;
             Input.BeginFrame();
             RunStarts();
             float fdt = Time.fixedDeltaTime;
@@ -117,7 +120,6 @@ namespace UnityEngine
                 }
             Input.EndFrame();
             s_InFrame = false;
-            LoadPending();
         }
 
         public static void Reset()

@@ -179,7 +179,12 @@ public class RunTests
         Assert.True(P.car.BahnPosition > pos);
         TestGame.Run("click Pause", "click Restart", "frames 60");
         Assert.True(P.gameStarted && P.car.BahnPosition < pos);
-        TestGame.Run("click Pause", "click PauseBack", "frames 60", "pause", "resume");
+        // The reload's screen comes after its Start: none of the garage's or shop's buttons beside the menu's.
+        string reload = TestGame.Run("click Pause", "click PauseBack");
+        Assert.DoesNotContain("[GarageBack]", reload);
+        Assert.StartsWith("no button", Host.Run("click ShopBack"));
+        Assert.EndsWith("buttons: [Go] [Garage] [Shop] [Me] [Leaderboards] [Offers] [Sound] [BuyDynamite]", TestGame.Run("frames 60"));
+        TestGame.Run("pause", "resume");
         Assert.False(P.gameStarted);
         Assert.Contains("Tap to race", Host.Texts());
         Assert.DoesNotContain("Paused", Host.Texts());

@@ -74,7 +74,7 @@ public class SaveTests
         PlayerVault.Save(true);
 
         // Started in the reset scene, as `dotnet run --project host GameReset` does.
-        TestGame.Restart(GameResetScene.kSceneName);
+        Assert.EndsWith("(GameReset) ==\nbuttons:", TestGame.Restart(GameResetScene.kSceneName));
         Assert.Contains("(Game) ==\nTap to race\nCoins\n0\n", TestGame.Run("frames 2"));
         Assert.False(PlayerVault.IsInSet("UnlockedCars", "Tank"));
 
