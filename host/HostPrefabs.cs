@@ -438,8 +438,7 @@ public class HostPrefabs
         GameObject dish = Obj("SateliteDish", hacker.GetComponent<Car>().meshTransform, new Vector3(0f, 2f, 0f));
         Add<Hackervan>(go, "SateliteDish", Add<Animator>(dish), "ParticleSys", HackParticles, "GroundParticleSys", HackGround,
             "inRangeEffect", SoundChild(go, "InRange"), "progressEffect", SoundChild(go, "Progress"),
-            "cancelEffect", SoundChild(go, "Cancel"), "crashExplosion", CrashExplosion, "BoostPrefab", coupe.gameObject,
-            "minHackingDist", 10f);
+            "cancelEffect", SoundChild(go, "Cancel"), "crashExplosion", CrashExplosion, "BoostPrefab", coupe.gameObject);
 
         PlayerCar hover = Player("Hovercraft", 10000, 40f);
         go = hover.gameObject;

@@ -46,6 +46,7 @@ public class AchievementPanel : MonoBehaviour
 		// defaultIcon.
 		Sprite badge = Resources.Load<Sprite>("Badges/Large/" + name);
 		mLastSprite = badge;
+		mLastAchievement = name;
 		return badge;
 	}
 	
@@ -86,6 +87,7 @@ public class AchievementPanel : MonoBehaviour
 				badge = defaultIcon;
 			}
 			iconImage.sprite = badge;
+			coinAfterTextLabel.sprite = coinSprite;
 		}
 	}
 	

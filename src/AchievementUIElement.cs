@@ -106,7 +106,7 @@ public class AchievementUIElement : MonoBehaviour
 			{
 				// Moving up from the last selected entry scrolls back by one entry's share of the
 				// bar.
-				if(b.navigation.selectOnUp.gameObject == remembererTop.lastSelected.gameObject)	//on up scroll
+				if(b.navigation.selectOnUp != null && b.navigation.selectOnUp.gameObject == remembererTop.lastSelected.gameObject)	//on up scroll
 				{
 					achUI.scrollBar.value -=  1f / achUI.numElements;
 				}
@@ -114,7 +114,7 @@ public class AchievementUIElement : MonoBehaviour
 
 			if(b != null &&  remembererTop.lastSelected)
 			{
-				if(b.navigation.selectOnDown.gameObject == remembererTop.lastSelected.gameObject)
+				if(b.navigation.selectOnDown != null && b.navigation.selectOnDown.gameObject == remembererTop.lastSelected.gameObject)
 				{
 					achUI.scrollBar.value +=  1f / achUI.numElements;
 				}

@@ -457,7 +457,7 @@ public partial class AdsManager : MonoBehaviour
         GameObject.DontDestroyOnLoad(this);
         string str = PlayerPrefs.GetString("AdNetworks");
 
-        if (str == null)
+        if (string.IsNullOrEmpty(str))
         {
             str = "inmobi";
         }

@@ -1329,7 +1329,7 @@ public class Autobahn : MonoBehaviour {
     Lane.CarEntry it = l.First;
     while (it != null) {
       // Cars slowed by BlockLaneForPlayer go back to lane speed.
-      it.Car.speed = l.LaneSpeed;
+      it.Car.speed = Mathf.Abs(l.LaneSpeed);
       it = it.Next;
     }
   }

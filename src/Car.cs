@@ -867,7 +867,7 @@ public class Car : MonoBehaviour
 					}
 
 					if (!hasSpawnedSound) {
-						if (mTransform.position.y > WaterController.waterLevel) {
+						if (mTransform.position.y > WaterController.waterLevel && crashSounds != null) {
 							crashSounds.SpawnSoundEffect (mTransform.position);
 						}
 					}
@@ -1077,7 +1077,7 @@ public class Car : MonoBehaviour
 		{
 			// Lane.Crash is only signalled after the player has crashed; the entry is removed in
 			// either case so the lane never keeps a wrecked car.
-			if (PlayerCar.active.car.HasCrashed)
+			if (PlayerCar.active != null && PlayerCar.active.car.HasCrashed)
 				LaneEntry.Lane.Crash();
 
 			LaneEntry.Lane.RemoveCarEntry(LaneEntry);
@@ -1420,9 +1420,10 @@ public class Car : MonoBehaviour
 		Vector3 pos = mTransform.position;
 
 		// Check for despawn
-		if (pos.y < WaterController.waterGroundLevel)
+		if (pos.y < WaterController.waterGroundLevel && mPlayerCar == null)
 		{
 			Autobahn.Instance.VehiclesPool.Despawn(transform);
+			return;
 		}
 
 		if (mAutobahn == null)

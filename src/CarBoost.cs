@@ -160,14 +160,14 @@ public class CarBoost : MonoBehaviour
 			}
 		}
 
-		// Space always fires; the other buttons only count on TV platforms, and nothing fires
-		// while the pause menu is visible.
-		if (Input.GetKeyDown(KeyCode.Space) ||
+		// Space fires on every platform; the other buttons only count on TV platforms, and nothing
+		// fires while the pause menu is visible.
+		if ((Input.GetKeyDown(KeyCode.Space) ||
             (GamePlatform.IsTV &&
              (InputManager.ActiveDevice.GetControl(InputControlType.Action1).WasPressed ||
              InputManager.ActiveDevice.GetControl(InputControlType.Action3).WasPressed ||
              Input.GetKeyDown (KeyCode.UpArrow)||
-             InputManager.ActiveControllerDevice.RightTrigger.WasPressed)) 
+             InputManager.ActiveControllerDevice.RightTrigger.WasPressed))) 
              && !PauseMenu.Instance.mVisible)
 		{
 			FireNitro();

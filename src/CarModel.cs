@@ -103,7 +103,7 @@ public class CarModel : ScriptableObject
         {
             foreach (Material mtl in renderer.sharedMaterials)
             {
-                if (mtl.mainTexture != null)
+                if (mtl != null && mtl.mainTexture != null)
                 {
                     useColors = true;
                     // Only the inner loop ends here; the outer loop keeps checking, which does not

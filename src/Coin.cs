@@ -57,7 +57,7 @@ public class Coin : MonoBehaviour
 
 	}
 
-	void Updates ()
+	void Update ()
 	{
 		if (mActive && CoinMesh != null)
 		{

@@ -265,7 +265,7 @@ public class CopCar : MonoBehaviour
 
 							// yes? then go!
 							bool change = !refCar.InRange(carStart, carEnd);
-							Lane destinyLane = mCar.Autobahn.GetLane(laneOffset);
+							Lane destinyLane = mCar.Autobahn.GetLane(mCar.Lane + direction);
 							if (destinyLane != null)
 								if (destinyLane.HasCarInRange(carStart, carEnd))
 									change = false;

@@ -90,11 +90,11 @@ public class CrashCamController : MonoBehaviour
                     // verschiebe Kamera bis vor auto
                     float dist = (controlledTransform.position - target.position).sqrMagnitude;
                     if (dist < minCameraDistance) {
-                        controlledTransform.Translate(Vector3.Normalize(controlledTransform.position - target.position) * Time.deltaTime * mCameraSpeed);
+                        controlledTransform.Translate(Vector3.Normalize(controlledTransform.position - target.position) * Time.deltaTime * mCameraSpeed, Space.World);
                     }
 
                     if ((playerPosition-controlledTransform.position).sqrMagnitude < maxCameraDistanceFromStart) {
-                        controlledTransform.Translate(Vector3.Normalize(target.position - controlledTransform.position + Vector3.up*20f) * Time.deltaTime * mCameraSpeed);
+                        controlledTransform.Translate(Vector3.Normalize(target.position - controlledTransform.position + Vector3.up*20f) * Time.deltaTime * mCameraSpeed, Space.World);
                     }
                 }
                 Quaternion goalRot = Quaternion.LookRotation(target.position - controlledTransform.position);

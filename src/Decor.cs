@@ -43,9 +43,15 @@ public class Decor : MonoBehaviour
     }
 
     /// <summary>
-    /// Polls every half second for the object's whole life, including while pooled.
+    /// Polls every half second while the object is active; each enable, a respawn too, starts it
+    /// again, since deactivation stops it.
     /// </summary>
-    private IEnumerator Start()
+    private void OnEnable()
+    {
+        StartCoroutine(PollDespawn());
+    }
+
+    private IEnumerator PollDespawn()
     {
         while (true)
         {

@@ -100,14 +100,13 @@ public class Explosion : MonoBehaviour
 			{
 				num = msMinDistFact;
 			}
-			float num2 = explosionForce * mass * explosionFact;
-			// Damage uses the original mass; the player scaling below changes only the local mass
-			// and feeds neither damage nor force.
-			float dmg = num2 * msExplosionDamageFact * num;
+			// The player's body counts with its mass scaled by playerDamageFact, in force and damage.
 			if (body.CompareTag(Tags.Player))
 			{
 				mass *= playerDamageFact;
 			}
+			float num2 = explosionForce * mass * explosionFact;
+			float dmg = num2 * msExplosionDamageFact * num;
 			// A car that is still intact and refuses the crash gets no push at all, so only
 			// crashed cars or plain bodies are moved.
 			if (car != null

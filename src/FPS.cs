@@ -95,9 +95,6 @@ public class FPS : MonoBehaviour
   {
     float time = Time.realtimeSinceStartup;
     float deltaTime = time - lastUpdate;
-    // timeleft is reduced here and again below, so an interval lasts about half of updateInterval
-    // in real time.
-    timeleft -= deltaTime;
 
     lastUpdate = time;
 
@@ -127,7 +124,7 @@ public class FPS : MonoBehaviour
     // Sampling pauses briefly after load, in non-default menu modes and while input is blocked, so
     // loading spikes do not lower quality.
     if (mSceneLoadingBlock > 0f
-      || MainMenu.Instance.mode != MainMenu.MenuMode.Default
+      || (MainMenu.Instance != null && MainMenu.Instance.mode != MainMenu.MenuMode.Default)
       || GameScene.InputBlocked)
     {
       return;

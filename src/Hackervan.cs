@@ -27,7 +27,7 @@ public class Hackervan : MonoBehaviour
 	
 	public float maxHackingDist = 30.0f;	// how close do you need to be to the next car for hacking
 
-	public float minHackingDist = 30.0f;
+	public float minHackingDist = 10.0f;
 	
 	public float hackingDist = 10.0f;	// How close to get
 	

@@ -123,9 +123,9 @@ public class IceTruck : MonoBehaviour {
 			}
 		}
 		
-		// Space always jumps; the arrow key and pad buttons work only on TV platforms while the
-		// pause menu is hidden.
-		if(Input.GetKeyDown(KeyCode.Space) || (Input.GetKeyDown(KeyCode.UpArrow) || InputManager.ActiveDevice.GetControl(InputControlType.Action1).WasPressed || InputManager.ActiveDevice.GetControl(InputControlType.Action3).WasPressed) && (GamePlatform.IsTV && !PauseMenu.Instance.mVisible)) {
+		// Space jumps on every platform, the arrow key and pad buttons only on TV platforms; none
+		// of them while the pause menu is visible.
+		if((Input.GetKeyDown(KeyCode.Space) || (Input.GetKeyDown(KeyCode.UpArrow) || InputManager.ActiveDevice.GetControl(InputControlType.Action1).WasPressed || InputManager.ActiveDevice.GetControl(InputControlType.Action3).WasPressed) && GamePlatform.IsTV) && !PauseMenu.Instance.mVisible) {
 			OnSwipeUp();
 		}
 

@@ -671,8 +671,12 @@ public class MainMenu : MonoBehaviour
 
     IEnumerator DoMoveToMode(MenuMode mode)
     {
-        // A move to the current mode ends at once and leaves mTransitioning set by MoveTo.
-        if (mMode == mode) yield break;
+        // A move to the current mode ends at once and clears mTransitioning set by MoveTo.
+        if (mMode == mode)
+        {
+            mTransitioning = false;
+            yield break;
+        }
 
         if (mode != MenuMode.Default)
         {
@@ -788,8 +792,7 @@ public class MainMenu : MonoBehaviour
             OnLeftStore();
         }
 
-        // This is the only place that clears mTransitioning. A transition that exits early through
-        // a yield break never gets here, and after that MoveTo ignores every later call.
+        // Cleared here, or at once by a move to the current mode.
         mTransitioning = false;
         // transition done
 
@@ -1662,7 +1665,7 @@ public class MainMenu : MonoBehaviour
                         
                         if (CrateForTestDrive != null)
                         {
-                            Destroy(CrateForTestDrive);
+                            Destroy(CrateForTestDrive.gameObject);
                         }
                         
                         if (pSpace.carPrefab.IsUnlocked)

@@ -59,9 +59,9 @@ public class Pickup : MonoBehaviour
 
     void Update()
     {
-        // Space works on every platform; controller buttons count only on TV and only while the
-        // pause menu is hidden.
-        if(Input.GetKeyDown(KeyCode.Space) || ((GamePlatform.IsTV && InControl.InputManager.ActiveDevice.GetControl(InControl.InputControlType.Action1).WasPressed || InControl.InputManager.ActiveDevice.GetControl(InControl.InputControlType.Action3).WasPressed || InControl.InputManager.ActiveControllerDevice.RightTrigger.WasPressed) && !PauseMenu.Instance.mVisible))
+        // Space works on every platform, controller buttons only on TV; nothing counts while the
+        // pause menu is visible.
+        if((Input.GetKeyDown(KeyCode.Space) || (GamePlatform.IsTV && (InControl.InputManager.ActiveDevice.GetControl(InControl.InputControlType.Action1).WasPressed || InControl.InputManager.ActiveDevice.GetControl(InControl.InputControlType.Action3).WasPressed || InControl.InputManager.ActiveControllerDevice.RightTrigger.WasPressed))) && !PauseMenu.Instance.mVisible)
         {
             Explode();
         }

@@ -253,7 +253,7 @@ public class PlayerCar : MonoBehaviour
 		int idx = 0;
 		while (idx < mActualCarsCrashed.Count)
 		{
-			if (mActualCarsCrashed[idx].type == carType)
+			if (mActualCarsCrashed[idx].type == actualCarType)
 			{
 				break;
 			}
@@ -269,7 +269,7 @@ public class PlayerCar : MonoBehaviour
 		else
 		{
 			CrashedCar elem;
-			elem.type = carType;
+			elem.type = actualCarType;
 			elem.num = 1;
 
 			mActualCarsCrashed.Add(elem);

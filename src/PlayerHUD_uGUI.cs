@@ -78,6 +78,7 @@ public class PlayerHUD_uGUI : MonoBehaviour {
                 // remember our new player car and pickup component
                 mPlayerCar = playerCar;
                 mPlayerCarPickup = playerCar.GetComponent<Pickup>();
+                mIceTruckCheck = false;
             }
 
            playerHUDCanvasGroup.alpha = 1;

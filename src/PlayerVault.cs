@@ -220,7 +220,7 @@ public class PlayerVault
         }
         forceSavingInMainThread = true;
         bool pRunningInBackground = !forceSavingInMainThread;
-        string pFilePath = Path.Combine(BundleVersionBindings.FilesDir, msFileName);
+        string pFilePath = FilePath;
         System.Action saveRoutine = () =>
         {
             int memLen = (int)mem.Length;

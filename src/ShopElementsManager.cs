@@ -49,7 +49,7 @@ public class ShopElementsManager : MonoBehaviour
                 selectOnUp = (i + 2 < mUIButtons.Length) ? mUIButtons[i + 2] : null,
                 selectOnDown = (i >= 2) ? mUIButtons[i - 2] : (i % 2 == 0) ? Back : Restore,
                 selectOnLeft = i % 2 > 0 ? mUIButtons[i - 1] : null,
-                selectOnRight = i % 2 == 0 ? mUIButtons[i + 1] : null
+                selectOnRight = (i % 2 == 0 && i + 1 < mUIButtons.Length) ? mUIButtons[i + 1] : null
             };
         }
 

@@ -21,7 +21,7 @@ public class SimpleAnimation : MonoBehaviour
 		
 		curTime += Time.deltaTime;
 		float factor = curTime / Length * Mathf.PI;
-		factor = Mathf.Sin(factor * Mathf.PI);
+		factor = Mathf.Sin(factor);
 		
 		// A factor of 0 places the object at From and 1 places it at To; values between blend
 		// linearly.

@@ -92,7 +92,7 @@ public class SkidParticles : IPoolable
 	void Update()
 	{
 		// After stopping, the object stays on until its particles have died out.
-		if ( mActive && !mEmitting && !mParticleSystem.IsAlive() )
+		if ( !mEmitting && !mParticleSystem.IsAlive() )
 			gameObject.SetActive(false);
 	}
 }

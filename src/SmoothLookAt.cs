@@ -46,11 +46,15 @@ public class SmoothLookAt : MonoBehaviour
 		if (targetPosSet)
 			_myTransform.position = Vector3.Lerp(_myTransform.position, targetPos, Time.deltaTime * damping);
 
-		// With smooth off, the object never turns toward target.
+		// With smooth off, the object faces target at once.
 		if (target && smooth)
 		{
 			Quaternion rotation = Quaternion.LookRotation (target.position - _myTransform.position);
 			_myTransform.rotation = Quaternion.Slerp (_myTransform.rotation, rotation, Time.deltaTime * damping);
+		}
+		else if (target)
+		{
+			_myTransform.LookAt(target);
 		}
 	}
 }

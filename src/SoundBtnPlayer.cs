@@ -42,10 +42,12 @@ public class SoundBtnPlayer : MonoBehaviour {
 		// No player car may exist at Start, so the lookup retries each frame.
 		if(mIceTruck == null)
 		{
+			if(PlayerCar.active == null)
+				return;
 			mIceTruck = PlayerCar.active.GetComponent<IceTruck>();
 		}
 
-		if (InputManager.ActiveDevice.GetControl (InputControlType.Action1).WasPressed || InputManager.ActiveDevice.GetControl (InputControlType.Action3).WasPressed && GamePlatform.IsTV)
+		if ((InputManager.ActiveDevice.GetControl (InputControlType.Action1).WasPressed || InputManager.ActiveDevice.GetControl (InputControlType.Action3).WasPressed) && GamePlatform.IsTV)
 			Clicked();
 
 		// Written every frame, so any other change to the music volume is overridden.

@@ -29,6 +29,7 @@ public class SoundEffect : MonoBehaviour
 		else
 		{
 			t = (Transform)Instantiate(transform, pos, Quaternion.identity);
+			t.GetComponent<SoundEffect>().OnSpawned();
 		}
 
 		if (t == null) 

@@ -74,8 +74,8 @@ public class TimeManager : MonoBehaviour
 		{
 			bool result = true;
 			this.mTime += dt;
-			// Both timers advance with unscaled-looking deltaTime from LateUpdate; while paused
-			// Time.deltaTime is 0, so the timers advance only if frames still pass time.
+			// Both timers advance with the unscaled delta from LateUpdate, so they run on while
+			// the lock holds the time scale at 0.
 			this.mIntervalTime += dt;
 			if (this.mIntervalTime >= this.aliveCheckInterval)
 			{
@@ -149,8 +149,8 @@ public class TimeManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Repeated calls with the same name return the one lock, so the lock count only goes up once
-	/// per name.
+	/// Repeated calls with the same name return the one lock while it holds, so the lock count only
+	/// goes up once per name; a lock that has been released is replaced by a new one.
 	/// </summary>
 	public static Lock LockTime(string name)
 	{
@@ -164,7 +164,7 @@ public class TimeManager : MonoBehaviour
 		}
 		Lock lk = null;
 		TimeManager.msInstance.mNamedLocks.TryGetValue(name, out lk);
-		if (lk == null)
+		if (lk == null || !lk.IsLocked)
 		{
 			lk = TimeManager.LockTime();
 			TimeManager.msInstance.mNamedLocks[name] = lk;
@@ -230,7 +230,7 @@ public class TimeManager : MonoBehaviour
 	
 	private void LateUpdate()
 	{
-		float deltaTime = Time.deltaTime;
+		float deltaTime = Time.unscaledDeltaTime;
 		// Runs in reverse so that RemoveAt does not skip entries; the bounds check covers locks
 		// removed during the loop.
 		for (int i = this.mLocks.Count - 1; i >= 0; i--)

@@ -270,6 +270,8 @@ public class WaterSurface : MonoBehaviour
                     // A body whose colliders are all above the water is dropped from the list.
                     mColliders.RemoveRange(insertIndex, i - insertIndex);
                     count = mColliders.Count;
+                    // The next body's entries moved down to where the removed ones began.
+                    i = insertIndex;
                 }
             }
 
@@ -354,7 +356,7 @@ public class WaterSurface : MonoBehaviour
                 float sizeAxisFact = (size.x / size.z);
                 bool axisIsInvalid = sizeAxisFact < ksMaxInvAxisFactForSurfaceEstimate || sizeAxisFact > ksMaxAxisFactForSurfaceEstimate;
 
-                if (bounds.max.y < mWaterLevel || axisIsInvalid || bodyStill)
+                if (bounds.max.y < mWaterLevel || bounds.min.y >= mWaterLevel || axisIsInvalid || bodyStill)
                 {
                     if (item.rippleEffect)
                     {
@@ -401,10 +403,11 @@ public class WaterSurface : MonoBehaviour
                 Vector3 pos = body.transform.position;
                 pos.y = mWaterLevel;
 
-                if (WaterController.active.bubbleSounds != null)
+                if (WaterController.active != null && WaterController.active.bubbleSounds != null)
                     WaterController.active.bubbleSounds.SpawnSoundEffect(pos);
 
-                WaterController.active.EmmitRipple(pos);
+                if (WaterController.active != null)
+                    WaterController.active.EmmitRipple(pos);
 
                 bodyData.wasUnderwater = true;
             }
