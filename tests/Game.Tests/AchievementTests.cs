@@ -63,6 +63,21 @@ public class AchievementTests
     }
 
     [Fact]
+    public void GameOverPanelShowsTheIconOfWhatItPays()
+    {
+        TestGame.Fresh();
+        AchievementPanel panel = GameOverMenu.Instance.canvas.achievementPanel;
+        TVPanel.type = RewardConstants.RewardType.Dynamite;
+        TVPanel.reward = 3;
+        panel.SetAchievement("_Reward");
+        Assert.Equal(panel.dynamiteSprite, panel.coinAfterTextLabel.sprite);
+        // An achievement shown after it pays coins.
+        panel.SetAchievement("SmashUp1");
+        Assert.Equal("50", panel.coinsLabel.text);
+        Assert.Equal(panel.coinSprite, panel.coinAfterTextLabel.sprite);
+    }
+
+    [Fact]
     public void AchievementsScreenListsEarnedThenProgressThenHintsAndBackCloses()
     {
         TestGame.Fresh();
@@ -114,5 +129,12 @@ public class AchievementTests
         GameScene.UnlockCarAchievement("Coupe");
         Assert.Equal(new[] { "IceCream1", "TNT" }, AchievementManager.unLocksThisRound);
         Assert.Equal(new[] { "IceCream1", "TNT" }, AchievementManager.getEarned());
+
+        // Sports cars count by their actual type, whatever type their crash counts as.
+        for (int i = 0; i < AchievementCostants.SpeedTrap; i++)
+        {
+            PlayerCar.active.CarCrashed("Sports", "Cubara");
+        }
+        Assert.Contains("SpeedTrap", AchievementManager.getEarned());
     }
 }

@@ -22,8 +22,10 @@ public class AdsTests
     [Fact]
     public void BackFromGameOverShowsAnInterstitialNotAgainWithin30Seconds()
     {
-        // Past the tutorial, with no reward offered at game over.
+        // Past the tutorial, with no reward offered at game over; no ad networks stored yet, so the
+        // default one is.
         TestGame.PastTheTutorial(1, 10);
+        Assert.Equal("inmobi", PlayerPrefs.GetString("AdNetworks"));
         int shown = Shown();
         Drive();
         Assert.Contains("Tap to race", TestGame.Run("frames 30", "click GameOverBack", "frames 30"));
@@ -122,7 +124,9 @@ public class AdsTests
         Assert.Equal("Coupe", PlayerCar.active.modelName);
         string screen = TestGame.Run("click Garage", "frames 240", "tap SpaceSedan", "frames 5");
         Assert.Contains("If you choose another car, you will lose your test drive.", screen);
+        Assert.NotNull(GameObject.Find("TestDriveCrate(Clone)"));
         TestGame.Run("click Continue", "frames 5");
+        Assert.Null(GameObject.Find("TestDriveCrate(Clone)"));
         Assert.Null(PlayerVault.GetString("TestDrive"));
         Assert.False(MainMenu.hasTestDrive);
         TestGame.NoExceptions();

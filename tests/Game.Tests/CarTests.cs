@@ -95,6 +95,24 @@ public class CarTests
     }
 
     [Fact]
+    public void AbilitiesWaitWhileThePauseMenuShowsAndPadButtonsCountOnlyOnTV()
+    {
+        PlayerCar p = Drive("Coupe");
+        TestGame.Run("click Pause", "key Space", "click Resume", "frames 20");
+        Assert.False(Boosting(p));
+
+        // On a phone, a pad's third action or right trigger does not set the pickup off.
+        p = Drive("Pickup");
+        TestGame.Run("key C", "key E", "click Pause", "key Space", "click Resume", "frames 5");
+        Assert.False(p.car.HasCrashed);
+
+        p = Drive("IceTruck");
+        TestGame.Run("click Pause", "key Space", "click Resume", "frames 5");
+        Assert.False(p.car.spinning);
+        TestGame.NoExceptions();
+    }
+
+    [Fact]
     public void PickupExplodesAndThrowsNearbyCars()
     {
         PlayerCar p = Drive("Pickup");

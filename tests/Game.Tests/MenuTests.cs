@@ -38,6 +38,8 @@ public class MenuTests
     public void ButtonsAndBackKeyMoveBetweenModesAlongTheCameraPaths()
     {
         TestGame.Fresh();
+        // A move to the mode already shown changes nothing and blocks no later move.
+        Menu.moveToDefault();
         TestGame.Run("click Garage", "frames 130");
         AtEndOf(Menu.cameraPathCarPark, MainMenu.MenuMode.Garage);
         TestGame.Run("click GarageShop", "frames 130");

@@ -109,6 +109,67 @@ public class RunTests
         TestGame.NoExceptions();
     }
 
+    [Fact]
+    public void CrashCameraBacksOffATargetTooCloseAndClosesInFromTheStart()
+    {
+        TestGame.Fresh();
+        CrashCamController cam = CrashCamController.Instance;
+        Transform rig = cam.controlledTransform;
+        Transform target = new GameObject("Target").transform;
+        cam.target = target;
+        cam.crashStarted = true;
+        // Turned round to face a target 5 behind it, far from where the player crashed: it backs off.
+        Vector3 start = rig.position;
+        target.position = start + new Vector3(0f, 0f, -5f);
+        rig.rotation = Quaternion.LookRotation(target.position - start);
+        cam.playerPosition = start + new Vector3(1000f, 0f, 0f);
+        Host.Frames(1);
+        Assert.True((rig.position - target.position).magnitude > 5.05f);
+        // Still where the player crashed, facing a target 40 behind it: it moves up and towards it.
+        rig.position = cam.playerPosition = start;
+        target.position = start + new Vector3(0f, 0f, -40f);
+        rig.rotation = Quaternion.LookRotation(target.position - start);
+        Host.Frames(1);
+        Assert.True(rig.position.z < start.z - 0.05f && rig.position.y > start.y);
+        TestGame.NoExceptions();
+    }
+
+    [Fact]
+    public void CarsCrashWithoutACrashSoundOrAPlayerCar()
+    {
+        NewGame();
+        TestGame.Run("click Go", "frames 160");
+        // The player's car, with no crash sound of its own, into a car stopped in its lane.
+        P.car.carInfo.crashSounds = null;
+        Car stopped = Autobahn.Instance.CreateCar(Autobahn.Instance.cars[0], P.car.BahnPosition + 12f, P.car.Lane);
+        stopped.speed = 0f;
+        Assert.True(TestGame.Until(() => P.car.HasCrashed, 120));
+        Assert.True(stopped.HasCrashed && P.damageCaused > 0f);
+
+        // No player car yet, as before the first one is made active: a car in a lane still crashes
+        // and leaves it.
+        Car car = Array.Find(UnityEngine.Object.FindObjectsOfType<Car>(), c => c.playerCar == null && c.LaneEntry != null);
+        typeof(PlayerCar).GetField("msActive", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+        car.Crash(10f);
+        Assert.True(car.HasCrashed && car.LaneEntry == null);
+        TestGame.NoExceptions();
+    }
+
+    [Fact]
+    public void AnOncomingLaneUnblockedKeepsItsCarsDrivingTheirWay()
+    {
+        NewGame();
+        TestGame.Run("click Go", "frames 160");
+        Lane lane = Autobahn.Instance.GetLane(-2);
+        Assert.NotNull(lane.First);
+        Autobahn.Instance.UnblockLane(-2);
+        for (Lane.CarEntry it = lane.First; it != null; it = it.Next)
+        {
+            Assert.True(it.Car.speed > 0f);
+        }
+        TestGame.NoExceptions();
+    }
+
     // Past the start, off the right edge, until the wreck rests; returns the coins gained.
     static long CrashToGameOver()
     {
@@ -192,6 +253,26 @@ public class RunTests
     }
 
     [Fact]
+    public void ATimedLockEndsWhilePausedAndAReleasedNamedLockLocksAgain()
+    {
+        TestGame.Fresh();
+        TimeManager.Lock timed = TimeManager.CreateLock();
+        timed.timeout = 1f;
+        timed.LockTime();
+        Host.Frames(30);
+        Assert.True(TimeManager.IsPaused);
+        Host.Frames(60);
+        Assert.False(TimeManager.IsPaused);
+
+        TimeManager.LockTime("Achievements").Unlock();
+        TimeManager.LockTime("Achievements");
+        Assert.True(TimeManager.IsPaused && Time.timeScale == 0f);
+        TimeManager.UnlockTime("Achievements");
+        Assert.False(TimeManager.IsPaused);
+        TestGame.NoExceptions();
+    }
+
+    [Fact]
     public void TheFirstRunIsTheTutorialWithCoinsOnTheStartLane()
     {
         NewGame(true);
@@ -228,6 +309,38 @@ public class RunTests
         Host.Frames(150);
         Assert.True(wreck.position.y < WaterController.waterLevel);
         Assert.Equal(1, P.carsInWater);
+        TestGame.NoExceptions();
+    }
+
+    static int Ripples()
+    {
+        int n = 0;
+        foreach (ParticleEmitter ripple in WaterController.active.GetComponentsInChildren<ParticleEmitter>())
+        {
+            n += ripple.emit ? 1 : 0;
+        }
+        return n;
+    }
+
+    [Fact]
+    public void ABodyLiftedOutOfTheWaterTakesItsRippleAndLeavesTheOthersTheirForces()
+    {
+        TestGame.Fresh();
+        // Three crates alike, half in the lake beside the road: each makes a ripple.
+        Vector3 lake = UnityEngine.Object.FindObjectOfType<WaterSurface>().transform.position;
+        Rigidbody[] crates = new Rigidbody[3];
+        for (int i = 0; i < 3; i++)
+        {
+            Transform crate = PoolManager.Pools["CarLoad"].Spawn(HostPrefabs.Current.CrateLoad.transform, lake + new Vector3(40f + 5f * i, -0.5f, 0f), Quaternion.identity);
+            crates[i] = crate.GetComponent<Rigidbody>();
+        }
+        Host.Frames(3);
+        Assert.Equal(3, Ripples());
+        // The first lifted clear of the water: its ripple stops; the other two still move alike.
+        crates[0].position += new Vector3(0f, 20f, 0f);
+        Host.Frames(2);
+        Assert.Equal(2, Ripples());
+        Assert.Equal(crates[1].velocity.y, crates[2].velocity.y);
         TestGame.NoExceptions();
     }
 
