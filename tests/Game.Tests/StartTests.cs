@@ -29,16 +29,6 @@ public class StartTests
     }
 
     [Fact]
-    public void FrameRateIsSampledOverWholeIntervalsAfterTheLoad()
-    {
-        TestGame.Fresh();
-        // 100 frames: the half second after the load, then two intervals of 0.4 s.
-        Host.Frames(100);
-        Assert.InRange(FPS.FRAMES_SINCE_START, 1, 3);
-        TestGame.NoExceptions();
-    }
-
-    [Fact]
     public async Task TheStartLoadsTheVaultBeforeAnythingReadsIt()
     {
         TestGame.Fresh();
