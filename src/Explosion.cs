@@ -91,22 +91,22 @@ public class Explosion : MonoBehaviour
 			float mass = body.mass;
 			// Falloff is 1 at the centre and drops with squared distance; e.g. radius 5, distance
 			// 4 gives (25-16)/25 = 0.36, and the floor of msMinDistFact keeps edge bodies at 0.1.
-			float num = (expRadiusSq - (body.position - pos).sqrMagnitude) / expRadiusSq;
-			if (num > 1f)
+			float distFact = (expRadiusSq - (body.position - pos).sqrMagnitude) / expRadiusSq;
+			if (distFact > 1f)
 			{
-				num = 1f;
+				distFact = 1f;
 			}
-			else if (num < msMinDistFact)
+			else if (distFact < msMinDistFact)
 			{
-				num = msMinDistFact;
+				distFact = msMinDistFact;
 			}
 			// The player's body counts with its mass scaled by playerDamageFact, in force and damage.
 			if (body.CompareTag(Tags.Player))
 			{
 				mass *= playerDamageFact;
 			}
-			float num2 = explosionForce * mass * explosionFact;
-			float dmg = num2 * msExplosionDamageFact * num;
+			float force = explosionForce * mass * explosionFact;
+			float dmg = force * msExplosionDamageFact * distFact;
 			// A car that is still intact and refuses the crash gets no push at all, so only
 			// crashed cars or plain bodies are moved.
 			if (car != null
@@ -119,7 +119,7 @@ public class Explosion : MonoBehaviour
 			// blasts can throw them.
 			if (body.position.y < msMaxHeight)
 			{
-				body.AddExplosionForce(num2, pos, explosionRadius, explosionUpforce);
+				body.AddExplosionForce(force, pos, explosionRadius, explosionUpforce);
 			}
 			if (car != null
 				&& car.HasCrashed)
@@ -132,30 +132,29 @@ public class Explosion : MonoBehaviour
 	public void ExplodeAt(Vector3 pos, float explosionFact)
 	{
 		float depth;
-		bool flag = WaterSurface.IsBelowSurface(pos, out depth);
-		HashSet<Rigidbody> hashSet = new HashSet<Rigidbody>();
+		bool belowSurface = WaterSurface.IsBelowSurface(pos, out depth);
+		HashSet<Rigidbody> affectedBodies = new HashSet<Rigidbody>();
 		// Radius grows with the cube root of the factor, so a factor of 8 doubles it: 5 becomes
 		// 10.
-		float num = explosionRadius * Mathf.Pow(explosionFact, 0.33333334f);
-		float expRadiusSq = num * num;
+		float radius = explosionRadius * Mathf.Pow(explosionFact, 0.33333334f);
+		float expRadiusSq = radius * radius;
 		mCurExplosionCenter = pos;
-		mCurExplosionRadius = num;
+		mCurExplosionRadius = radius;
 		mCurExplosionFact = explosionFact;
 		// The hash set ensures each rigidbody is affected once even when it owns several colliders
 		// in the sphere.
-		Collider[] array = Physics.OverlapSphere(pos, num);
-		foreach (Collider collider in array)
+		foreach (Collider collider in Physics.OverlapSphere(pos, radius))
 		{
-			if (!(collider == null)
-				&& !(collider.GetComponent<Crate>() != null))
+			if (collider != null
+				&& collider.GetComponent<Crate>() == null)
 			{
 				Rigidbody attachedRigidbody = collider.GetComponent<Collider>().attachedRigidbody;
 				if (attachedRigidbody != null
-					&& hashSet.Add(attachedRigidbody))
+					&& affectedBodies.Add(attachedRigidbody))
 				{
 					AffectBody(attachedRigidbody, null, pos, explosionFact, expRadiusSq);
 				}
-				else if (!(attachedRigidbody == null)
+				else if (attachedRigidbody != null
 					|| !collider.CompareTag(Tags.Car))
 				{
 					if (attachedRigidbody == null
@@ -172,7 +171,7 @@ public class Explosion : MonoBehaviour
 					// A car collider without its own rigidbody forces a crash, then all of that
 					// car's bodies are affected together.
 					Car car = Car.FindCarInParents(collider.GetComponent<Collider>().transform);
-					if (!(car != null)
+					if (car == null
 						|| !car.CrashByExplosion(0f))
 					{
 						continue;
@@ -181,7 +180,7 @@ public class Explosion : MonoBehaviour
 					{
 						Rigidbody rigidbody = car.Rigidbodies[j];
 						if (rigidbody != null
-							&& hashSet.Add(rigidbody))
+							&& affectedBodies.Add(rigidbody))
 						{
 							AffectBody(rigidbody, car, pos, explosionFact, expRadiusSq);
 						}
@@ -189,7 +188,7 @@ public class Explosion : MonoBehaviour
 				}
 			}
 		}
-		if (!flag)
+		if (!belowSurface)
 		{
 			PoolManager.Pools["Shuriken"].Spawn(explosion.transform, pos, Quaternion.identity);
 		}
@@ -209,7 +208,7 @@ public class Explosion : MonoBehaviour
 				Object.Instantiate(WaterController.active.waterExplosionLight, pos, Quaternion.identity);
 			}
 		}
-		if (!flag && GetComponent<SoundEffectSet>() != null)
+		if (!belowSurface && GetComponent<SoundEffectSet>() != null)
 		{
 			GetComponent<SoundEffectSet>().SpawnSoundEffect(pos);
 		}
@@ -221,19 +220,19 @@ public class Explosion : MonoBehaviour
 	/// </summary>
 	public Vector3 GetExplosionForceAtPoint(Vector3 pos)
 	{
-		Vector3 mCurExplosionCenter = this.mCurExplosionCenter;
-		float num = mCurExplosionRadius;
-		float num2 = num * num;
-		Vector3 normalized = (pos - mCurExplosionCenter).normalized;
-		float num3 = (num2 - (pos - mCurExplosionCenter).sqrMagnitude) / num2;
-		if (num3 > 1f)
+		Vector3 center = this.mCurExplosionCenter;
+		float radius = mCurExplosionRadius;
+		float radiusSq = radius * radius;
+		Vector3 direction = (pos - center).normalized;
+		float distFact = (radiusSq - (pos - center).sqrMagnitude) / radiusSq;
+		if (distFact > 1f)
 		{
-			num3 = 1f;
+			distFact = 1f;
 		}
-		else if (num3 < msMinDistFact)
+		else if (distFact < msMinDistFact)
 		{
-			num3 = msMinDistFact;
+			distFact = msMinDistFact;
 		}
-		return normalized * (explosionForce * mCurExplosionFact * num3);
+		return direction * (explosionForce * mCurExplosionFact * distFact);
 	}
 }

@@ -163,28 +163,28 @@ public class Tank : MonoBehaviour
 		// Rays start at a fixed world height, not the muzzle height, so they run level and hit
 		// traffic.
 		position.y = this.raycastHeight;
-		RaycastHit[] array = Physics.RaycastAll(position, this.fireExitPoint.TransformDirection(Vector3.forward));
+		RaycastHit[] hits = Physics.RaycastAll(position, this.fireExitPoint.TransformDirection(Vector3.forward));
 		RaycastHit hit = default(RaycastHit);
-		bool flag = false;
-		float num = float.PositiveInfinity;
+		bool hasHit = false;
+		float nearestDistance = float.PositiveInfinity;
 		// RaycastAll returns hits in no set order, so the nearest valid hit is picked by distance,
 		// skipping decor, collectables and the tank's own body.
-		foreach (RaycastHit raycastHit in array)
+		foreach (RaycastHit raycastHit in hits)
 		{
-			if (raycastHit.distance < num)
+			if (raycastHit.distance < nearestDistance)
 			{
 				if (!raycastHit.collider.CompareTag(Tags.Decor) && !raycastHit.collider.CompareTag(Tags.Collectable))
 				{
-					if (!(raycastHit.rigidbody == base.GetComponent<Rigidbody>()))
+					if (raycastHit.rigidbody != base.GetComponent<Rigidbody>())
 					{
-						flag = true;
+						hasHit = true;
 						hit = raycastHit;
-						num = raycastHit.distance;
+						nearestDistance = raycastHit.distance;
 					}
 				}
 			}
 		}
-		if (flag)
+		if (hasHit)
 		{
 			this.tankHit.ExplodeAt(hit.point, 1f);
 		}
@@ -207,8 +207,8 @@ public class Tank : MonoBehaviour
 		{
 			this.engineSmoke.SetActive(true);
 			// Smoke goes from mid grey at low intensity to black at full, with alpha up to 0.5.
-			float num = (1f - this.smokeIntensity) * 0.5f;
-			this.mSmokeMaterial.SetColor("_TintColor", new Color(num, num, num, this.smokeIntensity * 0.5f));
+			float grey = (1f - this.smokeIntensity) * 0.5f;
+			this.mSmokeMaterial.SetColor("_TintColor", new Color(grey, grey, grey, this.smokeIntensity * 0.5f));
 		}
 		else
 		{
@@ -218,16 +218,16 @@ public class Tank : MonoBehaviour
 		{
 			this.DoAction();
 		}
-		Car component = base.GetComponent<Car>();
+		Car car = base.GetComponent<Car>();
 		// Lane 0 over a part that is not open starts the spin once; the jump sound only plays on
 		// the first frame.
-		if (component.Lane == 0 && !component.AutobahnPart.isOpen)
+		if (car.Lane == 0 && !car.AutobahnPart.isOpen)
 		{
-			if (!component.spinning)
+			if (!car.spinning)
 			{
 				this.jumpSound.Play();
 			}
-			component.spinning = true;
+			car.spinning = true;
 		}
 	}
 	
@@ -241,8 +241,8 @@ public class Tank : MonoBehaviour
 
 	public void OnCollisionEnter(Collision collision)
 	{
-		GameObject gameObject = collision.gameObject;
-		if (gameObject.CompareTag(Tags.Decor) || gameObject.CompareTag(Tags.Collectable))
+		GameObject other = collision.gameObject;
+		if (other.CompareTag(Tags.Decor) || other.CompareTag(Tags.Collectable))
 		{
 			return;
 		}
@@ -252,30 +252,30 @@ public class Tank : MonoBehaviour
 		{
 			return;
 		}
-		float num = 0f;
+		float otherMass = 0f;
 		if (collision.collider.attachedRigidbody != null)
 		{
-			num += collision.collider.attachedRigidbody.mass;
+			otherMass += collision.collider.attachedRigidbody.mass;
 		}
-		float num2 = 0f;
+		float damage = 0f;
 		foreach (ContactPoint contactPoint in collision.contacts)
 		{
 			// Damage per contact is closing speed along the normal, times the other body's mass,
 			// weighted by the squared cosine to the tank's rear. A hit straight from behind counts
 			// fully and one from the side counts nearly nothing. Static colliders have no mass and
 			// give 0.
-			float num3 = Vector3.Dot(contactPoint.normal, collision.relativeVelocity);
-			Vector3 vector = contactPoint.point - base.transform.position;
-			vector.y = 0f;
-			vector.Normalize();
-			Vector3 vector2 = base.transform.TransformDirection(Vector3.back);
-			vector2.y = 0f;
-			vector2.Normalize();
-			float num4 = Vector3.Dot(vector2, vector);
-			num4 *= num4;
-			num2 += Mathf.Abs(num3 * num4 * num);
+			float normalSpeed = Vector3.Dot(contactPoint.normal, collision.relativeVelocity);
+			Vector3 toContact = contactPoint.point - base.transform.position;
+			toContact.y = 0f;
+			toContact.Normalize();
+			Vector3 rearDirection = base.transform.TransformDirection(Vector3.back);
+			rearDirection.y = 0f;
+			rearDirection.Normalize();
+			float rearWeight = Vector3.Dot(rearDirection, toContact);
+			rearWeight *= rearWeight;
+			damage += Mathf.Abs(normalSpeed * rearWeight * otherMass);
 		}
-		this.ApplyEngineDamage(num2);
+		this.ApplyEngineDamage(damage);
 	}
 
 	private void OnCarCrashedWithPlayer(Car car)
