@@ -63,19 +63,19 @@ public class TerrainPart : MonoBehaviour
 	{
 		// Low bits are forced by groupFactors (bit i is set with probability groupFactors[i]) so
 		// variant groups show at those rates; factors past 32 wrap onto earlier bits.
-		int num = TerrainPart.msSeedGenerator.Next();
+		int seed = TerrainPart.msSeedGenerator.Next();
 		for (int i = 0; i < this.groupFactors.Count; i++)
 		{
 			if (this.groupFactors[i] > UnityEngine.Random.value)
 			{
-				num |= 1 << (i & 31);
+				seed |= 1 << (i & 31);
 			}
 			else
 			{
-				num &= ~(1 << (i & 31));
+				seed &= ~(1 << (i & 31));
 			}
 		}
-		return num;
+		return seed;
 	}
 	
 	/// <summary>
@@ -192,139 +192,138 @@ public class TerrainPart : MonoBehaviour
 		this.mTransformId++;
 		for (int i = 0; i < this.mParts.Length; i++)
 		{
-			nextTransform = this.mParts[i];
-			this.mNextCenter[i] = this.mNextTransform.position + this.mNextTransform.rotation * (nextTransform.localPosition + this.centerOffset);
+			this.mNextCenter[i] = this.mNextTransform.position + this.mNextTransform.rotation * (this.mParts[i].localPosition + this.centerOffset);
 		}
 	}
 	
 	private void CullTerrain()
 	{
-		Vector3 position = GameCamera.mainCamera.transform.position;
-		float num = this.cullingDistance * this.cullingDistance;
-		float num2 = this.shadowDistance * this.shadowDistance;
-		Renderer renderer = null;
-		bool flag = false;
-		bool flag2 = false;
-		int num3 = (this.mParts != null) ? this.mParts.Length : 0;
-		for (int i = 0; i < num3; i++)
+		Vector3 cameraPosition = GameCamera.mainCamera.transform.position;
+		float cullDistSqr = this.cullingDistance * this.cullingDistance;
+		float shadowDistSqr = this.shadowDistance * this.shadowDistance;
+		Renderer closestRenderer = null;
+		bool nearCur = false;
+		bool nearNext = false;
+		int partCount = (this.mParts != null) ? this.mParts.Length : 0;
+		for (int i = 0; i < partCount; i++)
 		{
-			Transform transform = this.mParts[i];
-			float sqrMagnitude = (this.mCurCenter[i] - position).sqrMagnitude;
-			float sqrMagnitude2 = (this.mNextCenter[i] - position).sqrMagnitude;
+			Transform part = this.mParts[i];
+			float curDistSqr = (this.mCurCenter[i] - cameraPosition).sqrMagnitude;
+			float nextDistSqr = (this.mNextCenter[i] - cameraPosition).sqrMagnitude;
 			// Parts beyond cullingDistance from both copies are hidden; distances are squared to
 			// avoid square roots.
-			if (sqrMagnitude > num && sqrMagnitude2 > num)
+			if (curDistSqr > cullDistSqr && nextDistSqr > cullDistSqr)
 			{
-				transform.gameObject.SetActive(false);
+				part.gameObject.SetActive(false);
 			}
 			else
 			{
-				float num4;
-				Transform transform2 = null;
-				int num5 = 0;
-				if (sqrMagnitude2 < sqrMagnitude)
+				float distSqr;
+				Transform newRoot = null;
+				int seed = 0;
+				if (nextDistSqr < curDistSqr)
 				{
-					num4 = sqrMagnitude2;
-					flag2 = true;
-					transform2 = this.mNextTransform;
-					num5 = this.mNextSeed;
+					distSqr = nextDistSqr;
+					nearNext = true;
+					newRoot = this.mNextTransform;
+					seed = this.mNextSeed;
 				}
 				else
 				{
-					num4 = sqrMagnitude;
-					flag = true;
-					transform2 = this.mCurTransform;
-					num5 = this.mCurSeed;
+					distSqr = curDistSqr;
+					nearCur = true;
+					newRoot = this.mCurTransform;
+					seed = this.mCurSeed;
 				}
-				bool flag3 = false;
+				bool changed = false;
 				// Local pose is saved and restored so that on reparenting the part jumps to the
 				// same spot in the other segment rather than keeping its world pose.
-				if (transform.parent != transform2)
+				if (part.parent != newRoot)
 				{
-					Vector3 localPosition = transform.localPosition;
-					Quaternion localRotation = transform.localRotation;
-					transform.parent = transform2;
-					transform.localPosition = localPosition;
-					transform.localRotation = localRotation;
-					flag3 = true;
+					Vector3 localPosition = part.localPosition;
+					Quaternion localRotation = part.localRotation;
+					part.parent = newRoot;
+					part.localPosition = localPosition;
+					part.localRotation = localRotation;
+					changed = true;
 				}
-				if (!transform.gameObject.activeSelf)
+				if (!part.gameObject.activeSelf)
 				{
-					transform.gameObject.SetActive(true);
-					flag3 = true;
+					part.gameObject.SetActive(true);
+					changed = true;
 				}
 				// The variant is only reapplied when the part moves or reappears, using the seed
 				// of the segment it now belongs to.
-				if (flag3)
+				if (changed)
 				{
-					VariantPart variantPart = transform.GetComponent<VariantPart>();
+					VariantPart variantPart = part.GetComponent<VariantPart>();
 					if (variantPart != null)
 					{
-						variantPart.UpdateVariant(num5);
+						variantPart.UpdateVariant(seed);
 					}
 				}
 				// Only terrain parts, not trees, compete for the single shadow-receiving renderer,
 				// and only within shadowDistance.
-				if (i < this.mTerrainPartCount && num4 < num2)
+				if (i < this.mTerrainPartCount && distSqr < shadowDistSqr)
 				{
-					num2 = num4;
-					renderer = transform.GetComponent<Renderer>();
+					shadowDistSqr = distSqr;
+					closestRenderer = part.GetComponent<Renderer>();
 				}
 			}
 		}
-		if (renderer != this.mClosestPart)
+		if (closestRenderer != this.mClosestPart)
 		{
 			if (this.mClosestPart != null)
 			{
 				this.mClosestPart.receiveShadows = false;
 			}
-			if (renderer != null)
+			if (closestRenderer != null)
 			{
-				renderer.receiveShadows = true;
+				closestRenderer.receiveShadows = true;
 			}
-			this.mClosestPart = renderer;
+			this.mClosestPart = closestRenderer;
 		}
 		// Once every visible part is nearer the next copy, that copy becomes current and a new one
 		// is made ahead; the centre arrays are swapped instead of reallocated.
-		if (flag2 && !flag)
+		if (nearNext && !nearCur)
 		{
 			this.mPastTransforms.AddLast(this.mCurTransform);
 			this.mCurTransform = this.mNextTransform;
 			this.mCurSeed = this.mNextSeed;
-			Vector3[] mCurCenter = this.mCurCenter;
+			Vector3[] previousCurCenter = this.mCurCenter;
 			this.mCurCenter = this.mNextCenter;
-			this.mNextCenter = mCurCenter;
+			this.mNextCenter = previousCurCenter;
 			this.CreateNextTransform();
 		}
 		// Old roots are destroyed only after all their parts have moved away.
-		LinkedListNode<Transform> linkedListNode = this.mPastTransforms.First;
-		while (linkedListNode != null)
+		LinkedListNode<Transform> node = this.mPastTransforms.First;
+		while (node != null)
 		{
-			LinkedListNode<Transform> linkedListNode2 = linkedListNode.Next;
-			if (linkedListNode.Value.childCount == 0)
+			LinkedListNode<Transform> nextNode = node.Next;
+			if (node.Value.childCount == 0)
 			{
-				UnityEngine.Object.Destroy(linkedListNode.Value.gameObject);
-				this.mPastTransforms.Remove(linkedListNode);
+				UnityEngine.Object.Destroy(node.Value.gameObject);
+				this.mPastTransforms.Remove(node);
 			}
-			linkedListNode = linkedListNode2;
+			node = nextNode;
 		}
 	}
 
 	public void GetParts(LinkedList<AutobahnPartSpawnInfo> pOut)
 	{
 		bool curved = false;
-		Transform transform = this.parts.transform;
-		int childCount = transform.childCount;
+		Transform partsRoot = this.parts.transform;
+		int childCount = partsRoot.childCount;
 		for (int i = 0; i <= childCount - 1; i++)
 		{
 			// Because curved is always false here, children are read in order and curves keep
 			// their sign.
-			int num = (!curved) ? i : (childCount - 1 - i);
-			Transform child = transform.GetChild(num);
-			AutobahnPartInfo component = child.GetComponent<AutobahnPartInfo>();
-			if (component != null)
+			int childIndex = (!curved) ? i : (childCount - 1 - i);
+			Transform child = partsRoot.GetChild(childIndex);
+			AutobahnPartInfo info = child.GetComponent<AutobahnPartInfo>();
+			if (info != null)
 			{
-				AutobahnPartSpawnInfo item = new AutobahnPartSpawnInfo(component);
+				AutobahnPartSpawnInfo item = new AutobahnPartSpawnInfo(info);
 				if (item.curved && curved)
 				{
 					item.curveDegree = -item.curveDegree;

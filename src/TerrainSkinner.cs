@@ -14,12 +14,12 @@ public class TerrainSkinner : MonoBehaviour
 		{
 			return;
 		}
-		Renderer[] componentsInChildren = base.gameObject.GetComponentsInChildren<Renderer>(true);
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		Renderer[] renderers = base.gameObject.GetComponentsInChildren<Renderer>(true);
+		for (int i = 0; i < renderers.Length; i++)
 		{
 			// Reading .material creates per-renderer copies, so the shared assets keep their
 			// textures.
-			Material material = componentsInChildren[i].material;
+			Material material = renderers[i].material;
 			for (int j = 0; j < this.layerNames.Length; j++)
 			{
 				Texture texture = material.GetTexture(this.layerNames[j]);
