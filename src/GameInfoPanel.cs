@@ -21,21 +21,21 @@ public class GameInfoPanel : MonoBehaviour
 
 	private void UpdateValues()
 	{
-		long num = 0L;
+		long damageCaused = 0L;
 		// While the run is still going, the current damage is added to the saved total for
 		// display; after game over the saved value is taken to include it already.
-		long num2 = PlayerVault.GetLong("TotalCrashValue", 0L);
-		PlayerCar active = PlayerCar.active;
-		if (active != null)
+		long damageTotal = PlayerVault.GetLong("TotalCrashValue", 0L);
+		PlayerCar playerCar = PlayerCar.active;
+		if (playerCar != null)
 		{
-			num = (long)active.damageCaused;
-			if (!active.GameOver)
+			damageCaused = (long)playerCar.damageCaused;
+			if (!playerCar.GameOver)
 			{
-				num2 += num;
+				damageTotal += damageCaused;
 			}
 		}
-		damageCausedLabel.text = string.Format("$ {0:#,0}", num);
-		damageTotalLabel.text = string.Format("$ {0:#,0}", num2);
+		damageCausedLabel.text = string.Format("$ {0:#,0}", damageCaused);
+		damageTotalLabel.text = string.Format("$ {0:#,0}", damageTotal);
 	}
 
 	private void OnEnable()
@@ -51,14 +51,14 @@ public class GameInfoPanel : MonoBehaviour
 	private void Update()
 	{
 		// Real time is used so the fade still runs when the game is paused or time is scaled.
-		float num = (Time.realtimeSinceStartup - mStartTime) / ksBlendInDuration;
-		if (num > 1f)
+		float alpha = (Time.realtimeSinceStartup - mStartTime) / ksBlendInDuration;
+		if (alpha > 1f)
 		{
-			num = 1f;
+			alpha = 1f;
 		}
 		for (int i = 0; i < mCanvasGroups.Length; i++)
 		{
-			mCanvasGroups[i].alpha = num;
+			mCanvasGroups[i].alpha = alpha;
 		}
 	}
 }

@@ -47,8 +47,8 @@ public class TVUIButton : MonoBehaviour
 	private void Update()
 	{
 		// Highlighted only while its linked UI button holds EventSystem selection.
-		bool flag = this.button != null && EventSystem.current.currentSelectedGameObject == this.button;
-		if (flag)
+		bool selected = this.button != null && EventSystem.current.currentSelectedGameObject == this.button;
+		if (selected)
 		{
 			this.curTiltX = ATVRemoteInputModule.CurButtonTilt.x;
 			this.curTiltY = ATVRemoteInputModule.CurButtonTilt.y;
@@ -77,56 +77,56 @@ public class TVUIButton : MonoBehaviour
 		}
 		// Tilt is taken from the remote while selected, and otherwise eases back to 0 at
 		// tiltResetSpeed per second.
-		if (!flag)
+		if (!selected)
 		{
 			if (Mathf.Abs(this.curTiltX) > 0f)
 			{
-				float num = Mathf.Abs(this.curTiltX) - Time.deltaTime * TVUIButton.tiltResetSpeed;
-				if (num < 0f)
+				float absTiltX = Mathf.Abs(this.curTiltX) - Time.deltaTime * TVUIButton.tiltResetSpeed;
+				if (absTiltX < 0f)
 				{
-					num = 0f;
+					absTiltX = 0f;
 				}
-				this.curTiltX = Mathf.Sign(this.curTiltX) * num;
+				this.curTiltX = Mathf.Sign(this.curTiltX) * absTiltX;
 			}
 			if (Mathf.Abs(this.curTiltY) > 0f)
 			{
-				float num2 = Mathf.Abs(this.curTiltY) - Time.deltaTime * TVUIButton.tiltResetSpeed;
-				if (num2 < 0f)
+				float absTiltY = Mathf.Abs(this.curTiltY) - Time.deltaTime * TVUIButton.tiltResetSpeed;
+				if (absTiltY < 0f)
 				{
-					num2 = 0f;
+					absTiltY = 0f;
 				}
-				this.curTiltY = Mathf.Sign(this.curTiltY) * num2;
+				this.curTiltY = Mathf.Sign(this.curTiltY) * absTiltY;
 			}
 		}
-		float num3 = 0f;
-		float num4 = 0f;
+		float rollDegrees = 0f;
+		float pitchDegrees = 0f;
 		this.transform.localPosition = this.defaultPosition;
 		if (!Mathf.Approximately(this.curTiltX, 0f) || !Mathf.Approximately(this.curTiltY, 0f))
 		{
 			// Tilt in [-1,1] maps through a sine to at most maxTiltDegrees, e.g. 0.5 gives about
 			// 0.71 degrees.
-			num3 = Mathf.Sin(this.curTiltX * 3.14159274f * 0.5f) * TVUIButton.maxTiltDegrees;
-			num4 = Mathf.Sin(this.curTiltY * 3.14159274f * 0.5f) * TVUIButton.maxTiltDegrees;
-			this.transform.localRotation = Quaternion.Euler(num4, 0f, num3);
+			rollDegrees = Mathf.Sin(this.curTiltX * Mathf.PI * 0.5f) * TVUIButton.maxTiltDegrees;
+			pitchDegrees = Mathf.Sin(this.curTiltY * Mathf.PI * 0.5f) * TVUIButton.maxTiltDegrees;
+			this.transform.localRotation = Quaternion.Euler(pitchDegrees, 0f, rollDegrees);
 			float y = this.transform.position.y;
-			float num5 = y;
+			float lowestY = y;
 			// Finds the lowest corner of the unit quad after tilting; lifting by that amount keeps
 			// it from sinking below its resting height.
 			for (int i = -1; i <= 1; i += 2)
 			{
 				for (int j = -1; j <= 1; j += 2)
 				{
-					Vector3 vector = this.transform.TransformPoint(new Vector3(0.5f * (float)j, 0f, 0.5f * (float)i));
-					if (vector.y < num5)
+					Vector3 corner = this.transform.TransformPoint(new Vector3(0.5f * j, 0f, 0.5f * i));
+					if (corner.y < lowestY)
 					{
-						num5 = vector.y;
+						lowestY = corner.y;
 					}
 				}
 			}
 			Vector3 localPosition = this.defaultPosition;
 			localPosition.x -= this.curTiltX * TVUIButton.maxTiltMoveRel * this.defaultSize.x;
 			localPosition.z += this.curTiltY * TVUIButton.maxTiltMoveRel * this.defaultSize.z;
-			localPosition.y += y - num5;
+			localPosition.y += y - lowestY;
 			this.transform.localPosition = localPosition;
 		}
 		else
