@@ -31,7 +31,7 @@ public class Car : MonoBehaviour
 	/// Spin table of interleaved pairs: even index is a height, odd index is a pitch angle in
 	/// degrees; DoUpdate interpolates between consecutive pairs as spinningPos runs from 0 to 360.
 	/// </summary>
-	private static readonly float[] rConst = {
+	private static readonly float[] ksSpinTable = {
 		0f,
 		0f,
 		0.1191875f,
@@ -167,7 +167,7 @@ public class Car : MonoBehaviour
 	bool mCrashCounted;
 	
 	float mPeakAltitude = 0f;
-	float mMaxPeakAltitiude = 0f;
+	float mMaxPeakAltitude = 0f;
 
 	int mChangingLane = 0;
 	float mChangingLanePos = 0f;
@@ -433,10 +433,10 @@ public class Car : MonoBehaviour
 	public bool Reversed { get { return mReversed; } set { mReversed = value; } }
 	public bool HasCrashed { get { return mHasCrashed; } }
 
-	static void SetActive(GameObject obj, bool active)
+	static void SetActive(GameObject go, bool active)
 	{
-		if (obj != null)
-			obj.SetActive(active);
+		if (go != null)
+			go.SetActive(active);
 	}
 
 	void Awake()
@@ -483,7 +483,7 @@ public class Car : MonoBehaviour
 			engineAudioSource.priority = EngineSoundPriority;
 	}
 
-	void SetBodyLayer(int l)
+	void SetBodyLayer(int layer)
 	{
 		if (body == null)
 			return;
@@ -495,11 +495,11 @@ public class Car : MonoBehaviour
 			GameObject go = ct.gameObject;
 
 			if (go.layer != WheelPlatformLayer)
-				go.layer = l;
+				go.layer = layer;
 		}
 	}
 
-	void SetWheelLayer(int l)
+	void SetWheelLayer(int layer)
 	{
 		if (wheels == null)
 			return;
@@ -509,7 +509,7 @@ public class Car : MonoBehaviour
 		{
 			Transform ct = t.GetChild(i);
 			GameObject go = ct.gameObject;
-			go.layer = l;
+			go.layer = layer;
 		}
 	}
 
@@ -638,13 +638,13 @@ public class Car : MonoBehaviour
 		if (GetComponent<PlayerCar>() != null)
 			start = GetComponent<PlayerCar>().engineStartAudioSource;
 
-		float start_start = start != null ? start.volume : 0f;
+		float startVolume = start != null ? start.volume : 0f;
 		float cur = 0f;
 		while (cur < time)
 		{
 			engineAudioSource.volume = cur / time * maxEngineVolume;
 			if (start != null)
-				start.volume = (1 - (cur / time)) * start_start;
+				start.volume = (1 - (cur / time)) * startVolume;
 			cur += Time.deltaTime;
 
 			yield return null;
@@ -761,8 +761,8 @@ public class Car : MonoBehaviour
 
 		bool hasSpawnedSound = false;
 
-		float f = 0;
-		float sqrDamageFactor = GetBodyMass();
+		float damage = 0;
+		float mass = GetBodyMass();
 		ContactPoint[] contacts = collision.contacts;
 		int count = contacts.Length;
 		Rigidbody finalDmgBody = null;
@@ -781,7 +781,7 @@ public class Car : MonoBehaviour
 				if (rel < 1f && ct.otherCollider.attachedRigidbody != null)
 					rel = collision.relativeVelocity.magnitude;
 
-				f += Mathf.Abs(rel * sqrDamageFactor);
+				damage += Mathf.Abs(rel * mass);
 
 				if (ct.thisCollider.attachedRigidbody != null)
 					finalDmgBody = ct.thisCollider.attachedRigidbody;
@@ -793,7 +793,7 @@ public class Car : MonoBehaviour
 		{
 			float a = mPeakAltitude - AltitudeDamageThreshold;
 			float v = Mathf.Sqrt(Mathf.Abs(2f * Physics.gravity.y * a));
-			f += v * v * sqrDamageFactor;
+			damage += v * v * mass;
 
 			mPeakAltitude = 0;
 		}
@@ -882,7 +882,7 @@ public class Car : MonoBehaviour
 		if (!mShield)
 			Crash(collision.relativeVelocity.magnitude, false);
 
-		ApplyDamageForBody(f, finalDmgBody);
+		ApplyDamageForBody(damage, finalDmgBody);
 	}
 
 	public void ApplyDamageForBody(float damage, Rigidbody body)
@@ -1289,13 +1289,13 @@ public class Car : MonoBehaviour
 		// since then is cleared, but not the total.
 		while (mHasCrashed && mCrashedUpdateRunning)
 		{
-			float tt = mDamageTime;
+			float showUntil = mDamageTime;
 			if (mPlayerCar != null)
-				tt += Car.DamageShowTimePlayer;
+				showUntil += Car.DamageShowTimePlayer;
 			else
-				tt += Car.DamageShowTime;
+				showUntil += Car.DamageShowTime;
 
-			if (text != null && mDamage >= 1f && Time.time < tt)
+			if (text != null && mDamage >= 1f && Time.time < showUntil)
 			{
 				text.Text = string.Format("{0:#,0} $", (long)mDamage);
 				text.gameObject.SetActive(true);
@@ -1323,9 +1323,9 @@ public class Car : MonoBehaviour
 				if (yPos > mPeakAltitude)
 				{
 					mPeakAltitude = yPos;
-					if (yPos > mMaxPeakAltitiude)
+					if (yPos > mMaxPeakAltitude)
 					{
-						mMaxPeakAltitiude = yPos;
+						mMaxPeakAltitude = yPos;
 						if (PlayerCar.active != null && yPos > PlayerCar.active.globalMaxPeakAltitude)
 						{
 							if (PlayerCar.active.globalMaxPeakAltitude < AchievementCostants.SkyHigh && yPos >= AchievementCostants.SkyHigh)
@@ -1500,7 +1500,7 @@ public class Car : MonoBehaviour
 		Quaternion lRot = mAutobahnPart.GetCarRotation(mBahnPos);
 		actRotation = (lRot * actRotation);
 
-		Quaternion mrCopyRotation = actRotation;
+		Quaternion roadRotation = actRotation;
 
 		// Calculate lane
 		bool darkCrash = false;
@@ -1570,7 +1570,7 @@ public class Car : MonoBehaviour
 		}
 
 		// Spins
-		float spinnigHeight = 0;
+		float spinningHeight = 0;
 
 		if (spinning){
 
@@ -1591,7 +1591,7 @@ public class Car : MonoBehaviour
 			}
 
 			// Spin
-			spinningPos += deltaTime * 360f / (((float)rConst.Length / 2) * 0.02f);
+			spinningPos += deltaTime * 360f / (((float)ksSpinTable.Length / 2) * 0.02f);
 			if (spinningPos >= 360f) {
 				spinning = false;
 				spinningStarted = false;
@@ -1605,22 +1605,22 @@ public class Car : MonoBehaviour
 
 				// Maps progress 0..1 onto row indices 0..rows-1; index2 is clamped so the last row
 				// blends with itself instead of reading past the array.
-				flIndex *= ((float)rConst.Length / 2 - 1);
+				flIndex *= ((float)ksSpinTable.Length / 2 - 1);
 				float floor = Mathf.Floor (flIndex);
 				float rest = flIndex - floor;
 				int index = (int)floor;
 				if (index < 0)
 					index = 0;
-				if (index >= rConst.Length / 2)
-					index = rConst.Length / 2 - 1;
+				if (index >= ksSpinTable.Length / 2)
+					index = ksSpinTable.Length / 2 - 1;
 				int index2 = index + 1;
-				if (index2 >= rConst.Length / 2)
-					index2 = rConst.Length / 2 - 1;
+				if (index2 >= ksSpinTable.Length / 2)
+					index2 = ksSpinTable.Length / 2 - 1;
 
-				float xBi = rConst [index * 2 + 1];
-				float xBi1 = rConst [index2 * 2 + 1];
-				float yAi = rConst [index * 2];
-				float yAi1 = rConst [index2 * 2];
+				float xBi = ksSpinTable [index * 2 + 1];
+				float xBi1 = ksSpinTable [index2 * 2 + 1];
+				float yAi = ksSpinTable [index * 2];
+				float yAi1 = ksSpinTable [index2 * 2];
 				// Table angles wrap from about +175 to about -177; adding 360 to the negative side
 				// keeps the blend from swinging the long way round between two neighbouring rows.
 				if (xBi < 0f && xBi1 >= 90f) {
@@ -1632,13 +1632,13 @@ public class Car : MonoBehaviour
 				actRotation *= Quaternion.Euler (-interX, 0f, 0f);
 
 				float interY = yAi * (1f - rest) + yAi1 * rest;
-				spinnigHeight = Mathf.Sin (spinningPos / 360f * Mathf.PI) * 8.5f;
+				spinningHeight = Mathf.Sin (spinningPos / 360f * Mathf.PI) * 8.5f;
 
 				// Blend weight grows with the square root of progress, so the table height
 				// dominates early and the sine arc (peak 8.5 at half turn) takes over towards the
 				// end.
 				float rootVal = Mathf.Sqrt (spinningPos / 360f);
-				spinnigHeight = interY * (1f - rootVal) + spinnigHeight * rootVal;
+				spinningHeight = interY * (1f - rootVal) + spinningHeight * rootVal;
 			}
 		}
 		// Calc positions
@@ -1677,12 +1677,12 @@ public class Car : MonoBehaviour
 		else
 		{
 			// calc lane pos
-			float lane = (float)mLane;
+			float lane = mLane;
 			if (mChangingLane != 0)
-				lane += Mathf.Sqrt(mChangingLanePos) * (float)mChangingLane;
+				lane += Mathf.Sqrt(mChangingLanePos) * mChangingLane;
 
 			Vector3 destPos = mAutobahnPart.GetCarPosition(mBahnPos, lane);
-			destPos.y = spinnigHeight;
+			destPos.y = spinningHeight;
 
 			if (tankMode){
 				if (lane == 0 || lane+mChangingLane == 0) { // Driving tank on side strips
@@ -1698,14 +1698,14 @@ public class Car : MonoBehaviour
 				spinForward = mChangingLane > 0 ? new Vector3(Mathf.Sqrt(2), 0, -Mathf.Sqrt(2)) : new Vector3(-Mathf.Sqrt(2), 0, -Mathf.Sqrt(2));
 			}
 
-			mVelocity = mrCopyRotation * spinForward * speed;
-			mVelocityDir = mrCopyRotation * Vector3.back;
+			mVelocity = roadRotation * spinForward * speed;
+			mVelocityDir = roadRotation * Vector3.back;
 
 			if (mRigidbody != null)
 			{
 				bool nonControlled = (mPlayerCar == null);
 				if (!nonControlled)
-					mRigidbody.velocity = mrCopyRotation * Vector3.back * speed;
+					mRigidbody.velocity = roadRotation * Vector3.back * speed;
 
 				mRigidbody.MovePosition(destPos);
 				mRigidbody.MoveRotation(actRotation);
