@@ -10,9 +10,7 @@ public class GamePlatform
 	{
 		get
 		{
-			bool isTv = false;
-			isTv = BundleVersionBindings.IsDeviceTV;
-			return isTv;
+			return BundleVersionBindings.IsDeviceTV;
 		}
 	}
 
@@ -33,9 +31,7 @@ public class GamePlatform
 	{
 		get
 		{
-			bool result = false;
-			result = BundleVersionBindings.IsDeviceTV;
-			return result;
+			return BundleVersionBindings.IsDeviceTV;
 		}
 	}
 }

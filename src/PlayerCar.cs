@@ -435,8 +435,8 @@ public class PlayerCar : MonoBehaviour
 		crashesTotal = 0;
 		treeCrashed = false;
 
-		numWoodTrucks = (ELong)PlayerVault.GetLong("numWoodTrucks");
-		numCarsUnderwater = (ELong)PlayerVault.GetLong("numCarsUnderwater");
+		numWoodTrucks = PlayerVault.GetLong("numWoodTrucks");
+		numCarsUnderwater = PlayerVault.GetLong("numCarsUnderwater");
 
 	}
 
@@ -452,15 +452,15 @@ public class PlayerCar : MonoBehaviour
 			{
 				if (!coinsProcessed)
 				{
-					object num = null;
+					object gamesPlayed = null;
 					// GamesPlayed is reported only when the key exists or this is a first game;
-					// otherwise num stays null.
+					// otherwise gamesPlayed stays null.
 					if (PlayerVault.KeyExists("GamesPlayed") || PlayerVault.GetLong("GameTime") == 0)
 					{
-						num = (int)PlayerVault.GetLong("GamesPlayed");
+						gamesPlayed = (int)PlayerVault.GetLong("GamesPlayed");
 					}
 
-					AnalyticsProvider.LogGameEnd("default", mCar.BahnPosition, false, "car", modelName, "num", num);
+					AnalyticsProvider.LogGameEnd("default", mCar.BahnPosition, false, "car", modelName, "num", gamesPlayed);
 					ProcessCoins();
 				}
 				msActive = null;
@@ -869,17 +869,17 @@ public class PlayerCar : MonoBehaviour
 			for (int i = mTouches.Count - 1; i >= 0; --i)
 			{
 				int touchId = mTouches[i].touchId;
-				bool bNotFound = false;
-				for (int j = 0; !bNotFound && j < Input.touchCount; ++j)
+				bool found = false;
+				for (int j = 0; !found && j < Input.touchCount; ++j)
 				{
 					Touch touch = Input.GetTouch(j);
 					if (touch.fingerId == touchId)
 					{
-						bNotFound = true;
+						found = true;
 					}
 				}
 
-				if (!bNotFound)
+				if (!found)
 				{
 					mTouches.RemoveAt(i);
 				}
@@ -960,13 +960,13 @@ public class PlayerCar : MonoBehaviour
 					{
 						
 						Crashlytics.SetKeyValue("gameState", "gameOver");
-						object num = null;
+						object gamesPlayed = null;
 						if (PlayerVault.KeyExists("GamesPlayed") || PlayerVault.GetLong("GameTime") == 0)
 						{
-							num = (int)PlayerVault.GetLong("GamesPlayed");
+							gamesPlayed = (int)PlayerVault.GetLong("GamesPlayed");
 						}
 
-						AnalyticsProvider.LogGameEnd("default", mCar.BahnPosition, false, "car", modelName, "num", num);
+						AnalyticsProvider.LogGameEnd("default", mCar.BahnPosition, false, "car", modelName, "num", gamesPlayed);
 						GameScene.LogEvent("GameOver", new string[] { "car", modelName, "coins", coinsCollected.ToString() });
 
 						string bestCrashKey = GetBestCrashKey();
@@ -988,7 +988,7 @@ public class PlayerCar : MonoBehaviour
 
 						if (Social.localUser.authenticated && !Application.isEditor)
 						{
-							Social.ReportScore(bestCrash, reportKey, (bool obj) => { });
+							Social.ReportScore(bestCrash, reportKey, (bool success) => { });
 						}
 
 
@@ -1044,7 +1044,7 @@ public class PlayerCar : MonoBehaviour
 						AchievementManager.ProgressAchievement("Vandal4", (float)totalCrashValue / AchievementCostants.Vandal4);
 						AchievementManager.ProgressAchievement("Vandal5", (float)totalCrashValue / AchievementCostants.Vandal5);
 
-						PlayerVault.SetLong("numWoodTrucks", (long)numWoodTrucks);
+						PlayerVault.SetLong("numWoodTrucks", numWoodTrucks);
 						// Stores the saved total plus this run's drowned cars.
 						PlayerVault.SetLong("numCarsUnderwater", (int)numCarsUnderwater + carsInWater);
 
@@ -1054,7 +1054,7 @@ public class PlayerCar : MonoBehaviour
 						coinsEarned = (long)coinsEarned + addedcoins;
 
 						// # ShowPostGame
-						GameOverMenu parent = GameOverMenu.Instance;
+						GameOverMenu gameOverMenu = GameOverMenu.Instance;
 
 						GameScene.TVBeforeStart = false; //this will be used only from within HUD/TVPanel
 						int rewardAmount = 3;
@@ -1079,12 +1079,12 @@ public class PlayerCar : MonoBehaviour
 							}
 							else {
 								ProcessCoins (false);
-								parent.Show ();
+								gameOverMenu.Show ();
 							}
 						}
 						else {
 							ProcessCoins (false);
-							parent.Show ();
+							gameOverMenu.Show ();
 						}
 
 						GetComponent<TimeLock>().Lock();

@@ -115,8 +115,7 @@ public class PlayerVault
             {
                 path = Application.persistentDataPath;
             }
-            string filePath = Path.Combine(path, msFileName);
-            return filePath;
+            return Path.Combine(path, msFileName);
         }
     }
 
@@ -450,8 +449,7 @@ public class PlayerVault
         Crypto.BufferedBlockCipher cipher = new Crypto.PaddedBufferedBlockCipher(new Crypto.CbcBlockCipher(new Crypto.DesEngine()));
         cipher.Init(true, new Crypto.ParametersWithIV(new Crypto.KeyParameter(ENC_BYTES), IV_BYTES));
 
-        byte[] encryptedData = cipher.DoFinal(dataToEncrypt);
-        return encryptedData;
+        return cipher.DoFinal(dataToEncrypt);
     }
 
     public static byte[] Read(byte[] encBytes, int offset, int srcLen, int dataLen)
@@ -584,11 +582,11 @@ public class PlayerVault
         return GetBool(key, false);
     }
 
-    public static void SetJSONObject(string key, object array)
+    public static void SetJSONObject(string key, object value)
     {
         CheckKey(key);
         _LoadIfNotLoaded();
-        string json = MicroJSON.jsonEncode(array);
+        string json = MicroJSON.jsonEncode(value);
         _SetData(key, UTF8Encoding.UTF8.GetBytes("json:" + Convert.ToBase64String(UTF8Encoding.UTF8.GetBytes(json))));
     }
 
