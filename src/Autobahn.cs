@@ -109,9 +109,9 @@ public class Autobahn : MonoBehaviour {
   void Awake () {
     msInstance = this;
     if (msCarMeshParent == null) {
-      GameObject obj = new GameObject("CarMeshes");
-      GameObject.DontDestroyOnLoad(obj);
-      msCarMeshParent = obj.transform;
+      GameObject carMeshes = new GameObject("CarMeshes");
+      GameObject.DontDestroyOnLoad(carMeshes);
+      msCarMeshParent = carMeshes.transform;
     }
 
     mCollectableDistributionSum = 0f;
@@ -565,11 +565,11 @@ public class Autobahn : MonoBehaviour {
     }
     if (minBahnPos < maxBahnPos) {
       if (mPlayerCar != null && mPlayerCar.HasCrashed && mPlayerCar.AutobahnPart != null) {
-        Vector3 x = GameCamera.mainCameraTransform.TransformDirection(Vector3.forward);
-        x.y = 0f;
-        x.Normalize();
+        Vector3 cameraDir = GameCamera.mainCameraTransform.TransformDirection(Vector3.forward);
+        cameraDir.y = 0f;
+        cameraDir.Normalize();
         Vector3 vehicleDir = mPlayerCar.AutobahnPart.GetCarDirection(mPlayerCar.BahnPosition);
-        float dot = Vector3.Dot(x, vehicleDir);
+        float dot = Vector3.Dot(cameraDir, vehicleDir);
         // After a crash, when the camera faces against the car's direction, spawning reaches back
         // over despawned road. Otherwise it reaches further ahead.
         if (dot < 0f && mDespawnQueue.Count > 0) {
@@ -1157,10 +1157,10 @@ public class Autobahn : MonoBehaviour {
       AutobahnPart otherPart = part;
       Truck truck = carType.GetComponent<Truck>();
       if (truck != null) {
-        float dist = (reversed ? -1f : 1f);
+        float dir = (reversed ? -1f : 1f);
         // A truck is placed by its hanger midpoint, half the hanger length along the direction it
         // drives.
-        posObject += truck.hangerLength * 0.5f * dist;
+        posObject += truck.hangerLength * 0.5f * dir;
         otherPart = GetPart(posObject, part);
         if (otherPart == null) {
           otherPart = part;
@@ -1174,8 +1174,8 @@ public class Autobahn : MonoBehaviour {
 
     Lane l = GetLane(lane);
 
-    GameObject part2 = mVehiclesPool.Spawn(carType.transform, objPos, rot).gameObject;
-    Car c = part2.GetComponent<Car>();
+    GameObject carObject = mVehiclesPool.Spawn(carType.transform, objPos, rot).gameObject;
+    Car c = carObject.GetComponent<Car>();
     c.Init(this, part, pos, lane, Mathf.Abs(l.LaneSpeed), reversed);
     c.LaneEntry = l.InsertCarEntry(c);
 

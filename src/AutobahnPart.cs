@@ -140,7 +140,7 @@ public class AutobahnPart : IReusable
     public float GetBahnPosition(Vector3 pos, out float sideways)
     {
         Vector3 local = pos - mStartPos;
-        float x = Vector3.Dot(local, mRotation * new Vector3(1f, 0f, 0f));
+        float x = Vector3.Dot(local, mRotation * Vector3.right);
         float z = Vector3.Dot(local, mRotation * Vector3.forward);
         if (!IsArc)
         {

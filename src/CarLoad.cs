@@ -32,7 +32,7 @@ public class CarLoad : MonoBehaviour
 		if(mHasCrashed)
 			return;
 
-		Transform obj = null;
+		Transform spawnedLoad = null;
 		var detonate = car.InitialCrashVel > explodeVelThreshold;
 
         if(car.Autobahn != null)
@@ -40,22 +40,22 @@ public class CarLoad : MonoBehaviour
 			// A detonating crash only spawns cargo for the master load; others just vanish.
 			if(!detonate || master)
 			{
-				obj = PathologicalGames.PoolManager.Pools["CarLoad"].Spawn(loadPrefab.transform, transform.position, transform.rotation);
+				spawnedLoad = PathologicalGames.PoolManager.Pools["CarLoad"].Spawn(loadPrefab.transform, transform.position, transform.rotation);
 
 				if(car.tag == "Player")
 				{
 					// Player cargo is tagged Decor briefly, then reset to Untagged after one
 					// second.
-					obj.tag = "Decor";
-					StartCoroutine(Hackervan.WaitAndSetTag(1f, obj.gameObject, "Untagged"));
+					spawnedLoad.tag = "Decor";
+					StartCoroutine(Hackervan.WaitAndSetTag(1f, spawnedLoad.gameObject, "Untagged"));
 				}
 
-				obj.localScale = loadPrefab.transform.localScale * prefabScale;
+				spawnedLoad.localScale = loadPrefab.transform.localScale * prefabScale;
 				
-				if(obj.GetComponent<Rigidbody>() != null)
-					obj.GetComponent<Rigidbody>().velocity = car.Velocity;
+				if(spawnedLoad.GetComponent<Rigidbody>() != null)
+					spawnedLoad.GetComponent<Rigidbody>().velocity = car.Velocity;
 				
-				obj.GetComponent<CarLoadInstance>().Init(car.Autobahn, car.BahnPosition, car);
+				spawnedLoad.GetComponent<CarLoadInstance>().Init(car.Autobahn, car.BahnPosition, car);
 			}
         }
 
@@ -63,17 +63,17 @@ public class CarLoad : MonoBehaviour
 		GetComponent<Renderer>().enabled = false;
 		mHasCrashed = true;
 
-		if(obj != null && detonate)
-			StartCoroutine(DetonateObject(obj));
+		if(spawnedLoad != null && detonate)
+			StartCoroutine(DetonateObject(spawnedLoad));
     }
 
-	System.Collections.IEnumerator DetonateObject(Transform obj)
+	System.Collections.IEnumerator DetonateObject(Transform load)
 	{
 		// Waits two frames so the spawned cargo is set up before Explode is sent.
 		yield return null;
 		yield return null;
 
-		if(obj != null)
-			obj.SendMessage("Explode", masterExplosionFact, SendMessageOptions.DontRequireReceiver);
+		if(load != null)
+			load.SendMessage("Explode", masterExplosionFact, SendMessageOptions.DontRequireReceiver);
 	}
 }

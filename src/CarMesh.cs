@@ -58,21 +58,21 @@ public class CarMesh : ScriptableObject
         {
 
             WheelPair pair = this.wheelColliders[i];
-            GameObject wheelTransform;
+            GameObject wheelObject;
 
             // Names follow "Wheel" + side (0 left, 1 right) + pair index, so pair 2's right wheel
             // is "Wheel12".
-            wheelTransform = new GameObject("Wheel0" + pair.index);
-            wheelTransform.transform.SetParent(wheelsRoot.transform, false);
-            wheelTransform.transform.localPosition = pair.left.center;
+            wheelObject = new GameObject("Wheel0" + pair.index);
+            wheelObject.transform.SetParent(wheelsRoot.transform, false);
+            wheelObject.transform.localPosition = pair.left.center;
             // The wheel's position goes on its transform, so the collider center is zeroed to
             // avoid adding the offset twice.
-            pair.left.SetWheelProperties(wheelTransform.AddComponent<WheelCollider>(), true);
+            pair.left.SetWheelProperties(wheelObject.AddComponent<WheelCollider>(), true);
 
-            wheelTransform = new GameObject("Wheel1" + pair.index);
-            wheelTransform.transform.SetParent(wheelsRoot.transform, false);
-            wheelTransform.transform.localPosition = pair.right.center;
-            pair.right.SetWheelProperties(wheelTransform.AddComponent<WheelCollider>(), true);
+            wheelObject = new GameObject("Wheel1" + pair.index);
+            wheelObject.transform.SetParent(wheelsRoot.transform, false);
+            wheelObject.transform.localPosition = pair.right.center;
+            pair.right.SetWheelProperties(wheelObject.AddComponent<WheelCollider>(), true);
         }
     }
     

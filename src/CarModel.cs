@@ -224,8 +224,7 @@ public class CarModel : ScriptableObject
     /// </summary>
     public Transform AssertTransform(string name)
     {
-        Transform t = GetTransform(name);
-        return t;
+        return GetTransform(name);
     }
 
     [System.Serializable]

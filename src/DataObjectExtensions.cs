@@ -7,11 +7,11 @@ public static class DataObjectExtensions
     /// An index out of range or an entry that isn't a dictionary gives a new empty dictionary,
     /// never null.
     /// </summary>
-    public static IDictionary GetDictionary(this IList obj, int idx)
+    public static IDictionary GetDictionary(this IList list, int idx)
     {
-        if (idx >= 0 && idx < obj.Count)
+        if (idx >= 0 && idx < list.Count)
         {
-            var val = obj[idx] as IDictionary;
+            var val = list[idx] as IDictionary;
             if (val != null) return val;
         }
         return new Dictionary<object, object>();
@@ -20,11 +20,11 @@ public static class DataObjectExtensions
     /// <summary>
     /// A missing key or a value that isn't a list gives a new empty list.
     /// </summary>
-    public static IList GetList(this IDictionary obj, string key)
+    public static IList GetList(this IDictionary dictionary, string key)
     {
-        if (obj.Contains(key))
+        if (dictionary.Contains(key))
         {
-            var o = obj[key] as IList;
+            var o = dictionary[key] as IList;
             if (o != null)
             {
                 return o;
@@ -33,11 +33,11 @@ public static class DataObjectExtensions
         return new List<object>();
     }
 
-    public static Dictionary<string, object> GetDictionary(this Dictionary<string, object> obj, string key)
+    public static Dictionary<string, object> GetDictionary(this Dictionary<string, object> dictionary, string key)
     {
-        if (obj.ContainsKey(key))
+        if (dictionary.ContainsKey(key))
         {
-            var o = obj[key] as IDictionary;
+            var o = dictionary[key] as IDictionary;
             if (o != null)
             {
                 // Throws InvalidCastException if the value is an IDictionary of another type.
@@ -47,11 +47,11 @@ public static class DataObjectExtensions
         return new Dictionary<string, object>();
     }
 
-    public static string GetString(this IDictionary obj, string key, string defaultValue)
+    public static string GetString(this IDictionary dictionary, string key, string defaultValue)
     {
-        if (obj.Contains(key))
+        if (dictionary.Contains(key))
         {
-			var o = obj[key];
+			var o = dictionary[key];
             // Nested dictionaries and lists count as missing and return defaultValue.
             if (o != null && !(o is IDictionary) && !(o is IList))
             {
@@ -61,9 +61,9 @@ public static class DataObjectExtensions
         return defaultValue;
     }
 
-	public static string GetString(this IDictionary obj, string key)
+	public static string GetString(this IDictionary dictionary, string key)
 	{
-		return GetString(obj, key, string.Empty);
+		return GetString(dictionary, key, string.Empty);
 	}
 
 }

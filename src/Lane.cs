@@ -290,20 +290,20 @@ public class Lane {
 	/// </summary>
 	public int UpdateCars(float time, List<Car> carList, int idx) {
 		int n = carList.Count;
-		CarEntry car = mEntries.First;
-		while(car != null) {
-			Car c = car.Car;
-			if(c.ChangingEntry == car)
-				c = null;
+		CarEntry entry = mEntries.First;
+		while(entry != null) {
+			Car car = entry.Car;
+			if(car.ChangingEntry == entry)
+				car = null;
 			
 			// Moves on before the car is used, so the walk does not depend on the current car
 			// later.
-			car = car.Next;
-			if(c != null) {
+			entry = entry.Next;
+			if(car != null) {
 				if(idx >= n)
-					carList.Add(c);
+					carList.Add(car);
 				else
-					carList[idx] = c;
+					carList[idx] = car;
 				++idx;
 			}
 		}

@@ -13,9 +13,9 @@ public class MeshDefinition
 
     public Transform SpawnObject(Transform parent)
     {
-        GameObject obj = UnityEngine.Object.Instantiate(meshObject);
-        obj.name = meshObject.name;
-        Transform t = obj.transform;
+        GameObject instance = UnityEngine.Object.Instantiate(meshObject);
+        instance.name = meshObject.name;
+        Transform t = instance.transform;
         t.SetParent(parent, false);
         t.localPosition = localPosition;
         t.localRotation = localRotation;

@@ -27,12 +27,12 @@ public class Pool<T> where T : IReusable, new()
     }
 
     // despawn our spawned object
-    public void Despawn(T obj)
+    public void Despawn(T item)
     {
-        if (obj == null)
+        if (item == null)
             return;
 
-        obj.Reset();
-        mPool.Push(obj);
+        item.Reset();
+        mPool.Push(item);
     }
 }

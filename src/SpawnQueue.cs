@@ -21,9 +21,9 @@ public class SpawnQueue
 			return msPool.Spawn();
 		}
 		
-		public static void Despawn(Element obj)
+		public static void Despawn(Element element)
 		{
-			msPool.Despawn(obj);
+			msPool.Despawn(element);
 		}
 		#endregion
 		
