@@ -85,10 +85,10 @@ public partial class AdsManager : MonoBehaviour
             // A forced InMobi goes first, ahead of the weighted order.
             if (msForceInMobi)
             {
-                IAdProvider am2 = null;
-                if (mAdProviders.TryGetValue("inmobi", out am2))
+                IAdProvider inMobiProvider = null;
+                if (mAdProviders.TryGetValue("inmobi", out inMobiProvider))
                 {
-                    mActiveProviders.Add(am2);
+                    mActiveProviders.Add(inMobiProvider);
                 }
             }
             
@@ -97,14 +97,14 @@ public partial class AdsManager : MonoBehaviour
             // appearing twice.
             for (int i = 0; i < msActiveNetworks.Length; i++)
             {
-                IAdProvider am = null;
+                IAdProvider provider = null;
                 string s = msActiveNetworks[i];
 
-                if (mAdProviders.TryGetValue(s, out am))
+                if (mAdProviders.TryGetValue(s, out provider))
                 {
-                    if (!mActiveProviders.Contains(am))
+                    if (!mActiveProviders.Contains(provider))
                     {
-                        mActiveProviders.Add(am);
+                        mActiveProviders.Add(provider);
                     }
                 }
             }
@@ -120,14 +120,14 @@ public partial class AdsManager : MonoBehaviour
         var activeNetworks = GetActiveNetworks();
         for (int i = 0; i < activeNetworks.Count; ++i)
         {
-            IAdProvider am = null;
+            IAdProvider provider = null;
             string s = activeNetworks[i].ToString();
 
-            if (mAdProviders.TryGetValue(s, out am))
+            if (mAdProviders.TryGetValue(s, out provider))
             {
-                if (!mActiveProviders.Contains(am))
+                if (!mActiveProviders.Contains(provider))
                 {
-                    mActiveProviders.Add(am);
+                    mActiveProviders.Add(provider);
                 }
             }
         }
@@ -441,8 +441,7 @@ public partial class AdsManager : MonoBehaviour
             tw -= int.Parse(msActiveNetworks[i + 1]);
         }
 
-        string str = String.Join(",", msActiveNetworks);
-        PlayerPrefs.SetString("AdNetworks", str);
+        PlayerPrefs.SetString("AdNetworks", String.Join(",", msActiveNetworks));
     }
 
     void Awake()

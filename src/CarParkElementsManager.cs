@@ -57,20 +57,20 @@ public class CarParkElementsManager : MonoBehaviour
             mButtons[i] = el.GetComponent<Button>();
             mPSpaces[i].btn = mButtons[i];
 
-            TVUIButton TVBtn = DataManager.GetDataView<TVUIButton>(mPSpaces[i].gameObject, null);
-            TVBtn.button = el.gameObject;
+            TVUIButton tvButton = DataManager.GetDataView<TVUIButton>(mPSpaces[i].gameObject, null);
+            tvButton.button = el.gameObject;
         }
 
 
-        Navigation but;
+        Navigation nav;
 
         // Outside Apple TV, only the back button is linked up into the grid. The spawned buttons
         // keep their default navigation.
         if (GamePlatform.isAppleTV == false)
         {
-            but = BackButton.navigation;
-            but.selectOnUp = mButtons[0];
-            BackButton.navigation = but;
+            nav = BackButton.navigation;
+            nav.selectOnUp = mButtons[0];
+            BackButton.navigation = nav;
         }
         else
         {
@@ -106,41 +106,41 @@ public class CarParkElementsManager : MonoBehaviour
         // alone changes nothing.
         if (GamePlatform.HasKeyInput)
         {
-            but = ShopButtonATV.navigation;
+            nav = ShopButtonATV.navigation;
         }
         else
         {
-            but = ShopButton.navigation;
+            nav = ShopButton.navigation;
         }
 
-        but.selectOnUp = mButtons[0];
-
-        if (GamePlatform.HasKeyInput)
-        {
-            ShopButtonATV.navigation = but;
-        }
-        else
-        {
-            ShopButton.navigation = but;
-        }
+        nav.selectOnUp = mButtons[0];
 
         if (GamePlatform.HasKeyInput)
         {
-            but = BuyGoButtonATV.navigation;
+            ShopButtonATV.navigation = nav;
         }
         else
         {
-            but = BuyGoButton.navigation;
+            ShopButton.navigation = nav;
         }
-        but.selectOnUp = mButtons[1];
 
         if (GamePlatform.HasKeyInput)
         {
-            BuyGoButtonATV.navigation = but;
+            nav = BuyGoButtonATV.navigation;
         }
         else
         {
-            BuyGoButton.navigation = but;
+            nav = BuyGoButton.navigation;
+        }
+        nav.selectOnUp = mButtons[1];
+
+        if (GamePlatform.HasKeyInput)
+        {
+            BuyGoButtonATV.navigation = nav;
+        }
+        else
+        {
+            BuyGoButton.navigation = nav;
         }
 
 

@@ -208,8 +208,7 @@ public class FPS : MonoBehaviour
         
         if (mGuiText != null && mGuiText.enabled)
         {
-          string format = string.Format("{0:F2} FPS", currentFps);
-          mGuiText.text = format;
+          mGuiText.text = string.Format("{0:F2} FPS", currentFps);
           if (currentFps < 10)
             mGuiText.material.color = Color.red;
           else if (currentFps < 28)

@@ -64,8 +64,7 @@ public class GameOverCanvas : MonoBehaviour
 			meButton.sprite = meKamcordSprite;
 		}
 
-		AudioSource[] componentsInChildren = GetComponentsInChildren<AudioSource>();
-		foreach (AudioSource audioSource in componentsInChildren)
+		foreach (AudioSource audioSource in GetComponentsInChildren<AudioSource>())
 		{
 			if (!GameSettings.Muted)
 			{
@@ -149,7 +148,7 @@ public class GameOverCanvas : MonoBehaviour
 		else if (TVPanel.type == RewardConstants.RewardType.Coins)
 		{
 			coinSound.Play();
-			coins += (int)TVPanel.reward;
+			coins += TVPanel.reward;
 		}
 	}
 
@@ -216,8 +215,7 @@ public class GameOverCanvas : MonoBehaviour
 
 	public void Close()
 	{
-		Animator component = GetComponent<Animator>();
-		component.Play("PanelHide");
+		GetComponent<Animator>().Play("PanelHide");
 	}
 
 	public void Tap()
@@ -306,7 +304,7 @@ public class GameOverCanvas : MonoBehaviour
 
 	public void SetKamcordTexture(Texture2D texture)
 	{
-		if (!(texture == null))
+		if (texture != null)
 		{
 			mKamcordTexture = texture;
 			if (gameObject.activeInHierarchy)
@@ -328,16 +326,15 @@ public class GameOverCanvas : MonoBehaviour
 		int height = texture.height;
 		// Crops a 16:9 band from the middle, e.g. 1280 wide gives 720 rows; taller textures are
 		// cut to their height.
-		int num = Mathf.RoundToInt((float)texture.width / 16f * 9f);
-		if (num != 0)
+		int cropHeight = Mathf.RoundToInt((float)texture.width / 16f * 9f);
+		if (cropHeight != 0)
 		{
-			if (num > height)
+			if (cropHeight > height)
 			{
-				num = height;
+				cropHeight = height;
 			}
 			kamcordPanel.gameObject.SetActive(true);
-			Sprite sprite = Sprite.Create(texture, new Rect(0f, height - num >> 1, texture.width, num), new Vector2(0.5f, 0.5f));
-			kamcordImage.sprite = sprite;
+			kamcordImage.sprite = Sprite.Create(texture, new Rect(0f, height - cropHeight >> 1, texture.width, cropHeight), new Vector2(0.5f, 0.5f));
 			kamcordImage.color = Color.white;
 			// The flip on the y axis turns the thumbnail the right way up.
 			kamcordImage.rectTransform.localScale = new Vector3(1f, -1f, 1f);

@@ -282,8 +282,8 @@ public class MainMenu : MonoBehaviour
         else
         {
             string playercarModel = PlayerVault.GetString("CarModel");
-            PlayerCar playerCar = GetCarPrefab(playercarModel);
-            CreateCar(playerCar);
+            PlayerCar savedCar = GetCarPrefab(playercarModel);
+            CreateCar(savedCar);
             hasTestDrive = false;
         }
 
@@ -340,8 +340,7 @@ public class MainMenu : MonoBehaviour
         }   
         bestScoreLabel.Text = bestDistanceStr;
 
-        // playerCar here is the field that CreateCar filled above. The locals with the same name
-        // in the branches do not affect it.
+        // playerCar here is the field that CreateCar filled above.
         playerCar.PlayStartEngineSound();
 
         GameScene.DisableFog();
@@ -1384,8 +1383,8 @@ public class MainMenu : MonoBehaviour
         // local z. The change is written to the shared path object itself.
         if (playerCar.GetComponent<Hovercraft>() != null)
         {
-            var _startingCamerapath = cameraPathStart.gameObject.GetComponentsInChildren<Transform>();
-            _startingCamerapath[_startingCamerapath.Length - 1].localPosition = new Vector3(_startingCamerapath[_startingCamerapath.Length - 1].localPosition.x, _startingCamerapath[_startingCamerapath.Length - 1].localPosition.y, _startingCamerapath[_startingCamerapath.Length - 1].localPosition.z - 7.5f);
+            var pathPoints = cameraPathStart.gameObject.GetComponentsInChildren<Transform>();
+            pathPoints[pathPoints.Length - 1].localPosition = new Vector3(pathPoints[pathPoints.Length - 1].localPosition.x, pathPoints[pathPoints.Length - 1].localPosition.y, pathPoints[pathPoints.Length - 1].localPosition.z - 7.5f);
         }
 		
         cameraController.SetPath(cameraPathStart);
@@ -1494,9 +1493,9 @@ public class MainMenu : MonoBehaviour
         // deactivate game-over buttons when Achievements shows up
         if (GameOverMenu.Instance != null && GameOverMenu.Instance.canvas != null)
         {
-            CanvasGroup canvas = GameOverMenu.Instance.canvas.GetComponent<CanvasGroup>();
-            canvas.interactable = !UIAchievements.activeSelf;
-            canvas.blocksRaycasts = !UIAchievements.activeSelf;
+            CanvasGroup canvasGroup = GameOverMenu.Instance.canvas.GetComponent<CanvasGroup>();
+            canvasGroup.interactable = !UIAchievements.activeSelf;
+            canvasGroup.blocksRaycasts = !UIAchievements.activeSelf;
         }
 
         if (UIAchievements.activeSelf)

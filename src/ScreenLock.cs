@@ -41,12 +41,12 @@ public class ScreenLock : MonoBehaviour
 			return;
 
 		// create instance
-		GameObject obj = new GameObject("ScreenLock");
+		GameObject screenLockObject = new GameObject("ScreenLock");
 
-		msObjectInstance = obj.AddComponent<ScreenLock>();
+		msObjectInstance = screenLockObject.AddComponent<ScreenLock>();
 
 		// never destroy this object
-		GameObject.DontDestroyOnLoad(obj);
+		GameObject.DontDestroyOnLoad(screenLockObject);
 
 		// A fresh instance starts by keeping the screen awake.
 		SetStayAwake(true);

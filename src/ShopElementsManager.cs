@@ -29,14 +29,14 @@ public class ShopElementsManager : MonoBehaviour
         // mUIButtons and mItems.
         for (int i = 0; i < mButtons.Length; i++)
         {
-            ShopElement go = Instantiate(shopButton) as ShopElement;
-            go.transform.SetParent(shopList, false);
-            go.SetItem(mItems[i]);
-            go.gameObject.SetActive(true);
-            mButtons[i] = go;
-            mUIButtons[i] = go.GetComponent<Button>();
+            ShopElement shopElement = Instantiate(shopButton) as ShopElement;
+            shopElement.transform.SetParent(shopList, false);
+            shopElement.SetItem(mItems[i]);
+            shopElement.gameObject.SetActive(true);
+            mButtons[i] = shopElement;
+            mUIButtons[i] = shopElement.GetComponent<Button>();
 
-            var dataView = go.GetComponent<DataView>();
+            var dataView = shopElement.GetComponent<DataView>();
             dataView.dataObject = mItems[i].gameObject;
         }
 
