@@ -164,11 +164,11 @@ public class CopCar : MonoBehaviour
 				// Text
 				if (chaseCrashEarnText != null)
 				{
-					CoinsEarnedText text = PathologicalGames.PoolManager.Pools["Text"].
+					CoinsEarnedText earnedText = PathologicalGames.PoolManager.Pools["Text"].
 	                	Spawn(chaseCrashEarnText.transform).
 								GetComponent<CoinsEarnedText>();
 					
-					text.Init(coins, carRef.car.meshTransform, new Vector3(0.0f, 3.0f, 0.0f));
+					earnedText.Init(coins, carRef.car.meshTransform, new Vector3(0.0f, 3.0f, 0.0f));
 				}
 
 				ref_.policeEscape++;

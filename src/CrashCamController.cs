@@ -88,8 +88,8 @@ public class CrashCamController : MonoBehaviour
             if (target.gameObject.activeInHierarchy) {
                 if (crashStarted) {
                     // verschiebe Kamera bis vor auto
-                    float dist = (controlledTransform.position - target.position).sqrMagnitude;
-                    if (dist < minCameraDistance) {
+                    float sqrDist = (controlledTransform.position - target.position).sqrMagnitude;
+                    if (sqrDist < minCameraDistance) {
                         controlledTransform.Translate(Vector3.Normalize(controlledTransform.position - target.position) * Time.deltaTime * mCameraSpeed, Space.World);
                     }
 

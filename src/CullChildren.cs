@@ -38,7 +38,7 @@ public class CullChildren : MonoBehaviour
 		// Squared distances avoid a square root per child; a child is active only when strictly
 		// within cullingDistance.
 		Vector3 cameraPos = GameCamera.mainCameraTransform.position;
-		float cullingDist = cullingDistance * cullingDistance;
+		float sqCullingDist = cullingDistance * cullingDistance;
 		Transform self = transform;
 		foreach (Transform t in mChildren)
 		{
@@ -46,7 +46,7 @@ public class CullChildren : MonoBehaviour
 				continue;
 
 			float sqDist = (t.position + centerOffset - cameraPos).sqrMagnitude;
-			t.gameObject.SetActive(sqDist < cullingDist);
+			t.gameObject.SetActive(sqDist < sqCullingDist);
 		}
 	}
 }

@@ -315,8 +315,8 @@ public class Hackervan : MonoBehaviour
 			// Some car specific stuff:
 			else if (newCar.actualCarType == "Pickup")
 			{
-				Pickup cp = gameObject.AddComponent<Pickup>();
-				cp.crashExplosion = crashExplosion;
+				Pickup pickup = gameObject.AddComponent<Pickup>();
+				pickup.crashExplosion = crashExplosion;
 				mPlayerCar.hasAction=true;
 			}
 			else if ((newCar.actualCarType == "Cubara")||(newCar.actualCarType == "Atilog")||(newCar.actualCarType == "Liga"))

@@ -102,8 +102,8 @@ public class IceTruck : MonoBehaviour {
 					if(sound != null)
 						sound.GetComponent<AudioSource>().dopplerLevel = 0f;
 
-					CoinsEarnedText text = PoolManager.Pools["Text"].Spawn(coinsEarnedText.transform).GetComponent<CoinsEarnedText>();
-					text.Init(amount, mPlayerCar.car.meshTransform, new Vector3(0.0f, 5f, 0.0f));
+					CoinsEarnedText coinsText = PoolManager.Pools["Text"].Spawn(coinsEarnedText.transform).GetComponent<CoinsEarnedText>();
+					coinsText.Init(amount, mPlayerCar.car.meshTransform, new Vector3(0.0f, 5f, 0.0f));
 
 					mCarJumps ++;
 					// Every tier is checked on each jump, so unlocks that were already reached are

@@ -14,8 +14,8 @@ public class Rotating : MonoBehaviour
     public void moveTillVisible()
     {
 
-        Plane[] Planes = GeometryUtility.CalculateFrustumPlanes(GameCamera.mainCamera);
-        if (GetComponent<Collider>() != null && !GeometryUtility.TestPlanesAABB(Planes, GetComponent<Collider>().bounds))
+        Plane[] planes = GeometryUtility.CalculateFrustumPlanes(GameCamera.mainCamera);
+        if (GetComponent<Collider>() != null && !GeometryUtility.TestPlanesAABB(planes, GetComponent<Collider>().bounds))
         {
             transform.localPosition = new Vector3(0.4f, 0.0f, -2.5f);
         }

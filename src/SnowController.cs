@@ -27,9 +27,9 @@ public class SnowController : MonoBehaviour
 		// by zero.
 		if ( useDamping && Time.deltaTime > 0.0f )
 		{
-			var damping = (t.position - lastCamPos) / Time.deltaTime;
-			damping.y = 0.0f;
-			pos += damping * extrapolationFact;
+			var camVelocity = (t.position - lastCamPos) / Time.deltaTime;
+			camVelocity.y = 0.0f;
+			pos += camVelocity * extrapolationFact;
 		}
 		
 		if ( PlayerCar.active != null && PlayerCar.active.car.HasCrashed )

@@ -109,7 +109,7 @@ public class TimeManager : MonoBehaviour
 	{
 		get
 		{
-			return !(TimeManager.msInstance == null) && TimeManager.msInstance.mLockCount > 0;
+			return TimeManager.msInstance != null && TimeManager.msInstance.mLockCount > 0;
 		}
 	}
 

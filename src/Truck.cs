@@ -62,27 +62,27 @@ public class Truck : MonoBehaviour {
     /// <summary>
     /// Objects on the wheel platform layer keep their layer so wheel contact is left as it is.
     /// </summary>
-    void SetColliderLayer(int l) {
-        tractor.gameObject.layer = l;
-        trailer.gameObject.layer = l;
+    void SetColliderLayer(int layer) {
+        tractor.gameObject.layer = layer;
+        trailer.gameObject.layer = layer;
         foreach (var c in tractorColliders.GetComponentsInChildren<Collider>()) {
             var goChild = c.gameObject;
             if(goChild.layer != Car.WheelPlatformLayer) {
-                goChild.layer = l;
+                goChild.layer = layer;
             }
         }
         foreach (var c in trailerColliders.GetComponentsInChildren<Collider>()) {
             var goChild = c.gameObject;
             if (goChild.layer != Car.WheelPlatformLayer) {
-                goChild.layer = l;
+                goChild.layer = layer;
             }
         }
         if (hanger != null) {
-            hanger.gameObject.layer = l;
+            hanger.gameObject.layer = layer;
             foreach (var c in hangerColliders.GetComponentsInChildren<Collider>()) {
                 var goChild = c.gameObject;
                 if (goChild.layer != Car.WheelPlatformLayer) {
-                    goChild.layer = l;
+                    goChild.layer = layer;
                 }
             }
         }

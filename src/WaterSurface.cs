@@ -213,11 +213,11 @@ public class WaterSurface : MonoBehaviour
                 c.setInWater();
             }
 
-            Vector3 horDampenVec = attachedBody.velocity * (-0.75f);
+            Vector3 vertDampenVec = attachedBody.velocity * (-0.75f);
             // Only the vertical part is kept, so entry removes 75% of the fall speed, e.g. y -12
             // m/s becomes -3 m/s, while horizontal speed is left as is.
-            horDampenVec.x = horDampenVec.z = 0.0f;
-            attachedBody.AddForce(horDampenVec, ForceMode.VelocityChange);
+            vertDampenVec.x = vertDampenVec.z = 0.0f;
+            attachedBody.AddForce(vertDampenVec, ForceMode.VelocityChange);
 
             Vector3 angDampenVec = attachedBody.angularVelocity * (-0.75f);
             attachedBody.AddTorque(angDampenVec, ForceMode.VelocityChange);
